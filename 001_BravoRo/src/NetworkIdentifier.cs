@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class NetworkIdentifier
+{
+    public static string Identifier
+    {
+        get
+        {
+            // Read fresh on each access and never cached.
+            var identifier = SystemInfo.deviceUniqueIdentifier;
+            return identifier;
+        }
+    }
+
+}

@@ -35,7 +35,7 @@ namespace Velverix.Utilities
         public static string BaseUrl { get; set; }
         /// <summary>
         /// Username and Password are read on every login request; when IsEncrypted is set they must
-        /// hold values that Velverix_Encryption.Encryption.Decrypt accepts.
+        /// hold values that Encryption.Decrypt accepts.
         /// </summary>
         public static string Username { get; set; }
         public static string Password { get; set; }
@@ -88,9 +88,9 @@ namespace Velverix.Utilities
                     // IsEncrypted is set. Non-ASCII characters will not survive the ASCII
                     // encoding.
                     headers["Authorization"] = "Basic " + Convert.ToBase64String(ASCIIEncoding.ASCII.GetBytes(
-                                                          (IsEncrypted ? Velverix_Encryption.Encryption.Decrypt(Username) : Username)
+                                                          (IsEncrypted ? Encryption.Decrypt(Username) : Username)
                                                         + ":" +
-                                                          (IsEncrypted ? Velverix_Encryption.Encryption.Decrypt(Password) : Password)));
+                                                          (IsEncrypted ? Encryption.Decrypt(Password) : Password)));
                     // The header-taking constructor is used because the form constructor offers no
                     // way to add custom headers.
                     www = new WWW(url, form.data, headers);

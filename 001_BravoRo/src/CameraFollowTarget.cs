@@ -203,7 +203,7 @@ public class CameraFollowTarget : MonoBehaviour
     /// an options menu.
     /// </summary>
     /// <param name="doUpdate"></param>
-    public void RefreshZoomData(bool doUpdate)
+    public void RefreshZoomData(bool doUpdate = true)
     {
         // Re-read on every call so that a changed option or override index takes effect; an index
         // of -1 is passed through unchanged.
@@ -335,7 +335,7 @@ public class CameraFollowTarget : MonoBehaviour
     /// </summary>
     /// <param name="instantZoom"></param>
     /// <param name="targetPos"></param>
-    public void SetStateToArenaView(bool instantZoom, Vector2? targetPos = null)
+    public void SetStateToArenaView(bool instantZoom = false, Vector2? targetPos = null)
     {
         // Clearing the target makes the arena view use the fixed position below instead of
         // following an object.

@@ -6,7 +6,8 @@ public static class GameMode
 	{
 		Career,
 		Multiplayer,
-		QuickMatch
+		QuickMatch,
+		Unset
 	}
 
 	/// <summary>

@@ -1,4 +1,5 @@
 using Velverix.Utilities;
+using BravoRo.Competition;
 using System;
 using UnityEngine;
 

@@ -19,7 +19,7 @@ public class StepwiseRunAI : TemporaryPlayerAI
 	/// The first waypoint becomes the target at once. With appendDesiredPosition, the player ends
 	/// the path at his current desired position. waypoints must not be empty, or Dequeue throws.
 	/// </summary>
-	public virtual void Setup( Player player, Vector2[] waypoints, bool playerControlledTeam, bool appendDesiredPosition, bool stepThroughWayPoints = false )
+	public virtual void Setup( Player player, Vector2[] waypoints, bool playerControlledTeam = false, bool appendDesiredPosition = false, bool stepThroughWayPoints = false )
 	{
 		m_stepThroughWayPoints = stepThroughWayPoints;
 		m_waypoints = new Queue<Vector2>(waypoints);

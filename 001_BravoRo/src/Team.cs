@@ -257,7 +257,7 @@ public class Team : MonoBehaviour {
 	// from one match to the next
 	public void AssignPlayerDynamicInfos(bool isPlayerTeam) {
 		// Dynamic info is only loaded or created when the game mode is still unset.
-		if (GameMode.mode != EGameMode.Unset) {
+		if (GameMode.mode != GameMode.EMode.Unset) {
 			return;
 		}
 
@@ -1375,7 +1375,7 @@ public class Team : MonoBehaviour {
 		OneTwoPasser = OneTwoReceiver = null;
 	}
 
-	public void SetForbiddenArea(Rect? forbiddenArea) {
+	public void SetForbiddenArea(Rect? forbiddenArea = null) {
 		foreach (Player receiver in m_fieldPlayers) {
 			receiver.Physics.SetForbiddenArea(forbiddenArea);
 		}

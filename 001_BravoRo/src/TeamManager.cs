@@ -561,7 +561,7 @@ public class TeamManager : MonoBehaviour
 
     public bool IsPlayerUnderAIControl()
     {
-        return false;
+        return PlayerTeamUnderAIControl;
     }
 
     void OnSequenceActivate(ESequenceType type)

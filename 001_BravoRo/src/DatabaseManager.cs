@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using BravoRo.Competition;
 using SimpleSQL;
 using UnityEngine;
 
@@ -1365,7 +1366,7 @@ public class DatabaseManager : MonoBehaviour
             minLevel = 0;
         }
 
-        TeamCompetitionMapping mapping = CareerDataManager.GetTeamCompetitionMapping(team.id);
+        TeamCompetitionMapping mapping = GetTeamCompetitionMapping(team.id);
 
         if (mapping == null)
         {
@@ -1399,7 +1400,7 @@ public class DatabaseManager : MonoBehaviour
 
         List<string> leagueRankThisTeams = new List<string>();
         List<string> leagueRankBelowTeams = new List<string>();
-        List<TeamCompetitionMapping> teamsWithMappedComps = CareerDataManager.GetTeamCompetitionMappings(competitionIds);
+        List<TeamCompetitionMapping> teamsWithMappedComps = GetTeamCompetitionMappings(competitionIds);
 
         // Sort out teams NOT in a competition by using a TeamCompetitionMapping
         foreach (TeamCompetitionMapping teamMapping in teamsWithMappedComps)

@@ -1,0 +1,1 @@
+-- Lifetime database (DatabaseManager.m_lifetimeDatabase): starts empty; DatabaseManager.CreateInitialLifetimeData makes its tables.

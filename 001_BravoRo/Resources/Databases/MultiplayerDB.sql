@@ -1,0 +1,1 @@
+-- Multiplayer database (DatabaseManager.m_multiplayerDatabase): starts empty; DatabaseManager.CreateInitialMultiplayerData makes its tables.

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Velverix.Utilities;
+using BravoRo.Competition;
+using BravoRo.Competition.Cups;
 
 /// <summary>
 /// Static facade for the career mode; all state lives in static fields, so only one career can be
@@ -829,7 +831,7 @@ public class CareerManager
                 // keep teams already promoted from the others.
                 if (compToPrepare.CompetitionType == CompetitionDefines.ECompetitionType.Cup && DatabaseManager.Instance.GetPromotionsToCompetition(compToPrepare.CompetitionData.id).Count == 1)
                 {
-                    if (CareerDataManager.DeleteTeamCompMappings(compToPrepare.CompetitionData.id) > 0)
+                    if (DatabaseManager.Instance.DeleteTeamCompMappings(compToPrepare.CompetitionData.id) > 0)
                     {
                         Debug.LogWarning("CLEARED OUT TEAM COMPETITION MAPPINGS FOR: " + compToPrepare.Name);
                     }
@@ -910,7 +912,7 @@ public class CareerManager
         }
         
 
-        Dictionary<int, bool> comps = CareerDataManager.GetOngoingCompetitions();
+        Dictionary<int, bool> comps = DatabaseManager.Instance.GetOngoingCompetitions();
 
         s_runningCompetitions = new Dictionary<int, Competition>(comps.Count);
         Competition newComp = null;

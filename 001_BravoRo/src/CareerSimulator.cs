@@ -1,5 +1,6 @@
 using UnityEngine;
 using Velverix.GamePlay;
+using BravoRo.Competition;
 
 public class CareerSimulator
 {
@@ -16,7 +17,7 @@ public class CareerSimulator
         }
         if (playerOutcome == 2)
         {
-            CompetitionData compData = CareerDataManager.GetCompetition(mUp.competitionId);
+            CompetitionData compData = DatabaseManager.Instance.GetCompetition(mUp.competitionId);
             if(compData.competitionTypeId == CompetitionDefines.ECompetitionType.Cup)
             {
                 UIPopup.GetPopup().Show("SIMULATE", "CAN'T DRAW IN CUP MATCH", UIPopup.EButtons.Yes, null, null);

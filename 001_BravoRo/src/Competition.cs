@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using BravoRo.Competition;
+using BravoRo.Competition.Cups;
 
 /// <summary>
 /// Base class for a career competition: team pools (one per group), fixtures keyed by round number,
@@ -92,7 +94,7 @@ public abstract class Competition
     void GetPromotionsFrom()
     {
 
-        m_promotionsFromCompetition = CareerDataManager.GetPromotionsFromCompetition(CompetitionData.id);
+        m_promotionsFromCompetition = DatabaseManager.Instance.GetPromotionsFromCompetition(CompetitionData.id);
         // Negative type ids, which count places from the bottom of a table, sort ahead of the
         // positive and special ids.
         m_promotionsFromCompetition.Sort((p1, p2) => p1.qualificationTypeId.CompareTo(p2.qualificationTypeId));
@@ -101,14 +103,14 @@ public abstract class Competition
 
     void GetPromotionsTo()
     {
-        m_promotionsToCompetition = CareerDataManager.GetPromotionsToCompetition(CompetitionData.id);
+        m_promotionsToCompetition = DatabaseManager.Instance.GetPromotionsToCompetition(CompetitionData.id);
     }
 
     // Init competition as class
     public static Competition InitCompetition(int competitionId)
     {
         // Grab basic competition data
-        CompetitionData compData = CareerDataManager.GetCompetition(competitionId);
+        CompetitionData compData = DatabaseManager.Instance.GetCompetition(competitionId);
         if (compData == null)
         {
             Debug.LogError("Failed to get competition data for id: " + competitionId);
@@ -246,7 +248,7 @@ public abstract class Competition
 
         // Every mapping for this competition is deleted before the current pools are written back,
         // so teams no longer in a pool lose their mapping.
-        CareerDataManager.DeleteTeamCompMappings(CompetitionData.id);
+        DatabaseManager.Instance.DeleteTeamCompMappings(CompetitionData.id);
 
         CareerDataManager.AddTeamCompMappings(newMappings);
     }
@@ -333,7 +335,7 @@ public abstract class Competition
 
     protected void ClearFixtures()
     {
-        CareerDataManager.ClearFixtures(m_competitionFixtures);
+        DatabaseManager.Instance.ClearFixtures(m_competitionFixtures);
         m_competitionFixtures = null;
     }
 
@@ -455,7 +457,7 @@ public abstract class Competition
 
             // use promotion.qualificationTypeId for knowing what division to move team to
 
-            CompetitionData promoteTo = CareerDataManager.GetCompetition(promotion.promoteToCompId);
+            CompetitionData promoteTo = DatabaseManager.Instance.GetCompetition(promotion.promoteToCompId);
 
 
 
@@ -501,7 +503,7 @@ public abstract class Competition
                 case 108:
                     {
                         // Promote the four best sorted teams that are not already in the target competition
-                        List<TeamCompetitionMapping> preformedPromotions = CareerDataManager.GetTeamsOfOngoingCompetition(promotion.promoteToCompId);
+                        List<TeamCompetitionMapping> preformedPromotions = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(promotion.promoteToCompId);
                         List<int> seedTeams = GetTeamsBestSort();
 
                         // Teams already mapped to the target competition are dropped so that no
@@ -811,12 +813,12 @@ public abstract class Competition
         // Delete old mapping to competition
         if (removeOldMapping)
         {
-            CareerDataManager.DeleteTeamCompMapping(teamId, promFromId);
+            DatabaseManager.Instance.DeleteTeamCompMapping(teamId, promFromId);
         }
 
         // The new mapping is added even when removeOldMapping is false, so the team is kept in
         // both competitions.
-        CareerDataManager.AddTeamCompMapping(teamId, promoteTo.id, promoteTo.competitionLocaleId == CompetitionDefines.ECompetitionLocale.Continent);
+        DatabaseManager.Instance.AddTeamCompMapping(teamId, promoteTo.id, promoteTo.competitionLocaleId == CompetitionDefines.ECompetitionLocale.Continent);
     }
 
     public bool IsPlayerLeague(CareerPlayerData playerData)
@@ -841,7 +843,7 @@ public abstract class Competition
 
     public bool ReadyToPopulate()
     {
-        var totalQualifiedTeams = CareerDataManager.CountTeamsInCompetition(CompetitionData.id);
+        var totalQualifiedTeams = DatabaseManager.Instance.CountTeamsInCompetition(CompetitionData.id);
         var slotsOpen = GetNoOfTeamsInRound();
 
         // A competition is ready only when the mapped teams match the expected slots exactly; both
@@ -963,8 +965,8 @@ public abstract class Competition
     public int GetNoOfQualifiers()
     {
         // National domestic league
-        if (CompetitionLevel == CompetitionDefines.ECompetitionLevel.National
-            && CompetitionLocale == CompetitionDefines.ECompetitionLocale.Domestic
+        if (CompetitionLevel == CompetitionDefines.ECompetitionLevel.Club
+            && CompetitionLocale == CompetitionDefines.ECompetitionLocale.Nation
             && CompetitionType == CompetitionDefines.ECompetitionType.League)
         {
             return m_competitionTeamPools[0].Teams.Count;
@@ -998,14 +1000,14 @@ public abstract class Competition
                 // Count the teams of the same country and league rank
                 case CompetitionDefines.CompPromotion_Local:
                     {
-                        CompetitionData compData = CareerDataManager.GetCompetition(c.promoteFromCompId);
+                        CompetitionData compData = DatabaseManager.Instance.GetCompetition(c.promoteFromCompId);
                         numSum += CareerTeamDataManager.CountTeamsByLeagueRank(compData.countryId,
                             compData.leagueRank,
-                            CareerDataManager.IsTeamInCompetition(CareerManager.PlayerTeamId, compData.id) ? CareerManager.PlayerTeamId : -1 /* Exclude player team from counting*/);
+                            DatabaseManager.Instance.IsTeamInCompetition(CareerManager.PlayerTeamId, compData.id) ? CareerManager.PlayerTeamId : -1 /* Exclude player team from counting*/);
                     }
                     break;
                 case CompetitionDefines.CompPromotion_Global:
-                    numSum += CareerDataManager.CountTeamsInCompNotInContinentalCompetition(c.promoteFromCompId);
+                    numSum += DatabaseManager.Instance.CountTeamsInCompNotInContinentalCompetition(c.promoteFromCompId);
                     break;
                 case CompetitionDefines.CompPromotion_Seed:
                     ++numSum;
@@ -1037,7 +1039,7 @@ public abstract class Competition
                     break;
 
                 case CompetitionDefines.CompPromotion_Level3League:
-                    numSum += CareerDataManager.CountTeamsInCompInContinentalCompetition(c.promoteFromCompId);
+                    numSum += DatabaseManager.Instance.CountTeamsInCompInContinentalCompetition(c.promoteFromCompId);
                     break;
 
                 // FILL UP

@@ -15,7 +15,7 @@ public class UINewCareer : UIBaseMenu
 
     private void OnEnable()
     {
-        SetHeader(LanguageManager.Instance.GetTextValue(string.Format("Menu.newcareer.headertext.{0}2016", CareerGlobals.SelectedCupType == CareerGlobals.ECupType.EURO2016_FRANCE ? "France" : "Russia")));
+        SetHeader(LanguageManager.Instance.GetTextValue(string.Format("Menu.newcareer.headertext.{0}2016", CareerGlobals.SelectedCupType == CareerGlobals.ECupType.France2016 ? "France" : "Russia")));
         
         // Select team
         List<FullTeamData> allTeams = DatabaseManager.StaticDB.Query<FullTeamData>("SELECT t.* FROM TeamData t, CompetitionTeamMapping ctm WHERE ctm.competitionId=? AND t.id=ctm.teamId ORDER BY t.name ASC", CareerGlobals.GetSelectedCupFirstCompetitionId());

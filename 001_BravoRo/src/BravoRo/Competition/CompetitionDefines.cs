@@ -62,5 +62,14 @@ namespace BravoRo.Competition
             /// </summary>
             FillerTeams = 200,
         }
+
+        // Qualification type ids under the names Competition.cs reads them by.
+        public const int CompPromotion_Local = (int)EQualificationType.AllTeams;
+        public const int CompPromotion_Global = (int)EQualificationType.TeamsNotInContinentalCup;
+        public const int CompPromotion_Seed = (int)EQualificationType.HighestTeamNotInContinentalCup;
+        public const int CompPromotion_LocalCupWinner = (int)EQualificationType.AllWinningTeams;
+        public const int CompPromotion_LocalCupLoser = (int)EQualificationType.AllLosingTeams;
+        public const int CompPromotion_Level3League = (int)EQualificationType.ClubsInContinentalCups;
+        public const int CompPromotion_FillerTeam = (int)EQualificationType.FillerTeams;
     }
 }

@@ -141,7 +141,7 @@ namespace BravoRo.Competition
     	/// </summary>
     	private void LoadMatchUps()
     	{
-            m_matchUps = CareerDataManager.LoadMatchUps(weekNum, competitionId);
+            m_matchUps = DatabaseManager.Instance.LoadMatchUps(weekNum, competitionId);
             if (m_matchUps == null)
             {
                 m_matchUps = new List<MatchUp>();

@@ -12,7 +12,7 @@ namespace BravoRo.Competition
     /// Round-robin league; each pool must hold an even number of teams and plays one matchup per
     /// team each week.
     /// </summary>
-    public class LeagueCompetition : Competition
+    public class LeagueCompetition : global::Competition
     {
         private bool? m_isTopDivision;
 
@@ -60,14 +60,14 @@ namespace BravoRo.Competition
         {
             CreateTeamPools();
 
-            var teams = CareerDataManager.GetTeamsOfOngoingCompetition(CompetitionData.id);
+            var teams = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(CompetitionData.id);
             bool playerIsPresent = false;
             for (int k = 0; k < teams.Count; k++)
             {
                 var t = teams[k];
                 t.groupId = k % NumOfGroups;
                 m_competitionTeamPools[t.groupId].AddTeam(CareerTeamDataManager.GetTeam(t.teamId));
-                CareerDataManager.UpdateTeamGroup(t.id, t.groupId);
+                DatabaseManager.Instance.UpdateTeamGroup(t.id, t.groupId);
 
                 if (!playerIsPresent)
                 {
@@ -140,7 +140,7 @@ namespace BravoRo.Competition
         private void GetNationalLeagueTeams()
         {
             // get teams from previous comp
-            var teamCompetitionMappings = CareerDataManager.GetTeamsOfOngoingCompetition(CompetitionData.id);
+            var teamCompetitionMappings = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(CompetitionData.id);
             // Reuses stored entrants when present, else takes every team at the league's country
             // and rank, all in pool 0.
             if (teamCompetitionMappings.Count > 0)
@@ -266,7 +266,7 @@ namespace BravoRo.Competition
 
         public override bool Load()
         {
-            var teams = CareerDataManager.GetTeamsOfOngoingCompetition(CompetitionData.id);
+            var teams = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(CompetitionData.id);
 
             CreateTeamPools();
 
@@ -280,7 +280,7 @@ namespace BravoRo.Competition
                 m_competitionTeamPools[j].Standings.LoadStandings(CompetitionData.id, j);
             }
 
-            var fixtures = CareerDataManager.LoadFixtures(CompetitionData.id);
+            var fixtures = DatabaseManager.Instance.LoadFixtures(CompetitionData.id);
 
             m_competitionFixtures = new SortedList<int, Fixtures>(fixtures.Count);
             try
@@ -327,7 +327,7 @@ namespace BravoRo.Competition
                 // the top division.
                 if (pm.qualificationTypeId == 1)
                 {
-                    cd = CareerDataManager.GetCompetition(pm.promoteToCompId);
+                    cd = DatabaseManager.Instance.GetCompetition(pm.promoteToCompId);
                     if (cd.competitionTypeId == this.CompetitionData.competitionTypeId || cd.competitionTypeId == CompetitionDefines.ECompetitionType.LeagueContinuation)
                     {
                         if (cd.countryId == this.CompetitionData.countryId && cd.competitionLocaleId == this.CompetitionData.competitionLocaleId)

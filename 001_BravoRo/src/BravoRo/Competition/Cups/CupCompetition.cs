@@ -13,7 +13,7 @@ namespace BravoRo.Competition.Cups
     /// Knockout competition whose teams are split round-robin across NumOfGroups pools, with one
     /// Fixtures entry per leg keyed by week number.
     /// </summary>
-    public class CupCompetition : Competition
+    public class CupCompetition : global::Competition
     {
         /// <summary>
         /// Cached on the first IsCupFinal call, so the includePlayoffs argument of later calls has
@@ -88,7 +88,7 @@ namespace BravoRo.Competition.Cups
         {
             CreateTeamPools();
 
-            var teams = CareerDataManager.GetTeamsOfOngoingCompetition(CompetitionData.id);
+            var teams = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(CompetitionData.id);
             bool playerIsPresent = false;
             for (int k = 0; k < teams.Count; k++)
             {
@@ -97,7 +97,7 @@ namespace BravoRo.Competition.Cups
                 // go to group 0 and 1,3,5,7 to group 1.
                 t.groupId = k % NumOfGroups;
                 m_competitionTeamPools[t.groupId].AddTeam(CareerTeamDataManager.GetTeam(t.teamId));
-                CareerDataManager.UpdateTeamGroup(t.id, t.groupId);
+                DatabaseManager.Instance.UpdateTeamGroup(t.id, t.groupId);
 
                 if (!playerIsPresent)
                 {
@@ -274,7 +274,7 @@ namespace BravoRo.Competition.Cups
                     }
                 }
 
-                teamCompetitionMappings = CareerDataManager.GetTeamsOfOngoingCompetition(CompetitionData.id);
+                teamCompetitionMappings = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(CompetitionData.id);
                 TeamData td;
                 bool newlySetup = true;
                 if (teamCompetitionMappings.Count == 0)
@@ -335,7 +335,7 @@ namespace BravoRo.Competition.Cups
                         }
                         if (addToTeamNum)
                         {
-                            CompetitionData promoteFromCompData = CareerDataManager.GetCompetition(pm.promoteFromCompId);
+                            CompetitionData promoteFromCompData = DatabaseManager.Instance.GetCompetition(pm.promoteFromCompId);
                             if (promoteFromCompData.competitionLocaleId == CompetitionDefines.ECompetitionLocale.Nation)
                             {
                                 // Each source competition's teams are loaded once and removed as
@@ -359,7 +359,7 @@ namespace BravoRo.Competition.Cups
                                     candidate = cachedTeams.RandomElement();
                                     cachedTeams.Remove(candidate);
                                 }
-                                while (CareerDataManager.IsTeamInContinentalCompetition(candidate.id));
+                                while (DatabaseManager.Instance.IsTeamInContinentalCompetition(candidate.id));
 
                                 if (candidate != null)
                                 {
@@ -399,7 +399,7 @@ namespace BravoRo.Competition.Cups
                             {
                                 // Uses the live entrants of the source competition if it has any,
                                 // else all teams at that country and league rank.
-                                teamCompetitionMappings = CareerDataManager.GetTeamsOfOngoingCompetition(pm.promoteFromCompId);
+                                teamCompetitionMappings = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(pm.promoteFromCompId);
                                 if (teamCompetitionMappings.Count != 0)
                                 {
                                     foreach (TeamCompetitionMapping tcm in teamCompetitionMappings)
@@ -409,7 +409,7 @@ namespace BravoRo.Competition.Cups
                                 }
                                 else
                                 {
-                                    var cd = CareerDataManager.GetCompetition(pm.promoteFromCompId);
+                                    var cd = DatabaseManager.Instance.GetCompetition(pm.promoteFromCompId);
                                     // Replaces rather than appends, so teams gathered by earlier
                                     // mappings are dropped.
                                     competitionTeams = CareerTeamDataManager.GetTeamsByLeagueRank(cd.countryId, cd.leagueRank);
@@ -418,7 +418,7 @@ namespace BravoRo.Competition.Cups
                             break;
                         case CompetitionDefines.EQualificationType.TeamsNotInContinentalCup:
                             {
-                                teamCompetitionMappings = CareerDataManager.GetTeamsOfOngoingCompetitionNotInContinentalComp(pm.promoteFromCompId);
+                                teamCompetitionMappings = DatabaseManager.Instance.GetTeamsOfOngoingCompetitionNotInContinentalComp(pm.promoteFromCompId);
                                 foreach (TeamCompetitionMapping tcm in teamCompetitionMappings)
                                 {
                                     competitionTeams.Add(CareerTeamDataManager.GetTeam(tcm.teamId));
@@ -437,7 +437,7 @@ namespace BravoRo.Competition.Cups
                             break;
                         case CompetitionDefines.EQualificationType.ClubsInContinentalCups:
                             {
-                                teamCompetitionMappings = CareerDataManager.GetTeamsOfOngoingCompetitionInContinentalComp(pm.promoteFromCompId);
+                                teamCompetitionMappings = DatabaseManager.Instance.GetTeamsOfOngoingCompetitionInContinentalComp(pm.promoteFromCompId);
                                 foreach (TeamCompetitionMapping tcm in teamCompetitionMappings)
                                 {
                                     competitionTeams.Add(CareerTeamDataManager.GetTeam(tcm.teamId));
@@ -556,7 +556,7 @@ namespace BravoRo.Competition.Cups
         /// </summary>
         public override bool Load()
         {
-            var teams = CareerDataManager.GetTeamsOfOngoingCompetition(CompetitionData.id);
+            var teams = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(CompetitionData.id);
 
             CreateTeamPools();
 
@@ -572,7 +572,7 @@ namespace BravoRo.Competition.Cups
                 tp.Standings.LoadStandings(CompetitionData.id, j);
             }
 
-            var fixtures = CareerDataManager.LoadFixtures(CompetitionData.id);
+            var fixtures = DatabaseManager.Instance.LoadFixtures(CompetitionData.id);
             
             m_competitionFixtures = new SortedList<int, Fixtures>(fixtures.Count);
             try
@@ -615,7 +615,7 @@ namespace BravoRo.Competition.Cups
                 {
                     if (CompetitionLocale == CompetitionDefines.ECompetitionLocale.Nation)
                     {
-                        cd = CareerDataManager.GetCompetition(pm.promoteToCompId);
+                        cd = DatabaseManager.Instance.GetCompetition(pm.promoteToCompId);
                         if (cd.competitionLocaleId == CompetitionDefines.ECompetitionLocale.Nation)
                         {
                             // A national cup feeding a national league counts as final only when
@@ -632,7 +632,7 @@ namespace BravoRo.Competition.Cups
                     {
                         if (CompetitionLocale == CompetitionDefines.ECompetitionLocale.Continent)
                         {
-                            cd = CareerDataManager.GetCompetition(pm.promoteToCompId);
+                            cd = DatabaseManager.Instance.GetCompetition(pm.promoteToCompId);
                             if (cd == null || cd.competitionLocaleId != CompetitionDefines.ECompetitionLocale.Continent)
                             {
                                 return true;

@@ -48,7 +48,7 @@ public class WeekNewsData
 
     public static void AddUnlockedCupMessage()
     {
-        if (CareerGlobals.SelectedCupType == CareerGlobals.ECupType.Russia2018) {
+        if (CareerGlobals.SelectedCupType != CareerGlobals.ECupType.Russia2018) {
             AddMessage("TeamNews.Russia2018.CupUnlocked");
         }
     }

@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The menu scene, the first one loaded: the objects of it whose classes are in the build.
+    /// Awake and OnEnable run after Build returns, once every field is wired.
+    /// </summary>
+    public static class MenuScene
+    {
+        public const string Name = "Menu";
+
+        public static void Build()
+        {
+            // Persistent handlers; later copies (from reloading this scene) remove themselves.
+            SceneObjects.Create("HandlerGroupPersistent", null, typeof(HandlerGroupPersistent));
+
+            GameObject overlay = SceneObjects.Create("LoadingScene", null, typeof(RectTransform), typeof(Canvas));
+            LoadingScene loading = overlay.AddComponent<LoadingScene>();
+            loading.labelHeader = SceneObjects.CreateText("Header", overlay.transform);
+
+            GameObject canvas = SceneObjects.Create("Canvas", null, typeof(RectTransform), typeof(Canvas));
+            SceneObjects.Create("DevArea", canvas.transform, typeof(UIDevArea));
+            BuildPopup(canvas.transform);
+
+            // The menu panels go under MenuRoot; Loader brings them online one per frame.
+            GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));
+            Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
+            loader.m_root = menuRoot.transform;
+            loader.m_lastActivate = new GameObject[0];
+        }
+
+        public static UIPopup BuildPopup(Transform parent)
+        {
+            GameObject go = SceneObjects.Create("Popup", parent, typeof(RectTransform), typeof(CanvasGroup));
+            UIPopup popup = go.AddComponent<UIPopup>();
+            popup.labelHeader = SceneObjects.CreateText("Header", go.transform);
+            popup.labelBody = SceneObjects.CreateText("Body", go.transform);
+            popup.buttonYes = SceneObjects.Create("ButtonYes", go.transform);
+            SceneObjects.CreateText("Label", popup.buttonYes.transform, "Yes");
+            popup.buttonNo = SceneObjects.Create("ButtonNo", go.transform);
+            SceneObjects.CreateText("Label", popup.buttonNo.transform, "No");
+            return popup;
+        }
+    }
+}

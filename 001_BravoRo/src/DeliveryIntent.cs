@@ -1,0 +1,5 @@
+public enum DeliveryIntent
+{
+    RELIABLE,
+    UNRELIABLE
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Base of the game's own behaviours.
+/// </summary>
+public class MonoBehaviourEx : MonoBehaviour
+{
+}

@@ -1,19 +1,21 @@
-using UnityEngine;
 using BravoRo.Competition.Cups;
 
 /// <summary>
-/// Career results of the player's team. No achievement service is signed in to, so they are only
-/// logged.
+/// Career results of the player's team, reported like the other achievement progress.
 /// </summary>
 public static partial class AchievementHandler
 {
     public static void RegisterCompetitionWin(CupCompetition competition)
     {
-        Debug.Log("Achievement: competition won: " + competition.Name);
+        Report("competition_win_" + competition.CompetitionData.id, 1);
     }
 
     public static void RegisterMatchEnd(bool victory, Competition competition, GameStatistics playerStats, GameStatistics opponentStats, SummaryData summaryData)
     {
-        Debug.Log(string.Format("Achievement: career match {0} {1}-{2}, {3} won in a row", victory ? "won" : "not won", playerStats.Goals, opponentStats.Goals, summaryData.currentUndefeatedRunWins));
+        if (victory)
+        {
+            Report("career_matches_won", summaryData.matchesWon);
+        }
+        Report("career_undefeated_run", summaryData.undefeatedRunTotal);
     }
 }

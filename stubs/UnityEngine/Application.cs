@@ -46,11 +46,14 @@ namespace UnityEngine
 
     public sealed partial class SystemInfo
     {
+        // Each game process on this machine stands for its own device: the loopback address it binds
+        // (GAME_LOOPBACK_ADDRESS, see Networking) is part of the id.
         public static string deviceUniqueIdentifier
         {
             get
             {
-                byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName));
+                string device = Environment.MachineName + "/" + Environment.GetEnvironmentVariable("GAME_LOOPBACK_ADDRESS");
+                byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(device));
                 return Convert.ToHexString(hash).ToLowerInvariant();
             }
         }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Application (scene loads go to EngineLoop), Screen, SystemInfo,
-// Input (no device input), Debug (to standard error) and their enums.
+// Input (the mouse follows finger 0 fed to EasyTouch), Debug (to standard error) and their enums.
 using System;
 using System.IO;
 
@@ -59,7 +59,8 @@ namespace UnityEngine
     public sealed partial class Input
     {
         public static bool anyKeyDown { get { return false; } }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        /// <summary>Follows finger 0 as the device feeds it (EasyTouch.FeedTouch).</summary>
+        public static Vector3 mousePosition { get; internal set; }
 
         public static bool GetKeyDown(KeyCode key)
         {

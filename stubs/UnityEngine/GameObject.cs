@@ -93,6 +93,8 @@ namespace UnityEngine
                     AddComponent(req.m_Type0);
             }
             Component c = AddComponentRaw(componentType);
+            if (c is BoxCollider)
+                ((BoxCollider)c).FitToRenderer();
             EngineLoop.OnComponentAdded(c);
             return c;
         }

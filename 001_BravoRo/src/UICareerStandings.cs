@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SimpleSQL;
 using UnityEngine;
 using UnityEngine.UI;
+using BravoRo.Competition;
 
 /// <summary>
 /// The spinner mixes two kinds of entries: one per group of a league competition, carrying a
@@ -47,7 +48,7 @@ public class UICareerStandings : MonoBehaviour
 		{
 			Competition competition = CareerManager.GetCompetition(cd.id);
 
-			if (cd.competitionTypeId == CompetitionData.ECompType.League)
+			if (cd.competitionTypeId == CompetitionDefines.ECompetitionType.League)
 			{
 				// Groups are lettered in pool order, A, B, C and so on. A pool count above 26
 				// would run past Z into other characters.

@@ -133,7 +133,7 @@ public class FreeKickAI : PassActionAI
             -GameSettings.Current.maxShotCurveAngleLimit,
             GameSettings.Current.maxShotCurveAngleLimit) * 0.5f;
 
-        Ball.EShotForce forceLevel = UnityEngine.Random.Range(0f, 1f) < 0.5f ? Ball.EShotForce.High : Ball.EShotForce.Medium;
+        Ball.EShotForce forceLevel = UnityEngine.Random.Range(0f, 1f) < 0.5f ? Ball.EShotForce.High : Ball.EShotForce.Middle;
 
         // A zero direction means the player stands on the target, so a pass is made instead.
         if (direction.sqrMagnitude > 0)

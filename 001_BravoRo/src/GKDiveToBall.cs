@@ -246,7 +246,7 @@ public class GKDiveToBall : IState<GoalKeeperAI.EGoalKeeperState>
             m_diveDirection = forcedDirection.Value;
         }
 
-        m_goalKeeperAI.GoalKeeperUI.SetDiveDirection(((m_diveDirection.x) > 0 ? UIPlayer.EDirection.Right : UIPlayer.EDirection.Left));
+        m_goalKeeperAI.GoalKeeperUI.SetDiveDirection(((m_diveDirection.x) > 0 ? UIPlayer.EDirection.South : UIPlayer.EDirection.North));
 
         // StartDive is called only if strafing has not already called it, so it runs once per
         // dive.

@@ -39,7 +39,7 @@ public class GKInBallPossession : IState<GoalKeeperAI.EGoalKeeperState>
 
         // A ball last held by a teammate counts as a pass, which skips the possession sequence.
         m_goalKeeperAI.GotPass = ball.PreviousPlayerInPossession != null && ball.PreviousPlayerInPossession.Team == m_goalKeeperAI.Player.Team;
-        m_goalKeeperAI.GoalKeeperUI.Reset(forceSetDefaultWhenStillCatching: true);
+        m_goalKeeperAI.GoalKeeperUI.Reset(showBall: true);
 
         if (!m_goalKeeperAI.GotPass)
         {
@@ -62,7 +62,7 @@ public class GKInBallPossession : IState<GoalKeeperAI.EGoalKeeperState>
         {
             Vector2 opposingGoalCenter = GameGlobals.Pitch.CenterPoint;
 
-            m_goalKeeperAI.Player.RequestShoot((opposingGoalCenter - m_goalKeeperAI.Physics.Position).normalized, opposingGoalCenter, Ball.EShotForce.High);
+            m_goalKeeperAI.Player.RequestShoot((opposingGoalCenter - m_goalKeeperAI.Physics.Position).normalized, opposingGoalCenter, Ball.EShotForce.High, 0f);
         }
         else
         {

@@ -215,7 +215,7 @@ public class GKPossessionSequence : Sequence
 		}
 		else
 		{
-			animation = UIPlayer.GetAnimation(running ? (UIPlayer.EAnimationGroup.Running) : (UIPlayer.EAnimationGroup.Idle), direction);
+			animation = UIPlayer.GetAnimation(running ? (UIPlayer.EAnimationGroup.Run) : (UIPlayer.EAnimationGroup.Idle), direction);
 
 			if(m_ballIsHidden)
 				HideBall(false);

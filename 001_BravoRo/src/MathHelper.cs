@@ -437,7 +437,7 @@ public static partial class MathHelper
     /// </summary>
     /// <param name="position">A position in world-space.</param>
     /// <returns>The position onto the game screen.</returns>
-    public static Vector2 ConvertWorldPosToScreen(Vector2 position)
+    public static Vector2 ConvertWorldPosToScreen(this Vector2 position)
     {
         // World to screen scales first, then subtracts the offset. The inverse in
         // ConvertScreenPosToWorld adds WorldOffset instead, so a round trip is exact only if

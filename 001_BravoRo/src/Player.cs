@@ -1034,6 +1034,35 @@ public class Player : MonoBehaviour
         return m_playerMovement.TimeToCoverDistance(position);
     }
 
+    /// <summary>
+    /// Tests shots from the given point at c_goalShotTests points spread between the posts of the
+    /// given goal. With the shooting cone checked, at least c_shootingConeMinPercentage of them must
+    /// be open; otherwise one open shot is enough. The target is an open point (or the goal centre).
+    /// </summary>
+    public bool ShotOnGoalPossible(Vector2 from, bool leftGoal, out Vector2 target, float shotForce, bool checkShootingCone = true)
+    {
+        Goal goal = leftGoal ? GameGlobals.Pitch.LeftGoal : GameGlobals.Pitch.RightGoal;
+        Rect goalFrame = goal.PositionedGoalFrame;
+        System.Collections.Generic.List<Vector2> openTargets = new System.Collections.Generic.List<Vector2>();
+
+        for (int i = 0; i < c_goalShotTests; ++i)
+        {
+            Vector2 point = new Vector2(goalFrame.xMin + goalFrame.width * (i + 0.5f) / c_goalShotTests, goal.GoalLineCenterPoint.y);
+            if (m_team.IsShotSafe(from, point, shotForce))
+            {
+                openTargets.Add(point);
+            }
+        }
+
+        target = openTargets.Count > 0 ? openTargets[Random.Range(0, openTargets.Count)] : goal.GoalLineCenterPoint;
+
+        if (checkShootingCone)
+        {
+            return openTargets.Count >= c_goalShotTests * c_shootingConeMinPercentage;
+        }
+        return openTargets.Count > 0;
+    }
+
     public void RequestShoot(Vector2 shootDirection, Vector2 target, Ball.EShotForce forceLevel, float curveAngle, bool firstTimeShot = false)
     {
         if (shootDirection.sqrMagnitude == 0)
@@ -1176,7 +1205,7 @@ public class Player : MonoBehaviour
         this.CanBeControlled = false;
 
         UIPlayer playerUI = this.GetComponent<UIPlayer>();
-        playerUI.SetSpriteLayer(EUISpriteLayer.Default);
+        playerUI.SetSpriteLayer(0);
         playerUI.enabled = false;
         playerUI.Hair.gameObject.SetActive(true);
 
@@ -1197,7 +1226,7 @@ public class Player : MonoBehaviour
             this.GetComponent<Renderer>().enabled = true;
             this.enabled = true;
         }
-        playerUI.SetSpriteLayer(EUISpriteLayer.Player);
+        playerUI.SetSpriteLayer(MathHelper.CalculateZOrder(Physics.Position.x));
         this.CanBeControlled = true;
 
         this.gameObject.name = this.ToString();

@@ -456,7 +456,7 @@ public class PlayerController : MonoBehaviour
                         // Inside the goal area on the player's side, the dribble is kept only when
                         // the destination lies ahead of Position along the facing direction.
                         // Position is used here, not CollisionPoint.
-                        if (!goal.GoalArea.Contains(physics.Position) || Vector3.Dot(dribbleDir, ((Vector3)destination - physics.Position).normalized) > 0)
+                        if (!goal.GoalArea.Contains(physics.Position) || Vector3.Dot(dribbleDir, (destination - physics.Position).normalized) > 0)
                         {
                             validDest = true;
                             SetDribble(m_controlledPlayer, destination);

@@ -167,7 +167,7 @@ public class PlayerIndicators : MonoBehaviourCached
                     targetPos = lastPassTargetPlayer.PassDestination.ConvertWorldPosToScreen();
                 }
 
-                indicatorReceiverSubAction.ShowIcon(lastPassTargetPlayer.PassReceiver, lastPassTargetPlayer.PassReceiver != null ? PlayerIndicatorGroup.EIconType.ReceiveAction : PlayerIndicatorGroup.EIconType.ReceivePos, 1.0f, -1f, targetPos);
+                indicatorReceiverSubAction.ShowIcon(lastPassTargetPlayer.PassReceiver, lastPassTargetPlayer.PassReceiver != null ? PlayerIndicatorGroup.EIconType.Pass : PlayerIndicatorGroup.EIconType.PassGround, 1.0f, -1f, targetPos);
             }
             else
             {
@@ -183,7 +183,7 @@ public class PlayerIndicators : MonoBehaviourCached
 
             // The main receiver icon is drawn at half scale while the target is in the air, and at
             // the pass point instead of the player when pass-to-point is active.
-            indicatorRecieverPlayer.ShowIcon(lastPassTargetPlayer, lastPassTargetPlayer.Team.PassToPointActive == true ? PlayerIndicatorGroup.EIconType.ReceivePos : PlayerIndicatorGroup.EIconType.ReceiveAction, playerInAir ? 0.5f : 1.0f, -1f, targetPos);
+            indicatorRecieverPlayer.ShowIcon(lastPassTargetPlayer, lastPassTargetPlayer.Team.PassToPointActive == true ? PlayerIndicatorGroup.EIconType.PassGround : PlayerIndicatorGroup.EIconType.Pass, playerInAir ? 0.5f : 1.0f, -1f, targetPos);
         }
         else
         {
@@ -304,7 +304,7 @@ public class PlayerIndicators : MonoBehaviourCached
             return;
         }
 
-        ShowIconIndicator(penalizedPlayer, cardType == FoulCheck.ECardType.YellowCard ? PlayerIndicatorGroup.EIconType.CardYellow : PlayerIndicatorGroup.EIconType.CardRed);
+        ShowIconIndicator(penalizedPlayer, cardType == FoulCheck.ECardType.YellowCard ? PlayerIndicatorGroup.EIconType.YellowCard : PlayerIndicatorGroup.EIconType.RedCard);
     }
 
     private void OnOffsideOffense(Player offsidePlayer, Vector2 offensePosition)

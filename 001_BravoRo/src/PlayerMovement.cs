@@ -711,7 +711,7 @@ public class PlayerMovement : MovingObjectBase
 			    !GameSession.IsRunningAnySequence);
 	}
 	
-	public void SetForbiddenArea(Nullable<Rect> forbiddenArea)
+	public void SetForbiddenArea(Nullable<Rect> forbiddenArea = null)
 	{
 		m_forbiddenArea = forbiddenArea;
 		UpdateDesiredPosition();

@@ -377,8 +377,8 @@ public class ThrowInSequence : PostponableSequence
         // The animation direction is picked from the side of the pitch the thrower is on.
         animation = m_player.Physics.Position.x <
             GameGlobals.Pitch.CenterPoint.x ?
-            UIPlayer.EAnimation.EventThrowLeft :
-            UIPlayer.EAnimation.EventThrowRight;
+            UIPlayer.EAnimation.ThrowInSouth :
+            UIPlayer.EAnimation.ThrowInNorth;
         return true;
     }
 }

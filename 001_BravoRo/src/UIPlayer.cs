@@ -812,7 +812,7 @@ public class UIPlayer : AnimationController
             sprite = m_diveShadowSprite;
             m_shadowSprite.gameObject.SetActive(false);
 
-            if (m_player.Physics.CurrentHeightStatus != Player.Height.OnGround)
+            if (m_player.Physics.CurrentHeightStatus != PlayerMovement.EPlayerHeight.Grounded)
             {
                 displacement = m_diveShadowDisplacement;
             }

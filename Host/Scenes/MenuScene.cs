@@ -24,11 +24,18 @@ namespace Host
             SceneObjects.Create("DevArea", canvas.transform, typeof(UIDevArea));
             BuildPopup(canvas.transform);
 
+            // The databases start at once; the team manager reads them in its Awake, so it stays
+            // inactive until Loader activates it last.
+            DatabaseObjects.Build();
+            GameObject teamManager = TeamObjects.Build(null).gameObject;
+            teamManager.SetActive(false);
+
             // The menu panels go under MenuRoot; Loader brings them online one per frame.
             GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));
+            menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;
-            loader.m_lastActivate = new GameObject[0];
+            loader.m_lastActivate = new GameObject[] { teamManager };
         }
 
         public static UIPopup BuildPopup(Transform parent)

@@ -120,7 +120,7 @@ public class UISquadMenu : UIBaseMenu
             playerInfo.Setup(playerData, selectedTeamData);
             // Substitutes (position S) have no card on the formation field, so null clears the
             // field selection instead.
-            if (playerData.DynamicInfo.CurrentPosition == EPositionType.S)
+            if (playerData.DynamicInfo.CurrentPosition == EFormationPosition.Benched)
             {
                 playerData = null;
             }

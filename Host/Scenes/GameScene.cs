@@ -24,13 +24,14 @@ namespace Host
             helper.rightSideContent.SetActive(false);
 
             BuildMatch();
+            BuildSounds();
         }
 
         /// <summary>
         /// The pitch comes first: Pitch, BallOut, FoulCheck and OffsideCheck fill GameGlobals in
         /// their Awake, which the session's statistics read in theirs.
         /// </summary>
-        private static void BuildMatch()
+        internal static void BuildMatch()
         {
             SceneObjects.Create("Pitch", null, typeof(Pitch), typeof(UIPitch), typeof(BallOut), typeof(FoulCheck), typeof(OffsideCheck));
 
@@ -47,7 +48,6 @@ namespace Host
             SceneObjects.Create("Main Camera", null, typeof(Camera), typeof(tk2dCamera), typeof(CameraFollowTarget));
 
             BuildSession();
-            BuildSounds();
         }
 
         private static void BuildSession()

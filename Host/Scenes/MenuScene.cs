@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,6 +20,7 @@ namespace Host
             GameObject overlay = SceneObjects.Create("LoadingScene", null, typeof(RectTransform), typeof(Canvas));
             LoadingScene loading = overlay.AddComponent<LoadingScene>();
             loading.labelHeader = SceneObjects.CreateText("Header", overlay.transform);
+            MenuPanels.BuildHint(overlay.transform);
 
             GameObject canvas = SceneObjects.Create("Canvas", null, typeof(RectTransform), typeof(Canvas));
             SceneObjects.Create("DevArea", canvas.transform, typeof(UIDevArea));
@@ -26,16 +28,30 @@ namespace Host
 
             // The databases start at once; the team manager reads them in its Awake, so it stays
             // inactive until Loader activates it last.
-            DatabaseObjects.Build();
+            DataLoader dataLoader = DatabaseObjects.Build();
             GameObject teamManager = TeamObjects.Build(null).gameObject;
             teamManager.SetActive(false);
 
             // The menu panels go under MenuRoot; Loader brings them online one per frame.
             GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));
+            MenuPanels.Build(menuRoot.transform, dataLoader);
             menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;
-            loader.m_lastActivate = new GameObject[] { teamManager };
+
+            // The arena behind the main menu: the match objects the splash waits for (ball and
+            // session) and the camera the zoom setting moves. Its statistics and sounds read the
+            // teams at Start, so it comes online right after the team manager.
+            GameObject arena = SceneObjects.Create("Arena", null);
+            List<GameObject> before = new List<GameObject>(EngineLoop.Objects);
+            GameScene.BuildMatch();
+            foreach (GameObject go in EngineLoop.Objects)
+            {
+                if (go.transform.parent == null && !before.Contains(go))
+                    go.transform.SetParent(arena.transform);
+            }
+            arena.SetActive(false);
+            loader.m_lastActivate = new GameObject[] { teamManager, arena };
         }
 
         public static UIPopup BuildPopup(Transform parent)

@@ -263,5 +263,24 @@ namespace Game.Tests
             Assert.Equal(new[] { 1, 1, 0, 4 }, new[] { afterTwo.wins, afterTwo.draws, afterTwo.losses, afterTwo.points });
             Assert.Equal(new[] { 1, 1, 1, 4 }, new[] { afterThree.wins, afterThree.draws, afterThree.losses, afterThree.points });
         }
+
+        [Fact]
+        public void ADrawIsRefusedForASkippedCupMatch()
+        {
+            UIPopup popup = null;
+            EngineLoop.Build(() => { popup = Host.MenuScene.BuildPopup(new GameObject("Canvas").transform); });
+            NewCareer();
+            for (int i = 0; i < 3; i++)
+            {
+                Skip(Win);
+            }
+            int week = CareerManager.CurrentRoundNum;
+
+            Skip(Draw);
+
+            Assert.Equal("CAN'T DRAW IN CUP MATCH", popup.labelBody.text);
+            Assert.Equal(week, CareerManager.CurrentRoundNum);
+            Assert.Equal("-", CareerManager.PlayerMatch.GetScoreAsString(false));
+        }
     }
 }

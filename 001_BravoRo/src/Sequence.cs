@@ -165,11 +165,16 @@ public class Sequence : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes input and collisions away while the sequence places the players; the team AIs keep
-    /// running until the game sequence is deactivated.
+    /// Takes the match away from the team AIs, the player controller and collisions while the
+    /// sequence places the players.
     /// </summary>
     protected void DeactivateControl()
     {
+        if (TeamManager.HasInstance)
+        {
+            TeamManager.Instance.DeactivateTeamAIs();
+        }
+
         if (PlayerController.HasInstance)
         {
             PlayerController.Instance.enabled = false;

@@ -19,6 +19,8 @@ namespace Host
             SpriteKitManager kits = BuildSpriteKits(go.transform);
 
             TeamManager teamManager = go.AddComponent<TeamManager>();
+            // The AI team plays (the field is a switch for testing against a standing team).
+            teamManager.m_inactivateAITeam = false;
             teamManager.m_spriteKitManager = kits;
             teamManager.m_team1 = BuildTeam("Team1", go.transform, prefab);
             teamManager.m_team2 = BuildTeam("Team2", go.transform, prefab);

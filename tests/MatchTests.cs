@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class MatchTests : EngineTest
+    {
+        /// <summary>
+        /// From the Host start: two teams of the static database, both under AI, play a quick match
+        /// on the game's own clock from the intro and kick-off to full time and the outro.
+        /// </summary>
+        [Fact]
+        public void AiMatchPlaysFromTheIntroToTheOutro()
+        {
+            List<ESequenceType> sequences = new List<ESequenceType>();
+            int goalEvents = 0;
+            bool homeLeftAfterHalfTime = true;
+            System.Action<ESequenceType> onActivated = delegate(ESequenceType type)
+            {
+                sequences.Add(type);
+                if (type == ESequenceType.KickOff && GameSession.State == EGameState.SecondPeriodNotStarted)
+                    homeLeftAfterHalfTime = TeamManager.Instance.HomeTeam.IsLeftSide;
+            };
+            SequenceOverseer.OnSequenceActivated += onActivated;
+            try
+            {
+                Host.Program.Start();
+                StringWriter output = new StringWriter();
+                Host.Commands.Run(new StringReader("match France Germany 1\n"), output);
+                Assert.Contains("loading Game", output.ToString());
+                Assert.True(RunUntil(() => GameSession.Exists() && GameGlobals.BallOut != null, 100));
+                GameGlobals.BallOut.EventGoalMade += delegate { goalEvents++; };
+
+                for (int i = 0; i < 40000 && !sequences.Contains(ESequenceType.Outro); i++)
+                    EngineLoop.RunFrame();
+
+                Assert.Equal(ESequenceType.Intro, sequences[0]);
+                Assert.Equal(ESequenceType.KickOff, sequences[1]);
+                Assert.Contains(ESequenceType.HalfTime, sequences);
+                Assert.False(homeLeftAfterHalfTime);
+                Assert.Contains(ESequenceType.Outro, sequences);
+                Assert.Equal(EGameState.GameOver, GameSession.State);
+                Assert.Equal(90, GameSession.GameTimeMinutes);
+
+                GameStatistics home = GameSession.Stats.GetTeamStats(TeamManager.Instance.HomeTeam);
+                GameStatistics away = GameSession.Stats.GetTeamStats(TeamManager.Instance.AwayTeam);
+                Assert.Equal(goalEvents, home.Goals + away.Goals);
+                Assert.True(home.Attempts + away.Attempts > 0);
+                Assert.True(home.Attempts >= home.Goals && away.Attempts >= away.Goals);
+                Assert.Equal(100, home.Possession + away.Possession);
+                Assert.True(home.Possession > 0 && away.Possession > 0);
+            }
+            finally
+            {
+                SequenceOverseer.OnSequenceActivated -= onActivated;
+            }
+        }
+    }
+}

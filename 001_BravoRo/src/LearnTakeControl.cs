@@ -32,7 +32,7 @@ public class LearnTakeControl : TutorialSequenceBase
         TutorialGameManager.Instance.CameraFollowTarget.SetStateToArenaView();
         TutorialGameManager.Instance.PlayerTeam.SetIsOffense(false);
 
-        TutorialGameManager.Instance.MovePlayerFromTo(m_player, endPos: GameGlobals.Pitch.CenterPoint - new Vector2(10f, -5f), onComplete: delegate(Player runner)
+        TutorialGameManager.Instance.MovePlayerFromTo(m_player, null, GameGlobals.Pitch.CenterPoint - new Vector2(10f, -5f), delegate(Player runner)
         {
             TimeHandler.SetTimeScale(1f, false);
 

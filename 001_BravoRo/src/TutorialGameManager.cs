@@ -453,7 +453,7 @@ public class TutorialGameManager : MonoBehaviour
     /// </summary>
     /// <param name="targetPlayer">The target player.</param>
     /// <returns>The closest player.</returns>
-    public Player FindClosestFieldPlayer(Player targetPlayer, bool onPlayerTeam)
+    public Player FindClosestFieldPlayer(Player targetPlayer, bool onPlayerTeam = true)
     {
         Team team = onPlayerTeam ? m_playerTeam : m_opponentTeam;
         if (team.AllFieldPlayers.Count == 0)
@@ -477,7 +477,7 @@ public class TutorialGameManager : MonoBehaviour
         return team.FindClosestPlayer(position, false, null, false, false);
     }
 
-    public Player GetNewPlayer(bool onPlayerTeam, bool disableAI)
+    public Player GetNewPlayer(bool onPlayerTeam, bool disableAI = false)
     {
         Team team = onPlayerTeam ? m_playerTeam : m_opponentTeam;
         // Only benched-list players that already have a real pitch index other than goalkeeper are

@@ -39,12 +39,20 @@ namespace Host
 
             SceneObjects.Create("EasyTouch", null, typeof(EasyTouch));
             SceneObjects.Create("InputWrapper", null, typeof(InputWrapper));
+            // The swipe trail prefab sits under an inactive holder, so only its copies run.
+            GameObject inputUI = SceneObjects.Create("InputUI", null);
+            GameObject trailHolder = SceneObjects.Create("Prefabs", inputUI.transform);
+            trailHolder.SetActive(false);
+            inputUI.AddComponent<InputUI>().m_swipeTrailPrefab = SceneObjects.Create("SwipeTrail", trailHolder.transform, typeof(TrailRenderer));
             GameObject controller = SceneObjects.Create("PlayerController", null, typeof(InputTimer));
             GameObject dribbleIndicator = SceneObjects.Create("DribbleIndicator", controller.transform, typeof(DribbleIndicator));
             controller.AddComponent<PlayerController>().m_dribbleIndicator = dribbleIndicator.GetComponent<DribbleIndicator>();
             SceneObjects.Create("CollisionChecker", null, typeof(CollisionChecker));
 
-            SceneObjects.Create("Main Camera", null, typeof(Camera), typeof(tk2dCamera), typeof(CameraFollowTarget));
+            // Turned a quarter so the pitch, long along world y, lies across the landscape screen
+            // (CameraFollowTarget swaps the screen extents for its bounds).
+            GameObject camera = SceneObjects.Create("Main Camera", null, typeof(Camera), typeof(tk2dCamera), typeof(CameraFollowTarget));
+            camera.transform.localRotation = Quaternion.Euler(0f, 0f, 90f);
 
             BuildSession();
             BuildSounds();

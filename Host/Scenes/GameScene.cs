@@ -14,7 +14,7 @@ namespace Host
         public static void Build()
         {
             GameObject canvas = SceneObjects.Create("Canvas", null, typeof(RectTransform), typeof(Canvas));
-            MenuScene.BuildPopup(canvas.transform);
+            UIPopup popup = MenuScene.BuildPopup(canvas.transform);
 
             GameObject tapHelper = SceneObjects.Create("PenaltyTapHelper", canvas.transform, typeof(RectTransform));
             UIPenaltyTapHelper helper = tapHelper.AddComponent<UIPenaltyTapHelper>();
@@ -24,14 +24,14 @@ namespace Host
             helper.rightSideContent.SetActive(false);
 
             BuildMatch();
-            BuildSounds();
+            IngameMenus.Build(popup);
         }
 
         /// <summary>
         /// The pitch comes first: Pitch, BallOut, FoulCheck and OffsideCheck fill GameGlobals in
         /// their Awake, which the session's statistics read in theirs.
         /// </summary>
-        internal static void BuildMatch()
+        private static void BuildMatch()
         {
             SceneObjects.Create("Pitch", null, typeof(Pitch), typeof(UIPitch), typeof(BallOut), typeof(FoulCheck), typeof(OffsideCheck));
 
@@ -56,6 +56,7 @@ namespace Host
             camera.transform.localRotation = Quaternion.Euler(0f, 0f, 90f);
 
             BuildSession();
+            BuildSounds();
         }
 
         private static void BuildSession()

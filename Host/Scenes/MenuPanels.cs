@@ -24,10 +24,31 @@ namespace Host
             loading.isPersistent = true;
             master.loadingMenu = loading;
 
+            UIMainMenu mainMenu = BuildMainMenu(menus.transform);
+            loading.nextMenu = mainMenu;
+            master.mainMenu = mainMenu;
+
             UIQuickMatchMenu quickMatch = BuildQuickMatch(menus.transform);
             UISquadMenu squad = BuildSquad(menus.transform);
+            mainMenu.menuQuickMatch = quickMatch;
+            quickMatch.prevMenu = mainMenu;
             quickMatch.nextMenu = squad;
             return master;
+        }
+
+        /// <summary>The menu click sounds; their clips are blank placeholders.</summary>
+        public static void BuildSounds(GameObject handlers)
+        {
+            MenuSounds sounds = handlers.AddComponent<MenuSounds>();
+            foreach (MenuSounds.ESound type in new MenuSounds.ESound[] { MenuSounds.ESound.Click, MenuSounds.ESound.ClickBack })
+            {
+                PlayableSoundObject sound = SceneObjects.Create(type.ToString(), handlers.transform, typeof(AudioSource)).AddComponent<PlayableSoundObject>();
+                sound.m_audioClip = new AudioClip();
+                MenuSounds.SoundMapping mapping = new MenuSounds.SoundMapping();
+                mapping.type = type;
+                mapping.sound = sound;
+                sounds.mappings.Add(mapping);
+            }
         }
 
         /// <summary>Hints on the loading overlay, rotating while a scene loads.</summary>
@@ -38,6 +59,19 @@ namespace Host
             hint.m_label = UIText("Label", go.transform);
             hint.m_hintFormat = "Loading.Hint.{0}";
             hint.m_numHints = 8;
+        }
+
+        /// <summary>
+        /// The main menu: the play menu (quick match, the cups, multiplayer) and the bottom menu
+        /// with the camera zoom setting. The career and multiplayer screens are not in this scene yet.
+        /// </summary>
+        private static UIMainMenu BuildMainMenu(Transform parent)
+        {
+            UIMainMenu menu = Panel<UIMainMenu>("MainMenu", parent, false);
+            menu.firstMenu = SceneObjects.Create("PlayMenu", menu.transform, typeof(RectTransform));
+            menu.bottomMenu = SceneObjects.Create("BottomMenu", menu.transform, typeof(RectTransform));
+            Spinner<UICameraZoomSelect>("CameraZoom", menu.bottomMenu.transform);
+            return menu;
         }
 
         private static UIQuickMatchMenu BuildQuickMatch(Transform parent)
@@ -196,6 +230,7 @@ namespace Host
         {
             GameObject go = SceneObjects.Create(name, parent, typeof(RectTransform), typeof(CanvasGroup));
             go.SetActive(active);
+            go.AddComponent<PlayMenuSound>().soundToPlay = MenuSounds.ESound.Click;
             return go.AddComponent<T>();
         }
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,7 +14,8 @@ namespace Host
         public static void Build()
         {
             // Persistent handlers; later copies (from reloading this scene) remove themselves.
-            SceneObjects.Create("HandlerGroupPersistent", null, typeof(HandlerGroupPersistent));
+            GameObject handlers = SceneObjects.Create("HandlerGroupPersistent", null, typeof(HandlerGroupPersistent), typeof(FormationColors));
+            MenuPanels.BuildSounds(handlers);
 
             GameObject overlay = SceneObjects.Create("LoadingScene", null, typeof(RectTransform), typeof(Canvas));
             LoadingScene loading = overlay.AddComponent<LoadingScene>();
@@ -38,20 +38,7 @@ namespace Host
             menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;
-
-            // The arena behind the main menu: the match objects the splash waits for (ball and
-            // session) and the camera the zoom setting moves. Its statistics and sounds read the
-            // teams at Start, so it comes online right after the team manager.
-            GameObject arena = SceneObjects.Create("Arena", null);
-            List<GameObject> before = new List<GameObject>(EngineLoop.Objects);
-            GameScene.BuildMatch();
-            foreach (GameObject go in EngineLoop.Objects)
-            {
-                if (go.transform.parent == null && !before.Contains(go))
-                    go.transform.SetParent(arena.transform);
-            }
-            arena.SetActive(false);
-            loader.m_lastActivate = new GameObject[] { teamManager, arena };
+            loader.m_lastActivate = new GameObject[] { teamManager };
         }
 
         public static UIPopup BuildPopup(Transform parent)

@@ -20,9 +20,10 @@ public class UICameraZoomSelect : UISpinner
             AddData(LanguageManager.Instance.GetTextValue(zoomSetting.key), null);
         }
 
-        // Falls back to index 0 when no zoom choice was saved.
-        int currentZoomIndex = PlayerPrefs.GetInt("camera_zoom_index", 0);
-        SelectIndex(currentZoomIndex);
+        // The saved value is a setting index (GameSettings reads it so, falling back to setting 1);
+        // its entry is one lower.
+        int currentZoomIndex = PlayerPrefs.GetInt("camera_zoom_index", 1);
+        SelectIndex((currentZoomIndex + zoomList.Count - 1) % zoomList.Count);
     }
 
     /// <summary>
@@ -31,7 +32,7 @@ public class UICameraZoomSelect : UISpinner
     /// </summary>
     protected override void OnChange(int index, object data)
     {
-        GameSettings.Current.SetSelectedCameraZoom(index);
+        GameSettings.Current.SetSelectedCameraZoom((index + 1) % numItems);
 
         Camera.main.GetComponent<CameraFollowTarget>().RefreshZoomData();
     }

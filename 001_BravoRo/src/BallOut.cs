@@ -114,7 +114,9 @@ public class BallOut : MonoBehaviour
 			return;
 		}
 
-		if (ballOnPitch)
+		// The ball is out only when it is wholly over the line.
+		Rect outBounds = new Rect(bounds.xMin - ball.Radius, bounds.yMin - ball.Radius, bounds.width + ball.Radius * 2f, bounds.height + ball.Radius * 2f);
+		if (outBounds.Contains(ball.Position))
 		{
 			return;
 		}
@@ -203,7 +205,8 @@ public class BallOut : MonoBehaviour
 	{
 		bool hitPost, closeCall, travelling;
 		Vector3 newDirection;
-		bool isGoal = goal.CheckGoal(ball, false, out hitPost, out closeCall, out newDirection, out travelling);
+		// Only the position counts: with the checks on, the ball can only get behind the goal line through the goal mouth.
+		bool isGoal = goal.CheckGoal(ball, true, out hitPost, out closeCall, out newDirection, out travelling);
 
 		Player lastTouch = ball.LastPlayerToTouch != null ? ball.LastPlayerToTouch : ball.LastPlayerInPossession;
 

@@ -104,6 +104,16 @@ public class BallOut : MonoBehaviour
 			BallIsInGoal = false;
 		}
 
+		if (BallIsInGoal && !ballOnPitch)
+		{
+			// The net stops the ball.
+			Goal goal = ball.Position.y < bounds.center.y ? GameGlobals.Pitch.LeftGoal : GameGlobals.Pitch.RightGoal;
+			if (!goal.PositionedGoalFrame.Contains(ball.Position))
+			{
+				ball.HaltXYVelocity();
+			}
+		}
+
 		if (BallIsOut || BallIsInGoal)
 		{
 			return;
@@ -212,6 +222,11 @@ public class BallOut : MonoBehaviour
 
 		if (hitPost)
 		{
+			// Off the crossbar the ball also drops back down.
+			if (ball.Height >= GameGlobals.Pitch.Info.goalHeight - GameGlobals.Pitch.Info.goalPostRadius * 2f - ball.Radius)
+			{
+				ball.DampAndReflectZVelocity(0.5f);
+			}
 			if (EventHitPost != null)
 			{
 				EventHitPost(newDirection);
@@ -228,17 +243,19 @@ public class BallOut : MonoBehaviour
 			return false;
 		}
 
-		// The goal counts for the team attacking this goal, whoever touched the ball last.
+		// The goal counts for the team attacking this goal. The scorer is the last player who had the
+		// ball (a deflection, e.g. off the keeper, does not take the goal from the shooter).
 		Team scoringTeam = TeamManager.Instance.GetTeam(!isLeftGoal);
+		Player scorer = ball.LastPlayerInPossession != null ? ball.LastPlayerInPossession : lastTouch;
 		BallIsInGoal = true;
 
 		if (OnOverrideGoal != null)
 		{
-			OnOverrideGoal(scoringTeam, lastTouch);
+			OnOverrideGoal(scoringTeam, scorer);
 		}
 		else
 		{
-			TriggerGoal(scoringTeam, lastTouch);
+			TriggerGoal(scoringTeam, scorer);
 		}
 		return true;
 	}

@@ -1,29 +1,44 @@
-using SmartLocalization;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>
-    /// The shipped English language file as the game reads it. TeamData and UIGoalScore are not in the
-    /// build yet, so these go through LanguageManager with the keys and arguments those files use.
-    /// </summary>
+    /// <summary>Texts from the shipped English language file, as the game code shows them.</summary>
     public class TextTests : EngineTest
     {
         [Fact]
         public void TeamNameComesFromItsTeamnameKey()
         {
-            // TeamData.GetTranslatedName: "teamname." + name with " XI" stripped, shown when HasKey.
-            Assert.True(LanguageManager.Instance.HasKey("teamname.Netherlands"));
-            Assert.Equal("Netherlands", LanguageManager.Instance.GetTextValue("teamname.Netherlands"));
-            Assert.False(LanguageManager.Instance.HasKey("teamname.Netherlands XI"));
+            // " XI" teams share their nation's key; a name without a key shows as "E: " + key.
+            Assert.Equal("Netherlands XI", new TeamData { name = "Netherlands XI" }.GetTranslatedName());
+            Assert.Equal("E: teamname.Atlantis", new TeamData { name = "Atlantis" }.GetTranslatedName());
         }
 
         [Fact]
-        public void GoalInfoIsFilledWithGoalsAndMatches()
+        public void GoalMessageShowsTheScorerAndTheAssistFormat()
         {
-            // UIGoalScore.Setup: goals scored, matches played, "S" for more than one match; assist name.
-            Assert.Equal("3 GOALS IN 2 GAMES", string.Format(LanguageManager.Instance.GetTextValue("Ingame.Goal.InfoFormat"), 3, 2, "S"));
-            Assert.Equal("ASSIST: ANA SILVA", string.Format(LanguageManager.Instance.GetTextValue("Ingame.Goal.InfoAssistFormat"), "ANA SILVA"));
+            Host.Program.Start();
+            StringWriter output = new StringWriter();
+            Host.Commands.Run(new StringReader("match France Germany\n"), output);
+            Assert.True(RunUntil(() => GameSession.Exists() && TeamManager.HasInstance && TeamManager.Instance.HomeTeam != null
+                && TeamManager.Instance.HomeTeam.AllFieldPlayers != null && TeamManager.Instance.HomeTeam.AllFieldPlayers.Count > 1), output.ToString());
+            Player scorer = TeamManager.Instance.HomeTeam.AllFieldPlayers[0];
+            Player assist = TeamManager.Instance.HomeTeam.AllFieldPlayers[1];
+
+            UIGoalScore goal = null;
+            EngineLoop.Build(() =>
+            {
+                goal = new GameObject("GoalScore").AddComponent<UIGoalScore>();
+                goal.labelHeader = new GameObject("Header").AddComponent<Text>();
+                goal.labelPlayerName = new GameObject("Name").AddComponent<Text>();
+                goal.labelInfo = new GameObject("Info").AddComponent<Text>();
+            });
+            goal.Setup(scorer, assist);
+
+            Assert.Equal(scorer.Info.GetFullName(true).ToUpper(), goal.labelPlayerName.text);
+            Assert.Equal("ASSIST: " + assist.Info.GetFullName(true).ToUpper(), goal.labelInfo.text);
         }
     }
 }

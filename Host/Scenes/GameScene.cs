@@ -24,6 +24,7 @@ namespace Host
             helper.rightSideContent.SetActive(false);
 
             BuildMatch();
+            SceneObjects.Create("ReplayManager", null, typeof(ReplayManager));
         }
 
         /// <summary>

@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// Offside rule: a player who is beyond the offside line in the opponent's half when a team mate
 /// passes to him, and then receives the ball, commits an offside offense.
-/// There is no offside from a throw-in, goal kick or corner kick. On Awake it registers itself as
+/// Passes made during a restart other than a free kick give no offside. On Awake it registers itself as
 /// GameGlobals.OffsideCheck.
 /// </summary>
 public class OffsideCheck : MonoBehaviour
@@ -17,8 +16,6 @@ public class OffsideCheck : MonoBehaviour
 
 	private Player m_offsideReceiver = null;
 
-	private bool m_isRestartWithoutOffside = false;
-
 	private void Awake()
 	{
 		GameGlobals.OffsideCheck = this;
@@ -28,16 +25,12 @@ public class OffsideCheck : MonoBehaviour
 	{
 		Ball.EventBallPassed += OnBallPassed;
 		Ball.EventBallPossessionChanged += OnBallPossessionChanged;
-		SequenceOverseer.OnSequenceActivated += OnSequenceActivated;
-		SequenceOverseer.OnSequenceDeactivated += OnSequenceDeactivated;
 	}
 
 	private void OnDisable()
 	{
 		Ball.EventBallPassed -= OnBallPassed;
 		Ball.EventBallPossessionChanged -= OnBallPossessionChanged;
-		SequenceOverseer.OnSequenceActivated -= OnSequenceActivated;
-		SequenceOverseer.OnSequenceDeactivated -= OnSequenceDeactivated;
 		m_offsideReceiver = null;
 	}
 
@@ -51,9 +44,9 @@ public class OffsideCheck : MonoBehaviour
 
 	/// <summary>
 	/// Gets the offside line of the given (attacking) team: the position along the pitch of the
-	/// second last opponent, counted from the opponent's goal line.
+	/// opponent's last outfield defender (the keeper being the last player).
 	/// </summary>
-	/// <returns>False when it can't be determined (fewer than two opponents on the pitch).</returns>
+	/// <returns>False when it can't be determined (no opponent defender on the pitch).</returns>
 	public bool GetOffsideLine(Team team, out float offsideLine)
 	{
 		offsideLine = 0f;
@@ -64,28 +57,13 @@ public class OffsideCheck : MonoBehaviour
 		}
 
 		Team opponent = TeamManager.Instance.GetOpposingTeam(team);
-		if (opponent == null || opponent.AllFieldPlayers == null)
+		Player lastDefender = opponent != null ? opponent.GetLastDefender() : null;
+		if (lastDefender == null)
 		{
 			return false;
 		}
 
-		List<float> positions = new List<float>();
-		foreach (Player player in opponent.AllFieldPlayers)
-		{
-			if (player != null && !player.IsBenched)
-			{
-				positions.Add(player.Physics.Position.y);
-			}
-		}
-
-		if (positions.Count < 2)
-		{
-			return false;
-		}
-
-		// The left team attacks towards larger y, so the opponents deepest in their half have the largest y.
-		positions.Sort();
-		offsideLine = team.IsLeftSide ? positions[positions.Count - 2] : positions[1];
+		offsideLine = lastDefender.Physics.Position.y;
 		return true;
 	}
 
@@ -114,7 +92,13 @@ public class OffsideCheck : MonoBehaviour
 	{
 		m_offsideReceiver = null;
 
-		if (m_isRestartWithoutOffside || passer == null || receiver == null || passer == receiver || passer.Team != receiver.Team)
+		if (passer == null || receiver == null || passer == receiver || passer.Team != receiver.Team)
+		{
+			return;
+		}
+
+		// Of the restarts only a free kick can give offside (not a throw-in, goal kick or corner kick).
+		if (GameSession.Exists() && GameSession.IsRunningAnySequenceExcept(ESequenceType.FreeKick))
 		{
 			return;
 		}
@@ -123,19 +107,6 @@ public class OffsideCheck : MonoBehaviour
 		if (PositionRelativeToOffsideLineCheck(receiver))
 		{
 			m_offsideReceiver = receiver;
-		}
-	}
-
-	private void OnSequenceActivated(ESequenceType type)
-	{
-		m_isRestartWithoutOffside = type == ESequenceType.ThrowIn || type == ESequenceType.GoalKick || type == ESequenceType.CornerKick;
-	}
-
-	private void OnSequenceDeactivated(ESequenceType type)
-	{
-		if (type == ESequenceType.ThrowIn || type == ESequenceType.GoalKick || type == ESequenceType.CornerKick)
-		{
-			m_isRestartWithoutOffside = false;
 		}
 	}
 

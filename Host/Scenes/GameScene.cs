@@ -106,9 +106,9 @@ namespace Host
 
             GameObject crowd = SceneObjects.Create("CrowdSounds", null);
             CrowdSounds crowdSounds = crowd.AddComponent<CrowdSounds>();
-            crowdSounds.m_ambienceSoundGroup = Group("Ambience", crowd.transform);
-            crowdSounds.m_goalCheeringSoundGroup = Group("GoalCheering", crowd.transform);
-            crowdSounds.m_goalMissSoundGroup = Group("GoalMiss", crowd.transform);
+            crowdSounds.m_ambienceSoundGroup = Group("Ambience", crowd.transform, 2);
+            crowdSounds.m_goalCheeringSoundGroup = Group("GoalCheering", crowd.transform, 1);
+            crowdSounds.m_goalMissSoundGroup = Group("GoalMiss", crowd.transform, 1);
             crowdSounds.chantSoundObject = Sound("Chant", crowd.transform);
             crowdSounds.chantClips = new System.Collections.Generic.List<AudioClip>();
         }
@@ -120,10 +120,13 @@ namespace Host
             return sound;
         }
 
-        private static SoundGroup Group(string name, Transform parent)
+        /// <summary>The crowd's ambience picks one of two sounds by stadium tier.</summary>
+        private static SoundGroup Group(string name, Transform parent, int count)
         {
             SoundGroup group = SceneObjects.Create(name, parent).AddComponent<SoundGroup>();
-            group.sounds = new System.Collections.Generic.List<PlayableSoundObject> { Sound(name + "1", group.transform) };
+            group.sounds = new System.Collections.Generic.List<PlayableSoundObject>();
+            for (int i = 1; i <= count; i++)
+                group.sounds.Add(Sound(name + i, group.transform));
             return group;
         }
     }

@@ -12,11 +12,6 @@ public class CollisionBehaviour : MonoBehaviour
 	/// </summary>
 	public static event Action<Player, bool> OnBounceOffPlayer;
 
-	/// <summary>
-	/// Part of the ball's speed kept when it bounces off a player.
-	/// </summary>
-	public float m_bounceDampening = 0.5f;
-
 	private Player m_player;
 
 	public Player Player
@@ -122,9 +117,25 @@ public class CollisionBehaviour : MonoBehaviour
 		player.SlideTackle(victim);
 	}
 
+	/// <summary>
+	/// The ball keeps part of its speed (bounceDampeningPlayer/GK). Off a keeper it may also go up
+	/// (bounceGKBounceUpChance) and turns by a random angle between bounceGKAngleMin and Max to either side.
+	/// </summary>
 	private void BounceBall(Player player)
 	{
-		Ball.Instance.BounceOffPlayer(player, m_bounceDampening);
+		GameSettings.Settings settings = GameSettings.Current;
+		Ball ball = Ball.Instance;
+
+		if (player.IsGoalKeeper)
+		{
+			ball.BounceOffPlayer(player, settings.bounceDampeningGK, UnityEngine.Random.Range(0f, 1f) < settings.bounceGKBounceUpChance);
+			float angle = UnityEngine.Random.Range((float)settings.bounceGKAngleMin, (float)settings.bounceGKAngleMax);
+			ball.Velocity = ball.Velocity.Rotate(UnityEngine.Random.Range(0f, 1f) < 0.5f ? angle : -angle);
+		}
+		else
+		{
+			ball.BounceOffPlayer(player, settings.bounceDampeningPlayer);
+		}
 
 		if (OnBounceOffPlayer != null)
 		{

@@ -40,6 +40,12 @@ public static class SupportSpotCalculator
 				continue;
 			}
 
+			// Long balls (aiBigPassMinLength) are left out by chance (aiBigPassIgnoreChance).
+			if (distance >= GameSettings.Current.aiBigPassMinLength && Random.Range(0f, 1f) < GameSettings.Current.aiBigPassIgnoreChance)
+			{
+				continue;
+			}
+
 			if (OffsideCheck.PositionRelativeToOffsideLineCheck(player) || !passer.Team.IsPassSafe(from, player.Physics.Position))
 			{
 				continue;

@@ -75,14 +75,14 @@ namespace Host
             return go;
         }
 
-        /// <summary>One blank kit per key: a white palette, a body texture and an empty animation library.</summary>
+        /// <summary>One blank kit per key: a white palette, a body texture and the blank animation library.</summary>
         private static SpriteKitManager BuildSpriteKits(Transform parent)
         {
             GameObject go = SceneObjects.Create("SpriteKitManager", parent);
             SpriteKitManager manager = go.AddComponent<SpriteKitManager>();
             manager.m_kitMaterial = go.AddComponent<MeshRenderer>().material;
 
-            tk2dSpriteAnimation animations = SceneObjects.Create("Animations", go.transform).AddComponent<tk2dSpriteAnimation>();
+            tk2dSpriteAnimation animations = PlayerAnimations.Build(go.transform);
             tk2dSpriteCollectionData collection = SceneObjects.Create("Sprites", go.transform).AddComponent<tk2dSpriteCollectionData>();
 
             foreach (string key in s_kitKeys)

@@ -46,17 +46,14 @@ public class BallOut : MonoBehaviour
 
 	public bool DisableInternalGoalTrigger { get; set; }
 
+	/// <summary>
+	/// The reference stays set after the scene unloads (as a destroyed object it compares equal to
+	/// null), so objects destroyed after this one, such as the Ball, can still unsubscribe from its
+	/// events; the next scene's BallOut replaces it.
+	/// </summary>
 	private void Awake()
 	{
 		GameGlobals.BallOut = this;
-	}
-
-	private void OnDestroy()
-	{
-		if (GameGlobals.BallOut == this)
-		{
-			GameGlobals.BallOut = null;
-		}
 	}
 
 	/// <summary>

@@ -64,15 +64,16 @@ namespace Game.Tests
             Assert.Equal((onBall.PlayerNr + ". " + onBall.Info.GetFullName(true, true)).ToUpper(), top.labelPlayerInControl.text);
 
             UIPauseMenu pause = Menu<UIPauseMenu>("IngameMenus/PauseMenu");
+            Assert.True(Frames(() => GameSession.GameTimeMinutes >= 2 && !GameSession.IsRunningAnySequence, 3000));
             top.RequestPause();
-            float pausedAt = GameSession.GameTimeSeconds;
+            float pausedAt = GameSession.GameTotalTimeSeconds;
             EngineLoop.RunFrames(120);
             Assert.True(pause.gameObject.activeSelf && Pause.IsGamePaused());
-            Assert.Equal(pausedAt, GameSession.GameTimeSeconds);
+            Assert.Equal(pausedAt, GameSession.GameTotalTimeSeconds);
             top.RequestPause();
             EngineLoop.RunFrames(120);
-            Assert.False(pause.gameObject.activeSelf);
-            Assert.True(GameSession.GameTimeSeconds > pausedAt);
+            Assert.False(pause.gameObject.activeSelf || Pause.IsGamePaused());
+            Assert.True(Frames(() => GameSession.GameTotalTimeSeconds > pausedAt, 600));
 
             UISubstitution substitution = Menu<UISubstitution>("IngameMenus/Substitution");
             top.RequestSubstitution();

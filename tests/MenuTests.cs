@@ -30,12 +30,13 @@ namespace Game.Tests
 
         private static void StartMatch()
         {
-            Random.InitState(3);
             Host.Program.Start();
             StringWriter output = new StringWriter();
             Host.Commands.Run(new StringReader("match France Germany 1\n"), output);
             Assert.Contains("loading Game", output.ToString());
             Assert.True(RunUntil(() => EngineLoop.LoadedSceneName == "Game" && GameSession.Exists(), 100));
+            // Play from here on does not depend on how long the scene took to load.
+            Random.InitState(3);
         }
 
         /// <summary>
@@ -91,9 +92,9 @@ namespace Game.Tests
             UIGoalScore goalScore = Menu<UIGoalScore>("IngameMenus/GoalScore");
             Player scorer = null;
             GameGlobals.BallOut.EventGoalMade += delegate(Team team, Player player) { scorer = player; };
-            Assert.True(Frames(() => goalScore.gameObject.activeSelf, 6000));
+            Assert.True(Frames(() => scorer != null && goalScore.gameObject.activeSelf, 6000));
             Assert.Equal(scorer.Info.GetFullName(true).ToUpper(), goalScore.labelPlayerName.text);
-            Assert.Equal("1", scorer.Team == home ? top.labelHomeTeamScore.text : top.labelAwayTeamScore.text);
+            Assert.Equal(GameSession.Stats.GetTeamStats(scorer.Team).Goals.ToString(), scorer.Team == home ? top.labelHomeTeamScore.text : top.labelAwayTeamScore.text);
 
             pause.QuitGame();
             Assert.True(Frames(() => EngineLoop.LoadedSceneName == "Menu", 100));

@@ -37,7 +37,8 @@ namespace Host
             GameObject ball = SceneObjects.Create("Ball", null);
             ball.AddComponent<Ball>().m_visuals = SceneObjects.Create("Visuals", ball.transform);
 
-            SceneObjects.Create("EasyTouch", null, typeof(EasyTouch));
+            // A long tap starts after half a second; the game takes holds past GameSettings.longTapTime.
+            SceneObjects.Create("EasyTouch", null, typeof(EasyTouch)).GetComponent<EasyTouch>().longTapTime = 0.5f;
             SceneObjects.Create("InputWrapper", null, typeof(InputWrapper));
             // The swipe trail prefab sits under an inactive holder, so only its copies run.
             GameObject inputUI = SceneObjects.Create("InputUI", null);

@@ -94,6 +94,31 @@ namespace Game.Tests
                 player.PlayerAI.enabled = false;
         }
 
+        /// <summary>Runs until the camera is on its target, so a finger held still stays on one pitch point.</summary>
+        private static void Steady()
+        {
+            Vector3 last;
+            do
+            {
+                last = Camera.main.transform.position;
+                EngineLoop.RunFrames(10);
+            }
+            while ((Camera.main.transform.position - last).magnitude > 1f);
+        }
+
+        /// <summary>The home field player nearest the position, leaving out the given ones.</summary>
+        private static Player Nearest(Vector2 position, params Player[] except)
+        {
+            Player nearest = null;
+            foreach (Player player in Home.FieldPlayers)
+            {
+                if (System.Array.IndexOf(except, player) < 0 && (nearest == null
+                    || (player.Physics.Position - position).sqrMagnitude < (nearest.Physics.Position - position).sqrMagnitude))
+                    nearest = player;
+            }
+            return nearest;
+        }
+
         /// <summary>Runs until a player of the home team has the ball at his feet and is controlled.</summary>
         private static Player Settled()
         {
@@ -165,6 +190,88 @@ namespace Game.Tests
             {
                 Ball.EventBallPassed -= onPassed;
                 Ball.EventBallShot -= onShot;
+            }
+        }
+
+        /// <summary>
+        /// Defence, against a standing ball carrier: the nearest player is put on him, a tap on
+        /// another team-mate switches the control to him, and a swipe slide-tackles.
+        /// </summary>
+        [Fact]
+        public void DefenceTapSwitchesThePlayerSwipeSlideTackles()
+        {
+            StartMatch();
+            KickOff();
+            StandStill(TeamManager.Instance.AwayTeam);
+            Player carrier = TeamManager.Instance.AwayTeam.FindClosestPlayer(GameGlobals.Pitch.CenterPoint, false, null, false);
+            Settled();
+            Ball.Instance.ReleaseBall();
+            Ball.Instance.SetPosition(carrier.Physics.CollisionPoint, true);
+            Assert.True(RunUntil(() => Ball.Instance.TrySnatchBall(carrier), 60));
+            Assert.True(RunUntil(() => Controlled != null && Controlled.IsDefending, 60));
+
+            Player first = Controlled;
+            Player other = Nearest(carrier.Physics.Position, first);
+            Steady();
+            Tap(other.Physics.Position);
+            Assert.Equal(other, Controlled);
+            Assert.True(other.IsDefending);
+
+            Command("swipe " + At(other.Physics.Position) + " " + At(carrier.Physics.Position) + " 0.1");
+            Assert.True(other.IsSliding);
+        }
+
+        /// <summary>
+        /// Aftertouch (InputTimer): a swipe along the pitch while the player's shot still rises
+        /// puts spin on it.
+        /// </summary>
+        [Fact]
+        public void SwipeAfterAShotPutsSpinOnIt()
+        {
+            StartMatch();
+            KickOff();
+            StandStill(TeamManager.Instance.AwayTeam);
+            Player holder = Settled();
+            Vector2 towardsGoal = new Vector2(0f, 30f);
+            Command("swipe " + At(holder.Physics.Position) + " " + At(holder.Physics.Position + towardsGoal) + " 0.05");
+            Assert.Equal(InputTimer.EActionType.Shot, PlayerController.Instance.LastActionTaken);
+            Assert.True(Ball.Instance.IsLoose && !Ball.Instance.IsSpinning);
+            Command("swipe " + At(Ball.Instance.Position) + " " + At(Ball.Instance.Position + towardsGoal) + " 0.05");
+            Assert.True(Ball.Instance.IsSpinning);
+        }
+
+        /// <summary>
+        /// Set pieces: a tap skips the intro (the players are sped to their places) and a tap on a
+        /// team-mate picks the kick-off pass's receiver.
+        /// </summary>
+        [Fact]
+        public void TapSkipsTheIntroAndPicksTheKickOffReceiver()
+        {
+            List<Player> receivers = new List<Player>();
+            System.Action<Player, Player, Vector2?> onPassed = delegate(Player passer, Player receiver, Vector2? destination)
+            {
+                receivers.Add(receiver);
+            };
+            Ball.EventBallPassed += onPassed;
+            try
+            {
+                Host.Program.Start();
+                Command("play France Germany 1");
+                Assert.True(RunUntil(() => GameSession.Exists() && Sequence == ESequenceType.Intro, 200));
+                Command("tap 960 540");
+                // Without the tap the intro runs for some 750 frames.
+                Assert.True(RunUntil(() => Sequence == ESequenceType.KickOff, 300));
+                Assert.True(RunUntil(() => Ball.Instance.PlayerInPossession != null, 300));
+                EngineLoop.RunFrames(60);
+
+                Player taker = Ball.Instance.PlayerInPossession;
+                Player mate = Nearest(taker.Physics.Position + new Vector2(0f, -10f), taker);
+                Tap(mate.Physics.Position);
+                Assert.Equal(new Player[] { mate }, receivers);
+            }
+            finally
+            {
+                Ball.EventBallPassed -= onPassed;
             }
         }
     }

@@ -26,6 +26,9 @@ public class SequenceOverseer : MonoBehaviour
     private Sequence m_endingSequence = null;
     private ESequenceType m_activeType;
     private SequenceParams m_activeParams = null;
+    // The sequence named as next by the one that ran out: it runs for its type even where another
+    // sequence is found under that type (the tutorial steps share one type).
+    private Sequence m_chainedSequence = null;
 
     private List<KeyValuePair<ESequenceType, SequenceParams>> m_queue = new List<KeyValuePair<ESequenceType, SequenceParams>>();
     private Stack<PostponedSequenceState> m_postponed = new Stack<PostponedSequenceState>();
@@ -59,6 +62,7 @@ public class SequenceOverseer : MonoBehaviour
         m_activeParams = null;
         m_queue.Clear();
         m_postponed.Clear();
+        m_chainedSequence = null;
         CollectSequences();
     }
 
@@ -180,6 +184,7 @@ public class SequenceOverseer : MonoBehaviour
     {
         m_queue.Clear();
         m_postponed.Clear();
+        m_chainedSequence = null;
 
         if (m_activeSequence != null)
         {
@@ -249,6 +254,12 @@ public class SequenceOverseer : MonoBehaviour
     {
         Sequence sequence = GetSequence(type);
 
+        if (m_chainedSequence != null && GetTypeOf(m_chainedSequence) == type)
+        {
+            sequence = m_chainedSequence;
+            m_chainedSequence = null;
+        }
+
         if (sequence == null)
         {
             Debug.LogError("No sequence for " + type);
@@ -302,6 +313,7 @@ public class SequenceOverseer : MonoBehaviour
             if (ended.m_nextSequence != null)
             {
                 m_queue.Add(new KeyValuePair<ESequenceType, SequenceParams>(GetTypeOf(ended.m_nextSequence), null));
+                m_chainedSequence = ended.m_nextSequence;
             }
 
             ContinueWithNext();

@@ -29,6 +29,7 @@ namespace Host
             DatabaseObjects.Build();
             GameObject teamManager = TeamObjects.Build(null).gameObject;
             teamManager.SetActive(false);
+            TutorialObjects.Build(canvas.transform);
 
             // The menu panels go under MenuRoot; Loader brings them online one per frame.
             GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));

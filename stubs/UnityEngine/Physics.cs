@@ -31,13 +31,18 @@ namespace UnityEngine
 
     public partial class Physics
     {
-        /// <summary>Hits every enabled collider on an active object whose bounds hold the ray's origin in x and y.</summary>
+        private const int IgnoreRaycastLayerIndex = 2;
+
+        /// <summary>
+        /// Hits every enabled collider on an active object whose bounds hold the ray's origin in x and y,
+        /// except on the Ignore Raycast layer (2), which Unity's default layer mask leaves out.
+        /// </summary>
         public static RaycastHit[] RaycastAll(Ray ray)
         {
             List<RaycastHit> hits = new List<RaycastHit>();
             foreach (GameObject go in EngineLoop.s_objects)
             {
-                if (go.m_destroyed || !go.activeInHierarchy)
+                if (go.m_destroyed || !go.activeInHierarchy || go.layer == IgnoreRaycastLayerIndex)
                     continue;
                 foreach (Component c in go.m_components)
                 {

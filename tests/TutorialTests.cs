@@ -17,7 +17,10 @@ namespace Game.Tests
         private static void StartMenu()
         {
             Host.Program.Start();
-            Assert.True(RunUntil(() => TeamManager.HasInstance && GameSettings.Current != null && GameSettings.Current.IsValid, 300));
+            // As the splash shows the main menu: the data loaded, the ball and the session there, a frame on.
+            Assert.True(RunUntil(() => TeamManager.HasInstance && GameSettings.Current != null && GameSettings.Current.IsValid
+                && Ball.HasInstance && GameSession.Exists(), 300));
+            EngineLoop.RunFrame();
             Host.Commands.Run(new StringReader("call TutorialGameManager TutorialGameManager.Initialize\ncall TutorialGameManager TutorialGameManager.StartCorrectSequence\n"), new StringWriter());
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -29,14 +30,16 @@ namespace Host
             DatabaseObjects.Build();
             GameObject teamManager = TeamObjects.Build(null).gameObject;
             teamManager.SetActive(false);
-            TutorialObjects.Build(canvas.transform);
+            // The tutorial arena reads the team manager as it wakes, so it comes online after it.
+            List<GameObject> lastActivate = new List<GameObject> { teamManager };
+            lastActivate.AddRange(TutorialObjects.Build(canvas.transform));
 
             // The menu panels go under MenuRoot; Loader brings them online one per frame.
             GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));
             menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;
-            loader.m_lastActivate = new GameObject[] { teamManager };
+            loader.m_lastActivate = lastActivate.ToArray();
         }
 
         public static UIPopup BuildPopup(Transform parent)

@@ -10,14 +10,15 @@ namespace Host
     /// waits for (Ball, GameSession): the pitch with its rule checks and arena bounds, the ball, touch
     /// input, the player controller, collisions, the camera, and the TutorialGameManager sharing its
     /// SequenceOverseer with the GameSession, the tutorial steps and free play below it. The teams
-    /// come from the scene's TeamManager.
+    /// come from the scene's TeamManager, so these objects are built inactive and come online after it.
     /// </summary>
     public static class TutorialObjects
     {
         /// <summary>The arena around the pitch (65 x 100 world units, 16 screen units each), in screen units.</summary>
         private static readonly Vector3 s_arenaSize = new Vector3(1200f, 1800f, 1f);
 
-        public static TutorialGameManager Build(Transform canvas)
+        /// <summary>Builds the arena; returns its root objects, inactive, for the Loader to activate after the team manager.</summary>
+        public static GameObject[] Build(Transform canvas)
         {
             GameObject visuals = SceneObjects.Create("TutorialArena", null);
             GameObject pitch = SceneObjects.Create("Pitch", visuals.transform, typeof(Pitch), typeof(UIPitch), typeof(BallOut), typeof(FoulCheck), typeof(OffsideCheck));
@@ -32,8 +33,9 @@ namespace Host
             ball.AddComponent<Ball>().m_visuals = SceneObjects.Create("Visuals", ball.transform);
 
             // As in the match: a long tap starts after half a second.
-            SceneObjects.Create("EasyTouch", null, typeof(EasyTouch)).GetComponent<EasyTouch>().longTapTime = 0.5f;
-            SceneObjects.Create("InputWrapper", null, typeof(InputWrapper));
+            GameObject easyTouch = SceneObjects.Create("EasyTouch", null, typeof(EasyTouch));
+            easyTouch.GetComponent<EasyTouch>().longTapTime = 0.5f;
+            GameObject inputWrapper = SceneObjects.Create("InputWrapper", null, typeof(InputWrapper));
             GameObject inputUI = SceneObjects.Create("InputUI", null);
             GameObject trailHolder = SceneObjects.Create("Prefabs", inputUI.transform);
             trailHolder.SetActive(false);
@@ -41,13 +43,18 @@ namespace Host
             GameObject controller = SceneObjects.Create("PlayerController", null, typeof(InputTimer));
             GameObject dribbleIndicator = SceneObjects.Create("DribbleIndicator", controller.transform, typeof(DribbleIndicator));
             controller.AddComponent<PlayerController>().m_dribbleIndicator = dribbleIndicator.GetComponent<DribbleIndicator>();
-            SceneObjects.Create("CollisionChecker", null, typeof(CollisionChecker));
+            GameObject collisionChecker = SceneObjects.Create("CollisionChecker", null, typeof(CollisionChecker));
 
             // As in the match: turned a quarter so the pitch lies across the landscape screen.
             GameObject camera = SceneObjects.Create("Main Camera", null, typeof(Camera), typeof(tk2dCamera), typeof(CameraFollowTarget));
             camera.transform.localRotation = Quaternion.Euler(0f, 0f, 90f);
 
-            return BuildManager(canvas, visuals, camera.GetComponent<CameraFollowTarget>());
+            GameObject manager = BuildManager(canvas, visuals, camera.GetComponent<CameraFollowTarget>()).gameObject;
+
+            GameObject[] roots = { visuals, ball, easyTouch, inputWrapper, inputUI, controller, collisionChecker, camera, manager };
+            foreach (GameObject root in roots)
+                root.SetActive(false);
+            return roots;
         }
 
         /// <summary>

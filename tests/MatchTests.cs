@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -56,6 +57,44 @@ namespace Game.Tests
             {
                 SequenceOverseer.OnSequenceActivated -= onActivated;
             }
+        }
+
+        private static bool RunFramesUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 10000 && !condition(); i++)
+                EngineLoop.RunFrame();
+            return condition();
+        }
+
+        /// <summary>
+        /// Quitting a match (GameSession.EndGame) unloads the game scene, cleans up and rebuilds the
+        /// menu; the next match then starts as the first did, with no exception on the way.
+        /// </summary>
+        [Fact]
+        public void AfterEndGameTheNextMatchStartsCleanly()
+        {
+            TextWriter error = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                Host.Program.Start();
+                Host.Commands.Run(new StringReader("match France Germany 1\n"), new StringWriter());
+                Assert.True(RunFramesUntil(() => GameSession.Exists() && GameSession.State == EGameState.FirstPeriodStarted));
+
+                GameSession.EndGame(false);
+                // The menu is back once the loading overlay has gone.
+                Assert.True(RunFramesUntil(() => !GameSession.Exists() && TeamManager.HasInstance && !Host.Commands.Find("LoadingScene").activeSelf));
+
+                Host.Commands.Run(new StringReader("match Spain Italy 1\n"), new StringWriter());
+                Assert.True(RunFramesUntil(() => GameSession.Exists() && GameSession.State == EGameState.FirstPeriodStarted));
+                Assert.Equal("Spain", TeamManager.Instance.HomeTeam.Info.name);
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            Assert.DoesNotContain("[Exception]", log.ToString());
         }
     }
 }

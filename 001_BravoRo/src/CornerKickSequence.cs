@@ -53,6 +53,8 @@ public class CornerKickSequence : PostponableSequence
         m_params.Team.SetReceiver(null, null, null, false);
         defendingTeam.SetReceiver(null, null, null, false);
 
+        // The kicking team attacks (the ball is loose, so neither team holds it yet).
+        m_params.Team.SetIsOffense(true);
         m_params.Team.GetComponent<TeamAI>().UpdatePlayersDesiredPosition(Ball.Instance.BallCell);
         defendingTeam.GetComponent<TeamAI>().UpdatePlayersDesiredPosition(Ball.Instance.BallCell);
 
@@ -107,6 +109,8 @@ public class CornerKickSequence : PostponableSequence
         switch (m_state)
         {
             case EState.WaitForPositions:
+                // The taker is held where his AI walks him, so he counts as in position.
+                m_player.Physics.SetDesiredPosition(m_player.Physics.CollisionPoint, true);
                 if (!m_eventAI.Run() && HasPlayersReachedPositions(false))
                 {
                     OnPositionsReached();

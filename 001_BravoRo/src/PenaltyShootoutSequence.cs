@@ -371,8 +371,8 @@ public class PenaltyShootoutSequence : PenaltyShotSequence
 
     private Team CheckVictory()
     {
-        int homeTeamGoals = GameSession.Stats.GetGoalCount(m_homeTeam);
-        int awayTeamGoals = GameSession.Stats.GetGoalCount(m_awayTeam);
+        int homeTeamGoals = GameSession.Stats.GetGoalCount(m_homeTeam, true);
+        int awayTeamGoals = GameSession.Stats.GetGoalCount(m_awayTeam, true);
 
         // From here on, each round is decided on its own and a winner is only checked after both
         // teams have shot.

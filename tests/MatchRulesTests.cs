@@ -44,11 +44,11 @@ namespace Game.Tests
         }
 
         /// <summary>The player plays the ball along the ground to the point (a pass as the AI makes it).</summary>
-        private static void Kick(Player player, Vector2 target)
+        private static void Kick(Player player, Vector2 target, float pace = 1.5f)
         {
             Ball.Instance.SetPosition(player.Physics.CollisionPoint, true);
             Ball.Instance.AssignPlayerInPossession(player);
-            Ball.Instance.PassBallToPoint((target - player.Physics.CollisionPoint).normalized, null, target, Ball.Instance.ForceToCoverDistance(target, -5f) * 1.5f);
+            Ball.Instance.PassBallToPoint((target - player.Physics.CollisionPoint).normalized, null, target, Ball.Instance.ForceToCoverDistance(target, -5f) * pace);
         }
 
         private static bool OnPitch()
@@ -111,6 +111,116 @@ namespace Game.Tests
             Assert.True(GameGlobals.Pitch.LeftGoal.PenaltyArea.Contains(Ball.Instance.Position));
             Assert.True(Play(OpenPlay, 3000));
             Assert.Equal(m_left.GoalKeeper, Ball.Instance.LastPlayerToTouch);
+        }
+
+        /// <summary>The tackler slides into the victim (at the given spot) before touching the ball.</summary>
+        private static FoulCheck.ECardType SlideTackle(Player tackler, Player victim, Vector2 spot)
+        {
+            FoulCheck.ECardType card = FoulCheck.ECardType.None;
+            Action<Player, Player, FoulCheck.EFoulType, FoulCheck.ECardType, Vector2> onFoul = delegate(Player p, Player v, FoulCheck.EFoulType f, FoulCheck.ECardType c, Vector2 pos) { card = c; };
+            FoulCheck.EventFoulOccurred += onFoul;
+            // The victim dribbles at the left goal; the tackler slides into him from behind.
+            victim.Physics.SetPosition(spot);
+            Ball.Instance.SetPosition(spot + new Vector2(0, -1), true);
+            Ball.Instance.AssignPlayerInPossession(victim);
+            tackler.Physics.SetPosition(spot + new Vector2(0, 1.5f));
+            tackler.DoSlide(new Vector2(0, -1));
+            tackler.SlideTackle(victim);
+            FoulCheck.EventFoulOccurred -= onFoul;
+            return card;
+        }
+
+        [Fact]
+        public void FoulIsBookedThenTheFreeKickIsTakenOverTheWall()
+        {
+            StartMatch();
+            Player victim = m_right.FindClosestPlayer(new Vector2(40, 26));
+            Player tackler = m_left.FindClosestPlayer(new Vector2(40, 26));
+            FoulCheck.ECardType card = SlideTackle(tackler, victim, new Vector2(40, 26));
+
+            Assert.NotEqual(FoulCheck.ECardType.None, card);
+            Assert.True(Running(ESequenceType.Card));
+            Assert.Equal(card, tackler.DynamicInfo.Card);
+            GameStatistics stats = GameSession.Stats.GetTeamStats(m_left);
+            Assert.Equal(1, stats.FoulsConceded);
+            Assert.Equal(1, card == FoulCheck.ECardType.RedCard ? stats.SendingsOff : stats.Bookings);
+
+            Assert.True(Play(() => Running(ESequenceType.FreeKick), 600));
+            Assert.Equal(m_right, GameSession.SequenceOverseer.ActiveSequence.GetTeamInControl());
+            Assert.True(Play(() => m_left.FieldPlayers.Exists(p => p.GetComponent<WallPlayerAI>() != null), 600));
+            Assert.Equal(new Vector2(40, 26), Ball.Instance.Position);
+
+            Assert.True(Play(OpenPlay, 3000));
+            Assert.Equal(m_right, Ball.Instance.LastPlayerToTouch.Team);
+            Assert.False(GameSession.IsGamePaused);
+        }
+
+        [Fact]
+        public void FoulInThePenaltyAreaGivesAPenalty()
+        {
+            StartMatch();
+            Player victim = m_right.FindClosestPlayer(new Vector2(32.5f, 12));
+            Player tackler = m_left.FindClosestPlayer(new Vector2(32.5f, 12));
+            SlideTackle(tackler, victim, new Vector2(32.5f, 12));
+
+            Assert.True(Play(() => Running(ESequenceType.PenaltyShot), 600));
+            Assert.Equal(m_right, GameSession.SequenceOverseer.ActiveSequence.GetTeamInControl());
+            Assert.Equal(GameGlobals.Pitch.LeftGoal.PenaltySpot, Ball.Instance.Position);
+            Assert.True(Host.Commands.Find("Canvas/PenaltyTapHelper/Right").activeSelf);
+
+            Assert.True(Play(() => !Running(ESequenceType.PenaltyShot), 3000));
+            Assert.False(Host.Commands.Find("Canvas/PenaltyTapHelper/Right").activeSelf);
+            Assert.Equal(m_right, Ball.Instance.LastPlayerToTouch.Team);
+            Assert.True(Play(OpenPlay, 3000));
+        }
+
+        [Fact]
+        public void OffsideGivesTheOtherTeamAFreeKick()
+        {
+            StartMatch();
+            Player attacker = m_right.FindClosestPlayer(new Vector2(30, 20));
+            GameSession.TriggerOffside(false, attacker.Info.id, new Vector2(30, 20));
+
+            Assert.True(Running(ESequenceType.Offside));
+            Assert.True(Play(() => Running(ESequenceType.FreeKick), 600));
+            Assert.Equal(m_left, GameSession.SequenceOverseer.ActiveSequence.GetTeamInControl());
+            Assert.True(Play(() => Ball.Instance.Position == new Vector2(30, 20), 600));
+
+            Assert.True(Play(OpenPlay, 3000));
+            Assert.Equal(m_left, Ball.Instance.LastPlayerToTouch.Team);
+            Assert.False(GameSession.IsGamePaused);
+        }
+
+        /// <summary>A forward of the right team, in front of the left goal, puts the ball past the keeper.</summary>
+        private void Score()
+        {
+            Player shooter = m_right.FindClosestPlayer(GameGlobals.Pitch.LeftGoal.PenaltySpot);
+            shooter.Physics.SetPosition(new Vector2(31, 5));
+            Kick(shooter, new Vector2(30.3f, -2), 3f);
+        }
+
+        [Fact]
+        public void GoalIsCelebratedAndTheOtherTeamKicksOffAndAGoalAtTheEndOfTheHalfEndsIt()
+        {
+            StartMatch();
+            Score();
+            Assert.True(Play(() => Running(ESequenceType.GoalCelebration), 300));
+            Assert.Equal(1, GameSession.Stats.GetGoalCount(m_right));
+            Assert.Equal(0, GameSession.Stats.GetGoalCount(m_left));
+            Assert.True(Play(() => Running(ESequenceType.KickOff), 3000));
+            Assert.Equal(GameGlobals.Pitch.CenterPoint, Ball.Instance.Position);
+            Assert.True(Play(OpenPlay, 3000));
+            Assert.Equal(m_left, Ball.Instance.LastPlayerToTouch.Team);
+
+            // The clock reaches 45 minutes: the half waits for the ball to go out; a goal ends it.
+            Assert.True(Play(() => GameSession.IsWaitingOnBallOut && OpenPlay(), 20000));
+            Score();
+            Assert.True(Play(() => Running(ESequenceType.HalfEndGoalCelebration), 300));
+            Assert.Equal(2, GameSession.Stats.GetGoalCount(m_right));
+            Assert.True(Play(() => Running(ESequenceType.HalfTime), 3000));
+            Assert.Equal(EGameState.SecondPeriodNotStarted, GameSession.State);
+            Assert.True(Play(() => GameSession.State == EGameState.SecondPeriodStarted, 6000));
+            Assert.True(m_right.IsLeftSide);
         }
     }
 }

@@ -114,7 +114,8 @@ public class BallOut : MonoBehaviour
 			return;
 		}
 
-		if (ballOnPitch)
+		// Out only once the whole ball is over a line, as for a goal (Goal.CheckGoal).
+		if (ballOnPitch || new Rect(bounds.xMin - ball.Radius, bounds.yMin - ball.Radius, bounds.width + ball.Radius * 2f, bounds.height + ball.Radius * 2f).Contains(ball.Position))
 		{
 			return;
 		}

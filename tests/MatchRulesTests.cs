@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -96,7 +97,9 @@ namespace Game.Tests
         {
             StartMatch();
             // A pass straight at the keeper: he holds the ball, then plays it out.
-            Kick(m_right.FindClosestPlayer(new Vector2(32.5f, 25)), m_left.GoalKeeper.Physics.Position);
+            Player shooter = m_right.FindClosestPlayer(new Vector2(32.5f, 25));
+            shooter.Physics.SetPosition(m_left.GoalKeeper.Physics.Position + new Vector2(0, 14));
+            Kick(shooter, m_left.GoalKeeper.Physics.Position);
             Assert.True(Play(() => Running(ESequenceType.GKPossessionSequence), 300));
             Assert.Equal(m_left.GoalKeeper, Ball.Instance.PlayerInPossession);
             Assert.True(Play(OpenPlay, 3000));
@@ -214,13 +217,123 @@ namespace Game.Tests
 
             // The clock reaches 45 minutes: the half waits for the ball to go out; a goal ends it.
             Assert.True(Play(() => GameSession.IsWaitingOnBallOut && OpenPlay(), 20000));
+            int goals = GameSession.Stats.GetGoalCount(m_right);
             Score();
             Assert.True(Play(() => Running(ESequenceType.HalfEndGoalCelebration), 300));
-            Assert.Equal(2, GameSession.Stats.GetGoalCount(m_right));
+            Assert.Equal(goals + 1, GameSession.Stats.GetGoalCount(m_right));
             Assert.True(Play(() => Running(ESequenceType.HalfTime), 3000));
             Assert.Equal(EGameState.SecondPeriodNotStarted, GameSession.State);
             Assert.True(Play(() => GameSession.State == EGameState.SecondPeriodStarted, 6000));
             Assert.True(m_right.IsLeftSide);
+        }
+
+        private static bool KickedOffIn(EGameState state)
+        {
+            return GameSession.State == state && OpenPlay();
+        }
+
+        [Fact]
+        public void HalfTimeSwitchesSidesThenExtraTimeAndAShootoutDecideADraw()
+        {
+            StartMatch();
+            // As a cup match's host does: a draw after 90 minutes goes to extra time.
+            GameSession.BoolCheckDelegate extraTimeOnDraw = () => GameSession.Stats.GetGoalCount(m_left) == GameSession.Stats.GetGoalCount(m_right);
+            GameSession.OnOvertimeCheck += extraTimeOnDraw;
+            try
+            {
+                GameSession.TriggerEndHalf();
+                Assert.True(Running(ESequenceType.HalfTime));
+                Assert.True(Play(() => KickedOffIn(EGameState.SecondPeriodStarted), 6000));
+                Assert.False(m_left.IsLeftSide);
+                Assert.True(m_right.IsLeftSide);
+                Assert.Equal(45, GameSession.GameTimeMinutes);
+
+                GameSession.TriggerEndHalf();
+                Assert.True(Play(() => KickedOffIn(EGameState.FirstOvertimePeriodStarted), 6000));
+                Assert.Equal(EGamePeriod.FirstOvertime, GameSession.Period);
+                Assert.Equal(90, GameSession.GameTimeMinutes);
+                GameSession.TriggerEndHalf();
+                Assert.True(Play(() => KickedOffIn(EGameState.SecondOvertimePeriodStarted), 6000));
+                Assert.Equal(105, GameSession.GameTimeMinutes);
+
+                // Still level after extra time: penalties, the teams shooting in turn until one has won.
+                List<Team> shooters = new List<Team>();
+                Action<Player, Vector2, Vector2, float> onShot = delegate(Player p, Vector2 a, Vector2 b, float f) { shooters.Add(p.Team); };
+                Ball.EventBallShot += onShot;
+                GameSession.TriggerEndHalf();
+                Assert.True(Running(ESequenceType.PenaltyShootout));
+                Assert.Equal(EGameState.PenaltyShootout, GameSession.State);
+                Assert.Equal(120, GameSession.GameTimeMinutes);
+                Assert.True(Play(() => Running(ESequenceType.Outro), 30000));
+                Ball.EventBallShot -= onShot;
+
+                Assert.Equal(EGameState.GameOver, GameSession.State);
+                for (int i = 1; i < shooters.Count; i++)
+                    Assert.NotEqual(shooters[i - 1], shooters[i]);
+                int left = GameSession.Stats.GetGoalCount(m_left, true);
+                int right = GameSession.Stats.GetGoalCount(m_right, true);
+                Assert.NotEqual(left, right);
+                Assert.True(shooters.Count >= 6);
+                Assert.Equal(0, GameSession.Stats.GetGoalCount(m_left));
+            }
+            finally
+            {
+                GameSession.OnOvertimeCheck -= extraTimeOnDraw;
+            }
+        }
+
+        [Fact]
+        public void SubstitutionAtTheNextStoppageWalksThePlayersOffAndOn()
+        {
+            StartMatch();
+            Team team = TeamManager.Instance.PlayerControlledTeam;
+            Player off = team.FieldPlayers[team.FieldPlayers.Count - 1];
+            Player on = team.BenchedPlayers[0];
+            SubstitutionManager.RequestSubstitution();
+            Assert.True(OpenPlay());
+
+            Player kicker = m_left.FindClosestPlayer(new Vector2(0, 50));
+            Kick(kicker, new Vector2(-5, kicker.Physics.Position.y));
+            Assert.True(Play(() => Running(ESequenceType.Substitution), 300));
+            Assert.True(SubstitutionManager.IsSubstitutionStarted);
+
+            // The substitution screen (UISubstitution.Swap): one field and one benched player.
+            SubstitutionManager.RegisterFieldPlayer(off);
+            SubstitutionManager.RegisterBenchedPlayer(on);
+            Assert.True(SubstitutionManager.CheckForSubstitutionReady());
+            Assert.NotNull(off.GetComponent<StepwiseRunAI>());
+            Assert.True(Play(() => team.BenchedPlayers.Contains(off), 3000));
+            Assert.True(off.Physics.Position.x < GameGlobals.Pitch.Bounds.xMin);
+            Assert.Contains(on, team.AllFieldPlayers);
+            Assert.NotNull(on.GetComponent<StepwiseRunAI>());
+
+            // Closing the screen (UISubstitution.Close) ends the substitution; the throw-in follows.
+            SubstitutionManager.SubstitutionDone(false);
+            Assert.True(Play(() => Running(ESequenceType.ThrowIn), 3000));
+            Assert.Null(on.GetComponent<StepwiseRunAI>());
+            Assert.True(GameGlobals.Pitch.Bounds.Contains(on.Physics.Position));
+            Assert.True(Play(OpenPlay, 3000));
+        }
+
+        [Fact]
+        public void PauseStopsTheMatchAndResumeGoesOn()
+        {
+            StartMatch();
+            EngineLoop.RunFrames(30);
+            Pause.TogglePause();
+            Vector2 ball = Ball.Instance.Position;
+            float clock = GameSession.GameTotalTimeSeconds;
+            EngineLoop.RunFrames(120);
+            Assert.True(Pause.IsGamePaused());
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal(ball, Ball.Instance.Position);
+            Assert.Equal(clock, GameSession.GameTotalTimeSeconds);
+
+            Pause.TogglePause();
+            EngineLoop.RunFrames(120);
+            Assert.False(Pause.IsGamePaused());
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(GameSession.GameTotalTimeSeconds > clock);
         }
     }
 }

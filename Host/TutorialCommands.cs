@@ -27,7 +27,7 @@ namespace Host
             foreach (UICheckbox checkbox in manager.m_allInstructions)
             {
                 if (checkbox.gameObject.activeInHierarchy)
-                    output.WriteLine("  [" + (checkbox.m_checkMark.activeSelf ? "x" : " ") + "] " + checkbox.gameObject.GetComponentInChildren<UnityEngine.UI.Text>().text);
+                    output.WriteLine("  [" + (checkbox.checkMark.activeSelf ? "x" : " ") + "] " + checkbox.gameObject.GetComponentInChildren<UnityEngine.UI.Text>().text);
             }
             if (step != null && step.m_visualInstruction != null && step.m_visualInstruction.gameObject.activeInHierarchy && Camera.main != null)
             {

@@ -132,7 +132,7 @@ namespace Game.Tests
             AwaitInstruction("TAP A PLAYER");
             Assert.Single(Manager.PlayerTeam.FieldPlayers);
             Assert.False(Manager.m_tutorialButton.activeSelf);
-            Assert.True(Manager.m_allInstructions.TrueForAll(c => c.gameObject.activeSelf && !c.m_checkMark.activeSelf));
+            Assert.True(Manager.m_allInstructions.TrueForAll(c => c.gameObject.activeSelf && !c.checkMark.activeSelf));
         }
     }
 }

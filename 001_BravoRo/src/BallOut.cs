@@ -46,17 +46,14 @@ public class BallOut : MonoBehaviour
 
 	public bool DisableInternalGoalTrigger { get; set; }
 
+	/// <summary>
+	/// The reference stays set after the scene unloads (as a destroyed object it compares equal to
+	/// null), so objects destroyed after this one, such as the Ball, can still unsubscribe from its
+	/// events; the next scene's BallOut replaces it.
+	/// </summary>
 	private void Awake()
 	{
 		GameGlobals.BallOut = this;
-	}
-
-	private void OnDestroy()
-	{
-		if (GameGlobals.BallOut == this)
-		{
-			GameGlobals.BallOut = null;
-		}
 	}
 
 	/// <summary>
@@ -104,6 +101,16 @@ public class BallOut : MonoBehaviour
 			BallIsInGoal = false;
 		}
 
+		if (BallIsInGoal && !ballOnPitch)
+		{
+			// The net stops the ball.
+			Goal goal = ball.Position.y < bounds.center.y ? GameGlobals.Pitch.LeftGoal : GameGlobals.Pitch.RightGoal;
+			if (!goal.PositionedGoalFrame.Contains(ball.Position))
+			{
+				ball.HaltXYVelocity();
+			}
+		}
+
 		if (BallIsOut || BallIsInGoal)
 		{
 			return;
@@ -114,7 +121,9 @@ public class BallOut : MonoBehaviour
 			return;
 		}
 
-		if (ballOnPitch)
+		// The ball is out only when it is wholly over the line.
+		Rect outBounds = new Rect(bounds.xMin - ball.Radius, bounds.yMin - ball.Radius, bounds.width + ball.Radius * 2f, bounds.height + ball.Radius * 2f);
+		if (outBounds.Contains(ball.Position))
 		{
 			return;
 		}
@@ -203,12 +212,18 @@ public class BallOut : MonoBehaviour
 	{
 		bool hitPost, closeCall, travelling;
 		Vector3 newDirection;
-		bool isGoal = goal.CheckGoal(ball, false, out hitPost, out closeCall, out newDirection, out travelling);
+		// Only the position counts: with the checks on, the ball can only get behind the goal line through the goal mouth.
+		bool isGoal = goal.CheckGoal(ball, true, out hitPost, out closeCall, out newDirection, out travelling);
 
 		Player lastTouch = ball.LastPlayerToTouch != null ? ball.LastPlayerToTouch : ball.LastPlayerInPossession;
 
 		if (hitPost)
 		{
+			// Off the crossbar the ball also drops back down.
+			if (ball.Height >= GameGlobals.Pitch.Info.goalHeight - GameGlobals.Pitch.Info.goalPostRadius * 2f - ball.Radius)
+			{
+				ball.DampAndReflectZVelocity(0.5f);
+			}
 			if (EventHitPost != null)
 			{
 				EventHitPost(newDirection);
@@ -225,17 +240,19 @@ public class BallOut : MonoBehaviour
 			return false;
 		}
 
-		// The goal counts for the team attacking this goal, whoever touched the ball last.
+		// The goal counts for the team attacking this goal. The scorer is the last player who had the
+		// ball (a deflection, e.g. off the keeper, does not take the goal from the shooter).
 		Team scoringTeam = TeamManager.Instance.GetTeam(!isLeftGoal);
+		Player scorer = ball.LastPlayerInPossession != null ? ball.LastPlayerInPossession : lastTouch;
 		BallIsInGoal = true;
 
 		if (OnOverrideGoal != null)
 		{
-			OnOverrideGoal(scoringTeam, lastTouch);
+			OnOverrideGoal(scoringTeam, scorer);
 		}
 		else
 		{
-			TriggerGoal(scoringTeam, lastTouch);
+			TriggerGoal(scoringTeam, scorer);
 		}
 		return true;
 	}

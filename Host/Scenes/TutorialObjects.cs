@@ -122,9 +122,9 @@ namespace Host
                 GameObject entry = SceneObjects.Create(name, checklist, typeof(RectTransform), typeof(CanvasGroup));
                 SceneObjects.CreateText("Label", entry.transform, LanguageManager.Instance.GetTextValue(step.m_headerKey));
                 UICheckbox checkbox = entry.AddComponent<UICheckbox>();
-                checkbox.m_checkMark = SceneObjects.Create("CheckMark", entry.transform);
-                SceneObjects.CreateText("Label", checkbox.m_checkMark.transform, "done");
-                checkbox.m_checkMark.SetActive(false);
+                checkbox.checkMark = SceneObjects.Create("CheckMark", entry.transform);
+                SceneObjects.CreateText("Label", checkbox.checkMark.transform, "done");
+                checkbox.checkMark.SetActive(false);
                 step.m_sequenceInstruction = checkbox;
                 manager.m_allInstructions.Add(checkbox);
             }

@@ -127,17 +127,23 @@ namespace Game.Tests
             return Controlled;
         }
 
+        /// <summary>The force level of the player's last shot.</summary>
+        private static Ball.EShotForce ShotForce(Player shooter)
+        {
+            return (Ball.EShotForce)typeof(Player).GetField("m_shotForceLevel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(shooter);
+        }
+
         /// <summary>
         /// Attack, against a standing team: a tap on a team-mate passes to him, a tap on an empty
-        /// spot dribbles there, a hold passes to a point and a swipe shoots, a fast swipe higher
-        /// (stronger) than a slow one.
+        /// spot dribbles there, a hold passes to a point and a swipe shoots, with the force from the
+        /// swipe's speed.
         /// </summary>
         [Fact]
         public void AttackTapsPassOrDribbleHoldPassesToAPointSwipeShoots()
         {
             List<string> passes = new List<string>();
             List<Vector2?> destinations = new List<Vector2?>();
-            List<float> shotHeights = new List<float>();
+            List<Player> shooters = new List<Player>();
             System.Action<Player, Player, Vector2?> onPassed = delegate(Player passer, Player receiver, Vector2? destination)
             {
                 passes.Add(passer.PlayerName + " > " + (receiver != null ? receiver.PlayerName : "-"));
@@ -145,7 +151,7 @@ namespace Game.Tests
             };
             System.Action<Player, Vector2, Vector2, float> onShot = delegate(Player shooter, Vector2 position, Vector2 direction, float force)
             {
-                shotHeights.Add(Ball.Instance.ZVelocity);
+                shooters.Add(shooter);
             };
             Ball.EventBallPassed += onPassed;
             Ball.EventBallShot += onShot;
@@ -162,29 +168,26 @@ namespace Game.Tests
                 Assert.Equal(new string[] { holder.PlayerName + " > " + mate.PlayerName }, passes);
                 Assert.True(RunUntil(() => Ball.Instance.PlayerInPossession == mate && Controlled == mate, 300));
 
+                Assert.Equal(mate, Settled());
+                Steady();
                 Vector2 spot = EmptySpot(mate.Physics.Position, 6f);
                 Tap(spot);
                 Assert.True(RunUntil(() => mate.IsDribbling && (mate.Physics.RunDestination - spot).magnitude < 1f, 60));
 
                 holder = Settled();
+                Steady();
                 Vector2 point = EmptySpot(holder.Physics.Position, 12f);
                 destinations.Clear();
                 Command("hold " + At(point) + " 0.6");
                 Assert.Single(destinations);
                 Assert.True((destinations[0].Value - point).magnitude < 1f, "passed to " + destinations[0] + ", held " + point);
 
-                // Slow and fast swipes of the same length towards the opponents' goal.
-                Vector2 towardsGoal = new Vector2(0f, 30f);
+                // A slow swipe towards the opponents' goal: a low shot (a fast one, in
+                // SwipeAfterAShotPutsSpinOnIt, kicks harder).
                 holder = Settled();
-                Command("swipe " + At(holder.Physics.Position) + " " + At(holder.Physics.Position + towardsGoal) + " 0.5");
-                Assert.Single(shotHeights);
-                Player other = Home.FindClosestPlayer(GameGlobals.Pitch.CenterPoint, false, holder, false);
-                Ball.Instance.SetPosition(other.Physics.CollisionPoint, true);
-                Ball.Instance.TrySnatchBall(other);
-                Assert.Equal(other, Settled());
-                Command("swipe " + At(other.Physics.Position) + " " + At(other.Physics.Position + towardsGoal) + " 0.05");
-                Assert.Equal(2, shotHeights.Count);
-                Assert.True(shotHeights[1] > shotHeights[0], "shot heights " + string.Join(", ", shotHeights));
+                Command("swipe " + At(holder.Physics.Position) + " " + At(holder.Physics.Position + new Vector2(0f, 30f)) + " 0.5");
+                Assert.Equal(new Player[] { holder }, shooters);
+                Assert.Equal(Ball.EShotForce.Low, ShotForce(holder));
             }
             finally
             {
@@ -222,8 +225,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Aftertouch (InputTimer): a swipe along the pitch while the player's shot still rises
-        /// puts spin on it.
+        /// Aftertouch (InputTimer): a swipe along the pitch while the player's shot (a fast swipe, a
+        /// middle-force shot) still rises puts spin on it.
         /// </summary>
         [Fact]
         public void SwipeAfterAShotPutsSpinOnIt()
@@ -235,6 +238,7 @@ namespace Game.Tests
             Vector2 towardsGoal = new Vector2(0f, 30f);
             Command("swipe " + At(holder.Physics.Position) + " " + At(holder.Physics.Position + towardsGoal) + " 0.05");
             Assert.Equal(InputTimer.EActionType.Shot, PlayerController.Instance.LastActionTaken);
+            Assert.Equal(Ball.EShotForce.Middle, ShotForce(holder));
             Assert.True(Ball.Instance.IsLoose && !Ball.Instance.IsSpinning);
             Command("swipe " + At(Ball.Instance.Position) + " " + At(Ball.Instance.Position + towardsGoal) + " 0.05");
             Assert.True(Ball.Instance.IsSpinning);

@@ -22,14 +22,18 @@ public static class Pause
     private static bool s_isDevicePaused = false;
     private static float s_timeScaleBeforePause = 1.0f;
 
+    /// <summary>
+    /// A pause lasts while time stands still: when the match is quit from the pause menu,
+    /// GameSession sets the time scale back to 1, which ends it.
+    /// </summary>
     public static bool IsGamePaused()
     {
-        return s_isPaused;
+        return s_isPaused && Time.timeScale == 0.0f;
     }
 
     public static bool IsDevicePaused()
     {
-        return s_isPaused && s_isDevicePaused;
+        return IsGamePaused() && s_isDevicePaused;
     }
 
     /// <summary>
@@ -38,12 +42,12 @@ public static class Pause
     /// </summary>
     public static void PauseGame(bool pause, bool silent, bool forceful = false)
     {
-        if (s_isPaused && !forceful)
+        if (IsGamePaused() && !forceful)
         {
             return;
         }
 
-        if (!s_isPaused)
+        if (!IsGamePaused())
         {
             s_timeScaleBeforePause = Time.timeScale;
         }
@@ -60,7 +64,7 @@ public static class Pause
 
     public static void ResumeGame(bool silent = false, Action onResumed = null, bool forceful = false)
     {
-        if (!s_isPaused && !forceful)
+        if (!IsGamePaused() && !forceful)
         {
             return;
         }
@@ -87,7 +91,7 @@ public static class Pause
 
     public static void TogglePause()
     {
-        if (s_isPaused)
+        if (IsGamePaused())
         {
             ResumeGame();
         }

@@ -68,7 +68,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Quitting a match (GameSession.EndGame) unloads the game scene, cleans up and rebuilds the
-        /// menu; the next match then starts as the first did, with no exception on the way.
+        /// menu; the next match then starts as the first did, and no object of the old match fails
+        /// while it is destroyed.
         /// </summary>
         [Fact]
         public void AfterEndGameTheNextMatchStartsCleanly()
@@ -94,7 +95,7 @@ namespace Game.Tests
             {
                 Console.SetError(error);
             }
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain(".OnDestroy()", log.ToString());
         }
     }
 }

@@ -244,8 +244,9 @@ public class BallOut : MonoBehaviour
 		}
 
 		// The goal counts for the team attacking this goal. The scorer is the last player who had the
-		// ball (a deflection, e.g. off the keeper, does not take the goal from the shooter).
-		Team scoringTeam = TeamManager.Instance.GetTeam(!isLeftGoal);
+		// ball (a deflection, e.g. off the keeper, does not take the goal from the shooter). In the
+		// shootout both teams shoot at one goal: it counts for the team taking the kick.
+		Team scoringTeam = GameSession.Exists() && GameSession.State == EGameState.PenaltyShootout && GameSession.IsRunningAnySequence ? GameSession.SequenceOverseer.ActiveSequence.GetTeamInControl() : TeamManager.Instance.GetTeam(!isLeftGoal);
 		Player scorer = ball.LastPlayerInPossession != null ? ball.LastPlayerInPossession : lastTouch;
 		BallIsInGoal = true;
 

@@ -315,6 +315,7 @@ namespace Game.Tests
             Assert.Null(on.GetComponent<StepwiseRunAI>());
             Assert.True(GameGlobals.Pitch.Bounds.Contains(on.Physics.Position));
             Assert.True(Play(OpenPlay, 3000));
+            Assert.True(off.Physics.Position.x < GameGlobals.Pitch.Bounds.xMin);
         }
 
         [Fact]

@@ -112,9 +112,11 @@ public class SubstitutionSequence : Sequence
 
                 // StepwiseRunAI components for players coming in are destroyed only after all of
                 // them have arrived. Run-off AIs already destroy themselves in SubstitutePlayer.
+                // Destroyed at once: their OnDestroy gives the player his AI back before the next
+                // sequence (e.g. the throw-in he takes) sets its own.
                 for(int i = m_benchedAIs.Count - 1; i >= 0; --i)
                 {
-                    MonoBehaviour.Destroy(m_benchedAIs[i]);
+                    MonoBehaviour.DestroyImmediate(m_benchedAIs[i]);
                 }
                 m_benchedAIs.Clear();
             }
@@ -207,9 +209,9 @@ public class SubstitutionSequence : Sequence
     {
         Player fieldPlayer = runOutPlayer.Player;
 
-        // Destroy takes effect at the end of the frame; the entry then counts as null in
-        // RunOutDone.
-        MonoBehaviour.Destroy(runOutPlayer);
+        // Destroyed at once, so its OnDestroy (which gives the player his AI back) comes before
+        // BenchPlayer switches the AI off; the entry then counts as null in RunOutDone.
+        MonoBehaviour.DestroyImmediate(runOutPlayer);
         fieldPlayer.Stop(false);
 
         Player newPlayer = SubstitutionManager.DoSubstitution(fieldPlayer);

@@ -289,13 +289,15 @@ namespace Game.Tests
         {
             StartMatch();
             Team team = TeamManager.Instance.PlayerControlledTeam;
-            Player off = team.FieldPlayers[team.FieldPlayers.Count - 1];
+            Assert.Equal(m_left, team);
+            // The ball goes out where the player coming off stands: the player coming on takes the throw-in.
+            Player kicker = m_right.FindClosestPlayer(new Vector2(0, 50));
+            Vector2 spot = new Vector2(0, kicker.Physics.Position.y);
+            Player off = team.FindClosestPlayer(spot, false, null, true);
             Player on = team.BenchedPlayers[0];
             SubstitutionManager.RequestSubstitution();
             Assert.True(OpenPlay());
-
-            Player kicker = m_left.FindClosestPlayer(new Vector2(0, 50));
-            Kick(kicker, new Vector2(-5, kicker.Physics.Position.y));
+            Kick(kicker, spot + new Vector2(-5, 0));
             Assert.True(Play(() => Running(ESequenceType.Substitution), 300));
             Assert.True(SubstitutionManager.IsSubstitutionStarted);
 
@@ -313,6 +315,7 @@ namespace Game.Tests
             SubstitutionManager.SubstitutionDone(false);
             Assert.True(Play(() => Running(ESequenceType.ThrowIn), 3000));
             Assert.Null(on.GetComponent<StepwiseRunAI>());
+            Assert.NotNull(on.GetComponent<ThrowInAI>());
             Assert.True(GameGlobals.Pitch.Bounds.Contains(on.Physics.Position));
             Assert.True(Play(OpenPlay, 3000));
             Assert.True(off.Physics.Position.x < GameGlobals.Pitch.Bounds.xMin);

@@ -9,8 +9,16 @@ namespace Game.Tests
     /// The tutorial arena behind the main menu, from the Host start, started as UIMainMenu.OnEnable
     /// starts it (Initialize, StartCorrectSequence) and played with touches fed through EasyTouch.
     /// </summary>
-    public class TutorialTests : EngineTest
+    public class TutorialTests : EngineTest, System.IDisposable
     {
+        /// <summary>Leaves the menu as a mode button does (UIMainMenu.PreShowNextMenu), so no step keeps its static event handlers.</summary>
+        void System.IDisposable.Dispose()
+        {
+            if (TutorialGameManager.HasInstance && TeamManager.HasInstance)
+                TutorialGameManager.Instance.CloseTutorial();
+            Dispose();
+        }
+
         private static TutorialGameManager Manager { get { return TutorialGameManager.Instance; } }
         private static Sequence Active { get { return Manager.SequenceOverseer.ActiveSequence; } }
 

@@ -9,15 +9,26 @@ namespace Game.Tests
     /// The tutorial arena behind the main menu, from the Host start, started as UIMainMenu.OnEnable
     /// starts it (Initialize, StartCorrectSequence) and played with touches fed through EasyTouch.
     /// </summary>
-    public class TutorialTests : EngineTest
+    public class TutorialTests : EngineTest, System.IDisposable
     {
+        /// <summary>Leaves the menu as a mode button does (UIMainMenu.PreShowNextMenu), so no step keeps its static event handlers.</summary>
+        void System.IDisposable.Dispose()
+        {
+            if (TutorialGameManager.HasInstance && TeamManager.HasInstance)
+                TutorialGameManager.Instance.CloseTutorial();
+            Dispose();
+        }
+
         private static TutorialGameManager Manager { get { return TutorialGameManager.Instance; } }
         private static Sequence Active { get { return Manager.SequenceOverseer.ActiveSequence; } }
 
         private static void StartMenu()
         {
             Host.Program.Start();
-            Assert.True(RunUntil(() => TeamManager.HasInstance && GameSettings.Current != null && GameSettings.Current.IsValid, 300));
+            // As the splash shows the main menu: the data loaded, the ball and the session there, a frame on.
+            Assert.True(RunUntil(() => TeamManager.HasInstance && GameSettings.Current != null && GameSettings.Current.IsValid
+                && Ball.HasInstance && GameSession.Exists(), 300));
+            EngineLoop.RunFrame();
             Host.Commands.Run(new StringReader("call TutorialGameManager TutorialGameManager.Initialize\ncall TutorialGameManager TutorialGameManager.StartCorrectSequence\n"), new StringWriter());
         }
 
@@ -129,7 +140,7 @@ namespace Game.Tests
             AwaitInstruction("TAP A PLAYER");
             Assert.Single(Manager.PlayerTeam.FieldPlayers);
             Assert.False(Manager.m_tutorialButton.activeSelf);
-            Assert.True(Manager.m_allInstructions.TrueForAll(c => c.gameObject.activeSelf && !c.m_checkMark.activeSelf));
+            Assert.True(Manager.m_allInstructions.TrueForAll(c => c.gameObject.activeSelf && !c.checkMark.activeSelf));
         }
     }
 }

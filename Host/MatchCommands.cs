@@ -22,8 +22,9 @@ namespace Host
             if (parts.Length < 2 || (parts.Length > 2 && !int.TryParse(parts[2], out minutes)))
                 throw new ArgumentException("usage: match <home team> <away team> [real minutes]");
 
-            // The menu scene's data loader and team manager come online over the first frames.
-            for (int i = 0; i < 100 && !(TeamManager.HasInstance && IsDataLoaded()); i++)
+            // The menu scene's data loader and team manager come online over the first frames; the
+            // splash then shows the main menu, which starts the tutorial on the team manager.
+            for (int i = 0; i < 100 && !(TeamManager.HasInstance && IsDataLoaded() && IsMainMenuShown()); i++)
                 EngineLoop.RunFrame();
             if (!TeamManager.HasInstance || !IsDataLoaded())
                 throw new InvalidOperationException("the menu scene has not loaded its data");
@@ -79,6 +80,12 @@ namespace Host
             GameStatistics stats = GameSession.Stats.GetTeamStats(team);
             output.WriteLine(string.Format("{0}: goals {1}, attempts {2}, on target {3}, possession {4}%, corners {5}, fouls {6}, bookings {7}, sendings off {8}, left side {9}",
                 team.Info.name, stats.Goals, stats.Attempts, stats.OnTarget, stats.Possession, stats.Corners, stats.FoulsConceded, stats.Bookings, stats.SendingsOff, team.IsLeftSide));
+        }
+
+        private static bool IsMainMenuShown()
+        {
+            GameObject mainMenu = Commands.Find("MainMenu");
+            return mainMenu != null && mainMenu.activeInHierarchy;
         }
 
         private static bool IsDataLoaded()

@@ -31,6 +31,8 @@ namespace Game.Tests
                 StringWriter output = new StringWriter();
                 Host.Commands.Run(new StringReader("match France Germany 1\n"), output);
                 Assert.Contains("loading Game", output.ToString());
+                // The tutorial behind the main menu ran its own sequences before.
+                sequences.Clear();
                 Assert.True(RunUntil(() => GameSession.Exists() && GameGlobals.BallOut != null, 100));
                 GameGlobals.BallOut.EventGoalMade += delegate { goalEvents++; };
 

@@ -25,11 +25,8 @@ namespace Game.Tests
         private static void StartMenu()
         {
             Host.Program.Start();
-            // As the splash shows the main menu: the data loaded, the ball and the session there, a frame on.
-            Assert.True(RunUntil(() => TeamManager.HasInstance && GameSettings.Current != null && GameSettings.Current.IsValid
-                && Ball.HasInstance && GameSession.Exists(), 300));
-            EngineLoop.RunFrame();
-            Host.Commands.Run(new StringReader("call TutorialGameManager TutorialGameManager.Initialize\ncall TutorialGameManager TutorialGameManager.StartCorrectSequence\n"), new StringWriter());
+            // The splash shows the main menu, whose OnEnable starts the tutorial.
+            Assert.True(RunUntil(() => Host.Commands.Find("MainMenu") != null && Host.Commands.Find("MainMenu").activeSelf && Active != null, 300));
         }
 
         private static void Touch(Vector2 from, Vector2 to)

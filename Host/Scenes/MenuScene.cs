@@ -42,6 +42,9 @@ namespace Host
             menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;
+            // The splash shows the main menu once the data is loaded: after the arena has started.
+            dataLoader.gameObject.SetActive(false);
+            lastActivate.Add(dataLoader.gameObject);
             loader.m_lastActivate = lastActivate.ToArray();
         }
 

@@ -28,7 +28,38 @@ namespace Game.Tests
             return condition();
         }
 
-        private static void StartMatch()
+        /// <summary>From the Host start until the splash has shown the main menu.</summary>
+        private static UIMainMenu StartMenu()
+        {
+            Host.Program.Start();
+            UIMainMenu main = Menu<UIMainMenu>("MainMenu");
+            Assert.True(RunUntil(() => main.gameObject.activeSelf, 300));
+            return main;
+        }
+
+        /// <summary>A click on the team's row of the list.</summary>
+        private static void PickTeam(UITeamSelect list, string name)
+        {
+            foreach (UITeamSelectRow row in list.GetComponentsInChildren<UITeamSelectRow>())
+            {
+                if (row.teamData.name == name)
+                    row.Select();
+            }
+        }
+
+        /// <summary>Quick match between Spain and Italy, up to the squad screen.</summary>
+        private static UISquadMenu GotoSquad()
+        {
+            StartMenu().GotoQuickMatch();
+            UIQuickMatchMenu quickMatch = Menu<UIQuickMatchMenu>("QuickMatch");
+            PickTeam(quickMatch.team1Select, "Spain");
+            PickTeam(quickMatch.team2Select, "Italy");
+            quickMatch.ShowNextMenu();
+            EngineLoop.RunFrames(30);
+            return Menu<UISquadMenu>("Squad");
+        }
+
+        private static void StartMatch(int seed)
         {
             Host.Program.Start();
             StringWriter output = new StringWriter();
@@ -36,7 +67,7 @@ namespace Game.Tests
             Assert.Contains("loading Game", output.ToString());
             Assert.True(RunUntil(() => EngineLoop.LoadedSceneName == "Game" && GameSession.Exists(), 100));
             // Play from here on does not depend on how long the scene took to load.
-            Random.InitState(3);
+            Random.InitState(seed);
         }
 
         /// <summary>
@@ -46,7 +77,7 @@ namespace Game.Tests
         [Fact]
         public void InTheMatchTheMenusFollowPlayAndTheirButtonsWork()
         {
-            StartMatch();
+            StartMatch(3);
             Team home = TeamManager.Instance.HomeTeam;
             UIIntroMenu intro = Menu<UIIntroMenu>("IngameMenus/Intro");
             Assert.True(Frames(() => intro.gameObject.activeSelf, 100));
@@ -98,6 +129,185 @@ namespace Game.Tests
 
             pause.QuitGame();
             Assert.True(Frames(() => EngineLoop.LoadedSceneName == "Menu", 100));
+        }
+    
+        /// <summary>
+        /// The splash waits for the data, the ball and the session, shows the main menu and fades
+        /// out; the main menu's play and bottom menus, next and back between the menus.
+        /// </summary>
+        [Fact]
+        public void SplashLeadsToTheMainMenuAndTheMenusNavigate()
+        {
+            Host.Program.Start();
+            UILoadingMenu splash = Menu<UILoadingMenu>("Loading");
+            UIMainMenu main = Menu<UIMainMenu>("MainMenu");
+            EngineLoop.RunFrame();
+            Assert.True(splash.gameObject.activeSelf && !main.gameObject.activeSelf);
+            Assert.True(RunUntil(() => main.gameObject.activeSelf, 300));
+            Assert.True(Ball.HasInstance && GameSession.Exists() && TutorialGameManager.Instance.SequenceOverseer.ActiveSequence != null);
+            Assert.True(Frames(() => !splash.gameObject.activeSelf, 300));
+            Assert.True(main.firstMenu.activeSelf && !main.bottomMenu.activeSelf);
+
+            main.ShowBottomMenu();
+            Assert.True(main.bottomMenu.activeSelf && !main.firstMenu.activeSelf);
+            main.ShowPlayMenu();
+            Assert.True(main.firstMenu.activeSelf && !main.bottomMenu.activeSelf);
+
+            UIQuickMatchMenu quickMatch = Menu<UIQuickMatchMenu>("QuickMatch");
+            UISquadMenu squad = Menu<UISquadMenu>("Squad");
+            main.GotoQuickMatch();
+            EngineLoop.RunFrames(30);
+            Assert.True(quickMatch.gameObject.activeSelf && !main.gameObject.activeSelf);
+            quickMatch.ShowNextMenu();
+            EngineLoop.RunFrames(30);
+            Assert.True(squad.gameObject.activeSelf && !quickMatch.gameObject.activeSelf);
+            squad.ShowPrevMenu();
+            EngineLoop.RunFrames(30);
+            Assert.True(quickMatch.gameObject.activeSelf && !squad.gameObject.activeSelf);
+            quickMatch.ShowPrevMenu();
+            EngineLoop.RunFrames(30);
+            Assert.True(main.gameObject.activeSelf && !quickMatch.gameObject.activeSelf);
+        }
+
+        /// <summary>
+        /// Quick match: the unlocked teams are listed, the two picks and the game length are kept,
+        /// and Next sets up the match with them.
+        /// </summary>
+        [Fact]
+        public void QuickMatchKeepsThePicksAndTheGameLengthAndSetsUpTheMatch()
+        {
+            UIMainMenu main = StartMenu();
+            main.GotoQuickMatch();
+            UIQuickMatchMenu quickMatch = Menu<UIQuickMatchMenu>("QuickMatch");
+            Assert.Equal(DatabaseManager.Instance.GetUnlockedTeams().Count, quickMatch.team1Select.GetComponentsInChildren<UITeamSelectRow>().Length);
+            PickTeam(quickMatch.team1Select, "Spain");
+            PickTeam(quickMatch.team2Select, "Italy");
+            quickMatch.NextGameTime();
+            Assert.Equal(quickMatch.availableGameTimes[1].ToString(), quickMatch.gameTimeLabel.text);
+
+            // Back to the main menu and in again: team 1 is still Spain.
+            quickMatch.ShowPrevMenu();
+            EngineLoop.RunFrames(30);
+            main.GotoQuickMatch();
+            PickTeam(quickMatch.team2Select, "Italy");
+            quickMatch.ShowNextMenu();
+            Assert.Equal(GameMode.EMode.QuickMatch, GameMode.mode);
+            Assert.Equal("Spain", TeamManager.Instance.HomeTeam.Info.name);
+            Assert.Equal("Italy", TeamManager.Instance.AwayTeam.Info.name);
+            Assert.True(TeamManager.Instance.HomeTeam.IsPlayerControlled);
+            Assert.Equal(quickMatch.availableGameTimes[1], QuickGameManager.gameTimeRealMinutes);
+            Assert.Equal(1, PlayerPrefs.GetInt("quickmatch_game_time", 0));
+        }
+
+        /// <summary>
+        /// Squad: both teams are shown, a formation is chosen and the field follows it, two players
+        /// are swapped (a banned one is refused), and Ready loads the game scene.
+        /// </summary>
+        [Fact]
+        public void SquadShowsBothTeamsChangesTheFormationSwapsAndStartsTheMatch()
+        {
+            UISquadMenu squad = GotoSquad();
+            Assert.Equal("SPAIN VS ITALY", squad.header.text);
+            Assert.Equal("Italy", squad.labelOpposition.text);
+            squad.ToggleTeam();
+            Assert.Equal("Spain", squad.labelOpposition.text);
+            Assert.False(squad.buttonSwap.activeSelf || squad.formationSelect.spinner.arrowRight.activeSelf);
+            squad.ToggleTeam();
+            Assert.True(squad.buttonSwap.activeSelf && squad.formationSelect.spinner.arrowRight.activeSelf);
+
+            FullTeamData spain = TeamManager.Instance.HomeTeam.Info;
+            EFormationType before = spain.selectedFormation;
+            squad.formationSelect.spinner.SpinRight();
+            Assert.NotEqual(before, spain.selectedFormation);
+            foreach (UIFormationFieldCard card in squad.formationField.cards)
+                Assert.Equal(card.playerData.DynamicInfo.CurrentPosition.ToString(), card.transform.parent.name);
+
+            UIPlayerSelectRow[] rows = squad.playerSelect.GetComponentsInChildren<UIPlayerSelectRow>();
+            PlayerData starter = System.Array.Find(rows, r => r.playerData.DynamicInfo.CurrentPosition == EFormationPosition.CF || r.playerData.DynamicInfo.CurrentPosition == EFormationPosition.LCF).playerData;
+            PlayerData[] benched = System.Array.ConvertAll(System.Array.FindAll(rows, r => r.playerData.DynamicInfo.CurrentPosition == EFormationPosition.Benched), r => r.playerData);
+            EFormationPosition position = starter.DynamicInfo.CurrentPosition;
+
+            benched[0].DynamicInfo.ReceivedCard(FoulCheck.ECardType.RedCard);
+            Select(squad, starter);
+            squad.ToggleSwap();
+            Select(squad, benched[0]);
+            Assert.Equal(position, starter.DynamicInfo.CurrentPosition);
+            Assert.True(squad.swapIconActive.activeSelf);
+
+            Select(squad, benched[1]);
+            Assert.Equal(EFormationPosition.Benched, starter.DynamicInfo.CurrentPosition);
+            Assert.Equal(position, benched[1].DynamicInfo.CurrentPosition);
+            Assert.False(squad.swapIconActive.activeSelf);
+
+            squad.ReadyForMatch();
+            Assert.True(RunUntil(() => EngineLoop.LoadedSceneName == "Game" && GameSession.Exists(), 100));
+            Assert.True(Frames(() => TeamManager.Instance.HomeTeam.AllFieldPlayers != null && TeamManager.Instance.HomeTeam.AllFieldPlayers.Exists(p => p.Info == benched[1]), 100));
+        }
+
+        /// <summary>A click on the player's row of the squad list.</summary>
+        private static void Select(UISquadMenu squad, PlayerData player)
+        {
+            System.Array.Find(squad.playerSelect.GetComponentsInChildren<UIPlayerSelectRow>(), r => r.playerData == player).Select();
+        }
+    
+        /// <summary>
+        /// Full time: the outro shows the match's statistics; Close leaves for the menu scene, whose
+        /// splash leads to the main menu with a new database and team manager.
+        /// </summary>
+        [Fact]
+        public void FullTimeOutroShowsTheStatisticsAndCloseReturnsToAFreshMainMenu()
+        {
+            StartMatch(1);
+            DatabaseManager database = DatabaseManager.Instance;
+            TeamManager teamManager = TeamManager.Instance;
+            UIOutroMenu outro = Menu<UIOutroMenu>("IngameMenus/Outro");
+            Assert.True(Frames(() => outro.gameObject.activeSelf, 12000));
+            EngineLoop.RunFrames(90);
+
+            GameStatistics home = GameSession.Stats.GetTeamStats(teamManager.HomeTeam);
+            GameStatistics away = GameSession.Stats.GetTeamStats(teamManager.AwayTeam);
+            System.Collections.Generic.List<string> rows = new System.Collections.Generic.List<string>();
+            foreach (UIOutroInfoRow row in outro.parent.GetComponentsInChildren<UIOutroInfoRow>())
+                rows.Add(row.labelHeader.text + " " + row.labelHomeTeamInfo.text + " " + row.labelAwayTeamInfo.text);
+            Assert.Contains("Goals " + home.Goals + " " + away.Goals, rows);
+            Assert.Contains("Possession " + home.Possession + "% " + away.Possession + "%", rows);
+            Assert.Contains("Attempts " + home.Attempts + " " + away.Attempts, rows);
+            Assert.Contains("Fouls " + home.FoulsConceded + " " + away.FoulsConceded, rows);
+            Assert.Contains("Bookings " + home.Bookings + " " + away.Bookings, rows);
+            Assert.Contains("Red cards " + home.SendingsOff + " " + away.SendingsOff, rows);
+
+            outro.Close();
+            Assert.True(RunUntil(() => EngineLoop.LoadedSceneName == "Menu" && Host.Commands.Find("MainMenu") != null && Host.Commands.Find("MainMenu").activeSelf && TutorialGameManager.HasInstance, 300));
+            Assert.True(DatabaseManager.Instance != database && TeamManager.Instance != teamManager);
+            Assert.NotEmpty(DatabaseManager.Instance.GetUnlockedTeams());
+        }
+
+        /// <summary>
+        /// Camera zoom in the main menu's bottom menu: SpinRight and SpinLeft change it and keep
+        /// it, and the match camera zooms to it.
+        /// </summary>
+        [Fact]
+        public void CameraZoomIsChosenKeptAndUsedByTheMatchCamera()
+        {
+            UIMainMenu main = StartMenu();
+            main.ShowBottomMenu();
+            UICameraZoomSelect zoom = Menu<UICameraZoomSelect>("CameraZoom");
+            Assert.Equal("Normal", zoom.labelText.text);
+            zoom.SpinLeft();
+            Assert.Equal("Near", zoom.labelText.text);
+            zoom.SpinRight();
+            zoom.SpinRight();
+            Assert.Equal("Far", zoom.labelText.text);
+            Assert.Equal(2, PlayerPrefs.GetInt("camera_zoom_index", 1));
+
+            main.ShowPlayMenu();
+            main.GotoQuickMatch();
+            Menu<UIQuickMatchMenu>("QuickMatch").ShowNextMenu();
+            Menu<UISquadMenu>("Squad").ReadyForMatch();
+            Assert.True(RunUntil(() => EngineLoop.LoadedSceneName == "Game" && GameSession.Exists(), 100));
+            Assert.True(Frames(() => GameSession.SequenceOverseer.GetActiveSequenceType() == ESequenceType.KickOff, 3000));
+            EngineLoop.RunFrames(60);
+            Assert.Equal(GameSettings.Current.cameraZoom[2].zoom, Camera.main.GetComponent<tk2dCamera>().ZoomFactor, 3);
         }
     }
 }

@@ -195,21 +195,35 @@ namespace Game.Tests
             Assert.False(GameSession.IsGamePaused);
         }
 
-        /// <summary>A forward of the right team, close in front of the left goal, shoots at the side the keeper leaves open.</summary>
+        /// <summary>A forward of the right team, close in front of the goal he attacks, shoots at the side the keeper leaves open.</summary>
         private void Score()
         {
-            Player shooter = m_right.FindClosestPlayer(GameGlobals.Pitch.LeftGoal.PenaltySpot);
-            float x = m_left.GoalKeeper.Physics.Position.x > GameGlobals.Pitch.CenterPoint.x ? 30.5f : 34.5f;
-            shooter.Physics.SetPosition(new Vector2(x, 4));
-            Kick(shooter, new Vector2(x, -2), 3f);
+            Goal goal = m_right.IsLeftSide ? GameGlobals.Pitch.RightGoal : GameGlobals.Pitch.LeftGoal;
+            float outward = m_right.IsLeftSide ? 1f : -1f;
+            Player shooter = m_right.FindClosestPlayer(goal.PenaltySpot);
+            float x = TeamManager.Instance.GetOpposingTeam(m_right).GoalKeeper.Physics.Position.x > goal.GoalLineCenterPoint.x ? 30.5f : 34.5f;
+            shooter.Physics.SetPosition(new Vector2(x, goal.GoalLineCenterPoint.y - outward * 4));
+            Kick(shooter, new Vector2(x, goal.GoalLineCenterPoint.y + outward * 2), 3f);
+        }
+
+        /// <summary>Shoots until the ball is in the net (a save leaves the keeper holding it, then play goes on).</summary>
+        private bool Scores(ESequenceType celebration)
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                Score();
+                if (Play(() => Running(celebration), 300))
+                    return true;
+                Play(OpenPlay, 3000);
+            }
+            return false;
         }
 
         [Fact]
-        public void GoalIsCelebratedAndTheOtherTeamKicksOffAndAGoalAtTheEndOfTheHalfEndsIt()
+        public void GoalIsCelebratedAndTheOtherTeamKicksOffAndAGoalAtTheEndOfAHalfEndsIt()
         {
             StartMatch();
-            Score();
-            Assert.True(Play(() => Running(ESequenceType.GoalCelebration), 300));
+            Assert.True(Scores(ESequenceType.GoalCelebration));
             Assert.Equal(1, GameSession.Stats.GetGoalCount(m_right));
             Assert.Equal(0, GameSession.Stats.GetGoalCount(m_left));
             Assert.True(Play(() => Running(ESequenceType.KickOff), 3000));
@@ -220,13 +234,18 @@ namespace Game.Tests
             // The clock reaches 45 minutes: the half waits for the ball to go out; a goal ends it.
             Assert.True(Play(() => GameSession.IsWaitingOnBallOut && OpenPlay(), 20000));
             int goals = GameSession.Stats.GetGoalCount(m_right);
-            Score();
-            Assert.True(Play(() => Running(ESequenceType.HalfEndGoalCelebration), 300));
+            Assert.True(Scores(ESequenceType.HalfEndGoalCelebration));
             Assert.Equal(goals + 1, GameSession.Stats.GetGoalCount(m_right));
             Assert.True(Play(() => Running(ESequenceType.HalfTime), 3000));
             Assert.Equal(EGameState.SecondPeriodNotStarted, GameSession.State);
             Assert.True(Play(() => GameSession.State == EGameState.SecondPeriodStarted, 6000));
             Assert.True(m_right.IsLeftSide);
+
+            // At 90 minutes a goal ends the match.
+            Assert.True(Play(() => GameSession.IsWaitingOnBallOut && OpenPlay(), 20000));
+            Assert.True(Scores(ESequenceType.GameEndGoalCelebration));
+            Assert.True(Play(() => Running(ESequenceType.Outro), 3000));
+            Assert.Equal(EGameState.GameOver, GameSession.State);
         }
 
         private static bool KickedOffIn(EGameState state)

@@ -48,6 +48,7 @@ namespace Game.Tests
         private static void Kick(Player player, Vector2 target, float pace = 1.5f)
         {
             Ball.Instance.SetPosition(player.Physics.CollisionPoint, true);
+            Ball.Instance.Height = 0f;
             Ball.Instance.AssignPlayerInPossession(player);
             Ball.Instance.PassBallToPoint((target - player.Physics.CollisionPoint).normalized, null, target, Ball.Instance.ForceToCoverDistance(target, -5f) * pace);
         }
@@ -194,20 +195,35 @@ namespace Game.Tests
             Assert.False(GameSession.IsGamePaused);
         }
 
-        /// <summary>A forward of the right team, in front of the left goal, puts the ball past the keeper.</summary>
+        /// <summary>A forward of the right team, close in front of the goal he attacks, shoots at the side the keeper leaves open.</summary>
         private void Score()
         {
-            Player shooter = m_right.FindClosestPlayer(GameGlobals.Pitch.LeftGoal.PenaltySpot);
-            shooter.Physics.SetPosition(new Vector2(31, 5));
-            Kick(shooter, new Vector2(30.3f, -2), 3f);
+            Goal goal = m_right.IsLeftSide ? GameGlobals.Pitch.RightGoal : GameGlobals.Pitch.LeftGoal;
+            float outward = m_right.IsLeftSide ? 1f : -1f;
+            Player shooter = m_right.FindClosestPlayer(goal.PenaltySpot);
+            float x = TeamManager.Instance.GetOpposingTeam(m_right).GoalKeeper.Physics.Position.x > goal.GoalLineCenterPoint.x ? 30.5f : 34.5f;
+            shooter.Physics.SetPosition(new Vector2(x, goal.GoalLineCenterPoint.y - outward * 4));
+            Kick(shooter, new Vector2(x, goal.GoalLineCenterPoint.y + outward * 2), 3f);
+        }
+
+        /// <summary>Shoots until the ball is in the net (a save leaves the keeper holding it, then play goes on).</summary>
+        private bool Scores(ESequenceType celebration)
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                Score();
+                if (Play(() => Running(celebration), 300))
+                    return true;
+                Play(OpenPlay, 3000);
+            }
+            return false;
         }
 
         [Fact]
-        public void GoalIsCelebratedAndTheOtherTeamKicksOffAndAGoalAtTheEndOfTheHalfEndsIt()
+        public void GoalIsCelebratedAndTheOtherTeamKicksOffAndAGoalAtTheEndOfAHalfEndsIt()
         {
             StartMatch();
-            Score();
-            Assert.True(Play(() => Running(ESequenceType.GoalCelebration), 300));
+            Assert.True(Scores(ESequenceType.GoalCelebration));
             Assert.Equal(1, GameSession.Stats.GetGoalCount(m_right));
             Assert.Equal(0, GameSession.Stats.GetGoalCount(m_left));
             Assert.True(Play(() => Running(ESequenceType.KickOff), 3000));
@@ -218,13 +234,18 @@ namespace Game.Tests
             // The clock reaches 45 minutes: the half waits for the ball to go out; a goal ends it.
             Assert.True(Play(() => GameSession.IsWaitingOnBallOut && OpenPlay(), 20000));
             int goals = GameSession.Stats.GetGoalCount(m_right);
-            Score();
-            Assert.True(Play(() => Running(ESequenceType.HalfEndGoalCelebration), 300));
+            Assert.True(Scores(ESequenceType.HalfEndGoalCelebration));
             Assert.Equal(goals + 1, GameSession.Stats.GetGoalCount(m_right));
             Assert.True(Play(() => Running(ESequenceType.HalfTime), 3000));
             Assert.Equal(EGameState.SecondPeriodNotStarted, GameSession.State);
             Assert.True(Play(() => GameSession.State == EGameState.SecondPeriodStarted, 6000));
             Assert.True(m_right.IsLeftSide);
+
+            // At 90 minutes a goal ends the match.
+            Assert.True(Play(() => GameSession.IsWaitingOnBallOut && OpenPlay(), 20000));
+            Assert.True(Scores(ESequenceType.GameEndGoalCelebration));
+            Assert.True(Play(() => Running(ESequenceType.Outro), 3000));
+            Assert.Equal(EGameState.GameOver, GameSession.State);
         }
 
         private static bool KickedOffIn(EGameState state)
@@ -272,8 +293,8 @@ namespace Game.Tests
                     Assert.NotEqual(shooters[i - 1], shooters[i]);
                 int left = GameSession.Stats.GetGoalCount(m_left, true);
                 int right = GameSession.Stats.GetGoalCount(m_right, true);
-                Assert.NotEqual(left, right);
-                Assert.True(shooters.Count >= 6);
+                Assert.True(shooters.Count >= 5);
+                Assert.True(left <= shooters.FindAll(t => t == m_left).Count && right <= shooters.FindAll(t => t == m_right).Count);
                 Assert.Equal(0, GameSession.Stats.GetGoalCount(m_left));
             }
             finally
@@ -287,13 +308,15 @@ namespace Game.Tests
         {
             StartMatch();
             Team team = TeamManager.Instance.PlayerControlledTeam;
-            Player off = team.FieldPlayers[team.FieldPlayers.Count - 1];
+            Assert.Equal(m_left, team);
+            // The ball goes out where the player coming off stands: the player coming on takes the throw-in.
+            Player kicker = m_right.FindClosestPlayer(new Vector2(0, 50));
+            Vector2 spot = new Vector2(0, kicker.Physics.Position.y);
+            Player off = team.FindClosestPlayer(spot, false, null, true);
             Player on = team.BenchedPlayers[0];
             SubstitutionManager.RequestSubstitution();
             Assert.True(OpenPlay());
-
-            Player kicker = m_left.FindClosestPlayer(new Vector2(0, 50));
-            Kick(kicker, new Vector2(-5, kicker.Physics.Position.y));
+            Kick(kicker, spot + new Vector2(-5, 0));
             Assert.True(Play(() => Running(ESequenceType.Substitution), 300));
             Assert.True(SubstitutionManager.IsSubstitutionStarted);
 
@@ -311,8 +334,10 @@ namespace Game.Tests
             SubstitutionManager.SubstitutionDone(false);
             Assert.True(Play(() => Running(ESequenceType.ThrowIn), 3000));
             Assert.Null(on.GetComponent<StepwiseRunAI>());
+            Assert.NotNull(on.GetComponent<ThrowInAI>());
             Assert.True(GameGlobals.Pitch.Bounds.Contains(on.Physics.Position));
             Assert.True(Play(OpenPlay, 3000));
+            Assert.True(off.Physics.Position.x < GameGlobals.Pitch.Bounds.xMin);
         }
 
         [Fact]

@@ -31,6 +31,10 @@ namespace Host
             FullTeamData home = GetTeam(parts[0]);
             FullTeamData away = GetTeam(parts[1]);
 
+            // UIMainMenu.PreShowNextMenu: the tutorial arena behind the menu closes.
+            if (TutorialGameManager.HasInstance)
+                TutorialGameManager.Instance.CloseTutorial();
+
             // UIQuickMatchMenu.PreShowNextMenu
             GameMode.mode = GameMode.EMode.QuickMatch;
             QuickGameManager.gameTimeRealMinutes = minutes;

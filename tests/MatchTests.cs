@@ -84,8 +84,8 @@ namespace Game.Tests
                 Assert.True(RunFramesUntil(() => GameSession.Exists() && GameSession.State == EGameState.FirstPeriodStarted));
 
                 GameSession.EndGame(false);
-                // The menu is back once the loading overlay has gone.
-                Assert.True(RunFramesUntil(() => !GameSession.Exists() && TeamManager.HasInstance && !Host.Commands.Find("LoadingScene").activeSelf));
+                // The menu (with its tutorial arena) is back once the loading overlay has gone.
+                Assert.True(RunFramesUntil(() => TutorialGameManager.HasInstance && TeamManager.HasInstance && !Host.Commands.Find("LoadingScene").activeSelf));
 
                 Host.Commands.Run(new StringReader("match Spain Italy 1\n"), new StringWriter());
                 Assert.True(RunFramesUntil(() => GameSession.Exists() && GameSession.State == EGameState.FirstPeriodStarted));

@@ -15,11 +15,13 @@ namespace Host
         public static void Build()
         {
             // Persistent handlers; later copies (from reloading this scene) remove themselves.
-            SceneObjects.Create("HandlerGroupPersistent", null, typeof(HandlerGroupPersistent));
+            GameObject handlers = SceneObjects.Create("HandlerGroupPersistent", null, typeof(HandlerGroupPersistent), typeof(FormationColors));
+            MenuPanels.BuildSounds(handlers);
 
             GameObject overlay = SceneObjects.Create("LoadingScene", null, typeof(RectTransform), typeof(Canvas));
             LoadingScene loading = overlay.AddComponent<LoadingScene>();
             loading.labelHeader = SceneObjects.CreateText("Header", overlay.transform);
+            MenuPanels.BuildHint(overlay.transform);
 
             GameObject canvas = SceneObjects.Create("Canvas", null, typeof(RectTransform), typeof(Canvas));
             SceneObjects.Create("DevArea", canvas.transform, typeof(UIDevArea));
@@ -27,7 +29,7 @@ namespace Host
 
             // The databases start at once; the team manager reads them in its Awake, so it stays
             // inactive until Loader activates it last.
-            DatabaseObjects.Build();
+            DataLoader dataLoader = DatabaseObjects.Build();
             GameObject teamManager = TeamObjects.Build(null).gameObject;
             teamManager.SetActive(false);
             // The tutorial arena reads the team manager as it wakes, so it comes online after it.
@@ -36,6 +38,7 @@ namespace Host
 
             // The menu panels go under MenuRoot; Loader brings them online one per frame.
             GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));
+            MenuPanels.Build(menuRoot.transform, dataLoader);
             menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;

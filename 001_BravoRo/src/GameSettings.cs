@@ -712,9 +712,9 @@ public class GameSettings : MonoBehaviour
 
 	/// <summary>
 	/// Results are cached. Unless forceClean is set, a second call reports success immediately
-	/// without reloading. forceLocal is not read here.
+	/// without reloading. forceLocal and allowLocalSave are not read here.
 	/// </summary>
-	public void LoadSettings(Action<bool, bool> onDone, bool forceClean = false, bool forceLocal = false)
+	public void LoadSettings(Action<bool, bool> onDone, bool forceClean = false, bool forceLocal = false, bool allowLocalSave = false)
 	{
 		m_onDone = onDone;
 

@@ -51,7 +51,7 @@ namespace Host
             return menu;
         }
 
-        private static UITeamSelect TeamSelect(string name, Transform parent)
+        public static UITeamSelect TeamSelect(string name, Transform parent)
         {
             ScrollRect scroll = SceneObjects.Create(name, parent, typeof(RectTransform)).AddComponent<ScrollRect>();
             GameObject content = SceneObjects.Create("Teams", scroll.transform, typeof(RectTransform));

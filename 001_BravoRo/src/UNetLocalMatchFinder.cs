@@ -23,6 +23,8 @@ public class UNetLocalMatchFinder : MonoBehaviour, INetworkListner {
 	public static Action<UNetMatchInfo> OnMatchFound;
 
 	private string identifier = string.Empty;
+	private string displayName = string.Empty;
+	private int teamId = -1;
 	private UNetLocalDiscovery localDiscoveryBroadcaster;
 	private UNetLocalDiscovery localDiscoveryListener;
 
@@ -74,6 +76,8 @@ public class UNetLocalMatchFinder : MonoBehaviour, INetworkListner {
 			return false;
 		}
 		this.identifier = identifier;
+		this.displayName = displayName;
+		this.teamId = teamId;
 		onMatchJoinRequest = onJoinRequest;
 
 		localDiscoveryBroadcaster = gameObject.AddComponent <UNetLocalDiscovery> ();
@@ -154,6 +158,8 @@ public class UNetLocalMatchFinder : MonoBehaviour, INetworkListner {
 			yield break;
 		}
 
+		this.displayName = displayName;
+		this.teamId = teamId;
 		if (onDone != null) {
 			onDone (true);
 		}
@@ -258,7 +264,10 @@ public class UNetLocalMatchFinder : MonoBehaviour, INetworkListner {
 
 			UNetLocalMatchClient.JoinResponseMessage response = new UNetLocalMatchClient.JoinResponseMessage ()
 			{
-				acceptRequest = accepted
+				acceptRequest = accepted,
+				identifier = identifier,
+				displayName = displayName,
+				teamId = teamId
 			};
 
 			//Send response to finder...

@@ -51,7 +51,7 @@ namespace Host
             return menu;
         }
 
-        private static UITeamSelect TeamSelect(string name, Transform parent)
+        internal static UITeamSelect TeamSelect(string name, Transform parent)
         {
             ScrollRect scroll = SceneObjects.Create(name, parent, typeof(RectTransform)).AddComponent<ScrollRect>();
             GameObject content = SceneObjects.Create("Teams", scroll.transform, typeof(RectTransform));
@@ -192,7 +192,7 @@ namespace Host
         }
 
         /// <summary>A menu panel: a RectTransform with the menu component and a CanvasGroup to fade.</summary>
-        private static T Panel<T>(string name, Transform parent, bool active) where T : Component
+        internal static T Panel<T>(string name, Transform parent, bool active) where T : Component
         {
             GameObject go = SceneObjects.Create(name, parent, typeof(RectTransform), typeof(CanvasGroup));
             go.SetActive(active);

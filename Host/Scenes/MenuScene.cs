@@ -35,6 +35,7 @@ namespace Host
             // The menu panels go under MenuRoot; Loader brings them online one per frame.
             GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));
             MenuPanels.Build(menuRoot.transform, dataLoader);
+            MultiplayerObjects.Build(menuRoot.transform);
             menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;

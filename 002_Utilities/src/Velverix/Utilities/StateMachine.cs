@@ -55,14 +55,16 @@ namespace Velverix.Utilities
             m_currentStateType = type;
             m_timeInState = 0.0f;
 
-            if (OnStateChange != null)
-            {
-                OnStateChange(type);
-            }
-
             if (m_currentState.enter != null)
             {
                 m_currentState.enter();
+            }
+
+            // Listeners hear of the change once the state has entered (MPGame's menu shows the
+            // squad screen on WaitingForStart, whose enter sets the teams up).
+            if (OnStateChange != null)
+            {
+                OnStateChange(type);
             }
         }
 

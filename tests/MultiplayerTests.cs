@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// LAN multiplayer between two Host processes on this machine, each on its own loopback address
+    /// and data folder, driven by typed commands from their starts. "wait" runs frames at real time
+    /// until a text is on screen and prints "seen ..." or "timeout waiting for ...".
+    /// </summary>
+    public class MultiplayerTests : EngineTest
+    {
+        private const string Menu = "Canvas/MenuRoot/Menus/Multiplayer";
+
+        // UIMainMenu.GotoMultiplayer sets the multiplayer mode; its tutorial hook has no instance in
+        // the Host's menu scene yet, so the panel is then shown by hand.
+        private const string ToMultiplayer = "frames 200\ncall Canvas/MenuRoot/Menus/MainMenu UIMainMenu.GotoMultiplayer\ncall " + Menu + " UIMultiplayerMenu.ShowMenu\n";
+
+        private string[] RunTwoHosts(string addressA, string scriptA, string addressB, string scriptB)
+        {
+            Task<string> a = Task.Run(() => RunHost(addressA, scriptA, addressA + "," + addressB));
+            Task<string> b = Task.Run(() => RunHost(addressB, scriptB, addressA + "," + addressB));
+            return new string[] { a.Result, b.Result };
+        }
+
+        private string RunHost(string address, string script, string discovery)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet");
+            start.ArgumentList.Add(typeof(Host.Program).Assembly.Location);
+            start.ArgumentList.Add("--data");
+            start.ArgumentList.Add(Path.Combine(m_dataPath, address));
+            start.Environment[UnityEngine.Networking.NetworkTransport.LoopbackAddressSetting] = address;
+            start.Environment[UnityEngine.Networking.NetworkTransport.DiscoveryAddressesSetting] = discovery;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            using (Process process = Process.Start(start))
+            {
+                process.ErrorDataReceived += delegate { };
+                process.BeginErrorReadLine();
+                process.StandardInput.Write(script + "quit\n");
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(180000));
+                return output;
+            }
+        }
+
+        /// <summary>
+        /// Lobby: each side lists the other with its team and hears a changed team; a challenge from
+        /// the list reaches the other side, which declines; the challenger is told and lists the
+        /// other side again.
+        /// </summary>
+        [Fact]
+        public void LobbyChallengeFromTheListAndDecline()
+        {
+            string teams = Menu + "/TeamPick/TeamSelect/Teams/";
+            string[] output = RunTwoHosts(
+                "127.0.0.21", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + teams + "Row(Clone) UITeamSelectRow.Select\nrealtime 3\ncall " + teams + "Row UITeamSelectRow.Select\n" +
+                              "wait 30 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Decline\nrealtime 3\n",
+                "127.0.0.22", ToMultiplayer + "wait 20 Opponents/Row/Team: Austria\nwait 20 Opponents/Row/Team: Argentina\n" +
+                              "call " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\nwait 20 Popup/Body: Your request was declined.\nwait 20 Opponents/Row/Team: Argentina\n");
+
+            Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
+            Assert.Contains("seen JoinRequest/Opponent/Team", output[0]);
+            Assert.Contains("seen Popup/Body: Your request was declined.", output[1]);
+            Assert.EndsWith("seen Opponents/Row/Team: Argentina", output[1].Trim());
+        }
+
+        /// <summary>
+        /// A challenge by typed address (ManualRequest, the address popup) is accepted: both sides go
+        /// to the squad screen, both are ready, and the game scene starts the same match on both.
+        /// </summary>
+        [Fact]
+        public void ManualChallengeAcceptedStartsTheMatchOnBothSides()
+        {
+            string ready = "wait 20 Squad/Header: \ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\nstats\n";
+            string[] output = RunTwoHosts(
+                "127.0.0.23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready,
+                "127.0.0.24", ToMultiplayer + "realtime 1\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL 127.0.0.23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready);
+
+            Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
+            string score = output[0].Substring(output[0].IndexOf("state "));
+            score = score.Split('\n')[1];
+            Assert.Matches("^\\w+ 0 - 0 \\w+$", score.Trim());
+            Assert.Contains(score, output[1]);
+        }
+    }
+}

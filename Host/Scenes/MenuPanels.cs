@@ -226,7 +226,7 @@ namespace Host
         }
 
         /// <summary>A menu panel: a RectTransform with the menu component and a CanvasGroup to fade.</summary>
-        private static T Panel<T>(string name, Transform parent, bool active) where T : Component
+        internal static T Panel<T>(string name, Transform parent, bool active) where T : Component
         {
             GameObject go = SceneObjects.Create(name, parent, typeof(RectTransform), typeof(CanvasGroup));
             go.SetActive(active);

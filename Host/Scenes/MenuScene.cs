@@ -40,6 +40,7 @@ namespace Host
             GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));
             MenuPanels.Build(menuRoot.transform, dataLoader);
             CareerObjects.Build(menuRoot.transform.GetChild(0), dataLoader);
+            MultiplayerObjects.Build(menuRoot.transform);
             menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;

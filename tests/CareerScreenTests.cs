@@ -237,6 +237,8 @@ namespace Game.Tests
 
             Hub.Simulate(Loss);
             EngineLoop.RunFrames(2);
+            // Six groups and four cup rounds, however often the hub has been set up.
+            Assert.Equal(10, Find<UISpinner>("Career/Standings/Spinner").numItems);
             int row = Rows("Career/Standings/League", "Name").IndexOf("Germany");
             Assert.Equal("2", Rows("Career/Standings/League", "Played")[row]);
             Assert.Equal("1", Rows("Career/Standings/League", "Won")[row]);

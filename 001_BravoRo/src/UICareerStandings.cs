@@ -30,6 +30,7 @@ public class UICareerStandings : MonoBehaviour
 	{
 		this.spinner.OnSpinChange = OnSpinChange;
 		
+		this.spinner.Clear();
 		this.competitions.Clear();
 		
 		bool found = false;

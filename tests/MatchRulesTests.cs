@@ -182,13 +182,24 @@ namespace Game.Tests
         public void OffsideGivesTheOtherTeamAFreeKick()
         {
             StartMatch();
-            Player attacker = m_right.FindClosestPlayer(new Vector2(30, 20));
-            GameSession.TriggerOffside(false, attacker.Info.id, new Vector2(30, 20));
+            // A pass to a forward standing beyond the last defender.
+            Player lastDefender = m_left.GetLastDefender();
+            Player receiver = m_right.FindClosestPlayer(new Vector2(32, 20));
+            Player passer = m_right.FindClosestPlayer(new Vector2(32, 40), false, receiver);
+            passer.Physics.SetPosition(new Vector2(30, lastDefender.Physics.Position.y + 8));
+            receiver.Physics.SetPosition(new Vector2(34, lastDefender.Physics.Position.y - 4));
+            m_right.SetIsOffense(true);
+            Ball.Instance.SetPosition(passer.Physics.CollisionPoint, true);
+            Ball.Instance.Height = 0f;
+            Ball.Instance.AssignPlayerInPossession(passer);
+            Vector2 to = receiver.Physics.CollisionPoint;
+            Ball.Instance.PassBallToPoint((to - passer.Physics.CollisionPoint).normalized, receiver, to, Ball.Instance.ForceToCoverDistance(to, -5f) * 1.2f);
 
-            Assert.True(Running(ESequenceType.Offside));
+            Assert.True(Play(() => Running(ESequenceType.Offside), 300));
+            Vector2 spot = receiver.Physics.Position;
             Assert.True(Play(() => Running(ESequenceType.FreeKick), 600));
             Assert.Equal(m_left, GameSession.SequenceOverseer.ActiveSequence.GetTeamInControl());
-            Assert.True(Play(() => Ball.Instance.Position == new Vector2(30, 20), 600));
+            Assert.True(Play(() => Ball.Instance.Position == spot, 600));
 
             Assert.True(Play(OpenPlay, 3000));
             Assert.Equal(m_left, Ball.Instance.LastPlayerToTouch.Team);

@@ -306,6 +306,8 @@ namespace Game.Tests
             Menu<UISquadMenu>("Squad").ReadyForMatch();
             Assert.True(RunUntil(() => EngineLoop.LoadedSceneName == "Game" && GameSession.Exists(), 100));
             Assert.True(Frames(() => GameSession.SequenceOverseer.GetActiveSequenceType() == ESequenceType.KickOff, 3000));
+            // The AI team, never shown on the squad screen, lines up too.
+            Assert.Equal(10, TeamManager.Instance.AwayTeam.FieldPlayers.Count);
             EngineLoop.RunFrames(60);
             Assert.Equal(GameSettings.Current.cameraZoom[2].zoom, Camera.main.GetComponent<tk2dCamera>().ZoomFactor, 3);
         }

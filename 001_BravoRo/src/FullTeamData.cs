@@ -49,7 +49,8 @@ public class FullTeamData : TeamData
     }
 
     /// <summary>
-    /// Makes the team ready for a match: the squad is loaded when it is not yet.
+    /// Makes the team ready for a match: the squad is loaded when it is not yet, and the players
+    /// take their start positions (the squad screen then sets the shown team's line-up).
     /// </summary>
     public void Initialize()
     {
@@ -57,6 +58,7 @@ public class FullTeamData : TeamData
         {
             GetPlayers(false, IsFillerTeam(id));
         }
+        FormationDataHandler.UpdateTeamPlayers(this, false, selectedFormation);
     }
 
     /// <summary>

@@ -167,6 +167,11 @@ namespace Game.Tests
             quickMatch.ShowPrevMenu();
             EngineLoop.RunFrames(30);
             Assert.True(main.gameObject.activeSelf && !quickMatch.gameObject.activeSelf);
+            // In and back out a second time.
+            main.GotoQuickMatch();
+            quickMatch.ShowPrevMenu();
+            EngineLoop.RunFrames(30);
+            Assert.True(main.gameObject.activeSelf && !quickMatch.gameObject.activeSelf);
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ public class UIMainMenu : UIBaseMenu
     public void GotoQuickMatch()
     {
         GameMode.mode = GameMode.EMode.QuickMatch;
-        ShowMenu(menuQuickMatch);
+        ShowMenu(menuQuickMatch, true);
     }
 
     /// <summary>

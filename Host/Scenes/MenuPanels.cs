@@ -31,7 +31,6 @@ namespace Host
             UIQuickMatchMenu quickMatch = BuildQuickMatch(menus.transform);
             UISquadMenu squad = BuildSquad(menus.transform);
             mainMenu.menuQuickMatch = quickMatch;
-            quickMatch.prevMenu = mainMenu;
             quickMatch.nextMenu = squad;
             return master;
         }

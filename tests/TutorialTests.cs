@@ -6,8 +6,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The tutorial arena behind the main menu, from the Host start, started as UIMainMenu.OnEnable
-    /// starts it (Initialize, StartCorrectSequence) and played with touches fed through EasyTouch.
+    /// The tutorial arena behind the main menu, from the Host start: the main menu's OnEnable starts it
+    /// (Initialize, StartCorrectSequence); it is played with touches fed through EasyTouch.
     /// </summary>
     public class TutorialTests : EngineTest, System.IDisposable
     {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace Game.Tests
@@ -72,12 +73,12 @@ namespace Game.Tests
 
         /// <summary>
         /// A challenge by typed address (ManualRequest, the address popup) is accepted: both sides go
-        /// to the squad screen, both are ready, and the game scene starts the same match on both.
+        /// to the squad screen, both are ready, and the game scene starts the same match on both, from the intro to the kick-off.
         /// </summary>
         [Fact]
         public void ManualChallengeAcceptedStartsTheMatchOnBothSides()
         {
-            string ready = "wait 20 Squad/Header: \ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\nstats\n";
+            string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\nstats\nrealtime 25\nstats\n";
             string[] output = RunTwoHosts(
                 "127.0.0.23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready,
                 "127.0.0.24", ToMultiplayer + "realtime 1\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL 127.0.0.23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready);
@@ -87,6 +88,39 @@ namespace Game.Tests
             score = score.Split('\n')[1];
             Assert.Matches("^\\w+ 0 - 0 \\w+$", score.Trim());
             Assert.Contains(score, output[1]);
+            // The intro (the remote team walking on by its own physics) ends on both sides and
+            // the kick-off follows.
+            Assert.Contains("sequence KickOff", output[0]);
+            Assert.Contains("sequence KickOff", output[1]);
+        }
+
+        /// <summary>
+        /// One side drops out of a running match (its process ends): the other ends the match early
+        /// with the leave message and writes it to the multiplayer database as cut short by the
+        /// opponent, with both teams' results.
+        /// </summary>
+        [Fact]
+        public void AnOpponentWhoDropsEndsTheMatchEarlyAndItIsRecorded()
+        {
+            string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\n";
+            string[] output = RunTwoHosts(
+                "127.0.0.25", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\n" + ready + "wait 20 LoadingScene/Header: Your opponent lost the connection.\nrealtime 1\n",
+                "127.0.0.26", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready);
+
+            Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + Path.Combine(m_dataPath, "127.0.0.25", "MultiplayerDB.bytes")))
+            {
+                db.Open();
+                Assert.Equal("1 1 0", Scalar(db, "SELECT COUNT(*) || ' ' || endedPrematurely || ' ' || localDisconnect FROM MatchupLocal"));
+                Assert.Equal("1", Scalar(db, "SELECT COUNT(*) FROM OpponentLocal o JOIN MatchupLocal m ON m.opponentId = o.id"));
+                Assert.Equal("0 1", Scalar(db, "SELECT SUM(goals) || ' ' || SUM(isOpponent) FROM MatchupTeamResult r JOIN MatchupLocal m ON r.matchupId = m.id"));
+            }
+        }
+
+        private static string Scalar(SqliteConnection db, string sql)
+        {
+            using (SqliteCommand command = new SqliteCommand(sql, db))
+                return command.ExecuteScalar().ToString();
         }
     }
 }

@@ -40,6 +40,10 @@ public class MPPlayerAI : MonoBehaviour
 	{
 		if (this.playerAI.enabled || !GameSession.Exists() || !GameSession.IsMPSequenceTeamSyncable(this.player.player) || GameSession.State == EGameState.GameOver)
 		{
+			// Not following network data: the player moves on its own physics, whose update MPTeam
+			// hands over to this component for remote players.
+			this.playerMovement.ExternalUpdate();
+			this.playerMovement.RefreshCollisionPoint();
 			return;
 		}
 		float moveSpeed = this.playerMovement.GetMoveSpeed();

@@ -58,11 +58,13 @@ public static class MultiplayerMatchHandler
     }
 
     /// <summary>
-    /// Marks the running match as cut short by a lost connection; EndMatch still writes it.
+    /// Marks the running match as cut short by a lost connection; EndMatch still writes it. The
+    /// first lost connection tells who left (closing this side's connection afterwards reports a
+    /// local one too).
     /// </summary>
     public static void EndMatchPrematurely(bool localDisconnect)
     {
-        if (s_matchup == null)
+        if (s_matchup == null || s_matchup.endedPrematurely)
         {
             return;
         }

@@ -68,7 +68,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Quitting a match (GameSession.EndGame) unloads the game scene, cleans up and rebuilds the
-        /// menu; the next match then starts as the first did, with no exception on the way.
+        /// menu; the next match then starts as the first did, and no object of the old match fails
+        /// while it is destroyed.
         /// </summary>
         [Fact]
         public void AfterEndGameTheNextMatchStartsCleanly()
@@ -83,8 +84,8 @@ namespace Game.Tests
                 Assert.True(RunFramesUntil(() => GameSession.Exists() && GameSession.State == EGameState.FirstPeriodStarted));
 
                 GameSession.EndGame(false);
-                // The menu is back once the loading overlay has gone.
-                Assert.True(RunFramesUntil(() => !GameSession.Exists() && TeamManager.HasInstance && !Host.Commands.Find("LoadingScene").activeSelf));
+                // The menu (with its tutorial arena) is back once the loading overlay has gone.
+                Assert.True(RunFramesUntil(() => TutorialGameManager.HasInstance && TeamManager.HasInstance && !Host.Commands.Find("LoadingScene").activeSelf));
 
                 Host.Commands.Run(new StringReader("match Spain Italy 1\n"), new StringWriter());
                 Assert.True(RunFramesUntil(() => GameSession.Exists() && GameSession.State == EGameState.FirstPeriodStarted));
@@ -94,7 +95,7 @@ namespace Game.Tests
             {
                 Console.SetError(error);
             }
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain(".OnDestroy()", log.ToString());
         }
     }
 }

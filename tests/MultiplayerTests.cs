@@ -16,9 +16,7 @@ namespace Game.Tests
     {
         private const string Menu = "Canvas/MenuRoot/Menus/Multiplayer";
 
-        // UIMainMenu.GotoMultiplayer sets the multiplayer mode; its tutorial hook has no instance in
-        // the Host's menu scene yet, so the panel is then shown by hand.
-        private const string ToMultiplayer = "frames 200\ncall Canvas/MenuRoot/Menus/MainMenu UIMainMenu.GotoMultiplayer\ncall " + Menu + " UIMultiplayerMenu.ShowMenu\n";
+        private const string ToMultiplayer = "frames 200\ncall Canvas/MenuRoot/Menus/MainMenu UIMainMenu.GotoMultiplayer\n";
 
         private string[] RunTwoHosts(string addressA, string scriptA, string addressB, string scriptB)
         {
@@ -96,7 +94,7 @@ namespace Game.Tests
 
         /// <summary>
         /// One side drops out of a running match (its process ends): the other ends the match early
-        /// with the leave message and writes it to the multiplayer database as cut short by the
+        /// with the leave message, returns to the multiplayer menu and writes the match to the multiplayer database as cut short by the
         /// opponent, with both teams' results.
         /// </summary>
         [Fact]
@@ -104,7 +102,7 @@ namespace Game.Tests
         {
             string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\n";
             string[] output = RunTwoHosts(
-                "127.0.0.25", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\n" + ready + "wait 20 LoadingScene/Header: Your opponent lost the connection.\nrealtime 1\n",
+                "127.0.0.25", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\n" + ready + "wait 20 LoadingScene/Header: Your opponent lost the connection.\nwait 30 Multiplayer/Header: Multiplayer\n",
                 "127.0.0.26", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready);
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);

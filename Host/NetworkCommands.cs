@@ -73,14 +73,6 @@ namespace Host
             return false;
         }
 
-        /// <summary>autoplay: the player's team plays under AI, as in the Host's "match" (nobody touches the screen).</summary>
-        [Command("autoplay")]
-        private static void Autoplay(string argument, TextWriter output)
-        {
-            TeamManager.Instance.PlayerTeamUnderAIControl = true;
-            output.WriteLine("ok");
-        }
-
         /// <summary>type &lt;object&gt; &lt;text&gt;: what typing does to that object's text field (a path or a name).</summary>
         [Command("type")]
         private static void Type(string argument, TextWriter output)

@@ -227,10 +227,13 @@ namespace Game.Tests
             foreach (UIFormationFieldCard card in squad.formationField.cards)
                 Assert.Equal(card.playerData.DynamicInfo.CurrentPosition.ToString(), card.transform.parent.name);
 
+            EngineLoop.RunFrame();
             UIPlayerSelectRow[] rows = squad.playerSelect.GetComponentsInChildren<UIPlayerSelectRow>();
             PlayerData starter = System.Array.Find(rows, r => r.playerData.DynamicInfo.CurrentPosition == EFormationPosition.CF || r.playerData.DynamicInfo.CurrentPosition == EFormationPosition.LCF).playerData;
             PlayerData[] benched = System.Array.ConvertAll(System.Array.FindAll(rows, r => r.playerData.DynamicInfo.CurrentPosition == EFormationPosition.Benched), r => r.playerData);
             EFormationPosition position = starter.DynamicInfo.CurrentPosition;
+            // A benched player's row shows the position he plays best.
+            Assert.Equal(benched[1].BestPosition.ToString(), System.Array.Find(rows, r => r.playerData == benched[1]).labelPosition.text);
 
             benched[0].DynamicInfo.ReceivedCard(FoulCheck.ECardType.RedCard);
             Select(squad, starter);

@@ -39,7 +39,7 @@ public class UIPlayerSelectRow : MonoBehaviourCached
 		labelSkill.text			= playerData.GetSkillSum().ToString();
 		
 		//Normal Case
-		if (playerData.DynamicInfo.CurrentPosition != EFormationPosition.Unknown)
+		if (playerData.DynamicInfo.CurrentPosition != EFormationPosition.Benched)
 		{
 			labelPosition.text		= playerData.DynamicInfo.CurrentPosition.ToString();
 			labelPosition.color		= Color.white;
@@ -84,7 +84,7 @@ public class UIPlayerSelectRow : MonoBehaviourCached
 			labelName.color = labelSkill.color = colorTextNormal;
 			
 			//Normal Case
-			if (playerData.DynamicInfo.CurrentPosition != EFormationPosition.Unknown)
+			if (playerData.DynamicInfo.CurrentPosition != EFormationPosition.Benched)
 				imageBackground.color = colorBgNormal;
 			//Benched Player is Showing
 			else

@@ -28,7 +28,7 @@ public class UITeamInfo : MonoBehaviourCached
             textTeamNickName.text = teamData.name;
 
         if (textFormation != null)
-            textFormation.text = Formation.GetFormationNameFromTeam(teamData.Players.FindAll(p => p.StartPosition != EFormationPosition.Unknown && p.StartPosition != EFormationPosition.GK));
+            textFormation.text = Formation.GetFormationNameFromTeam(teamData.Players.FindAll(p => p.StartPosition != EFormationPosition.Benched && p.StartPosition != EFormationPosition.GK));
 
         if (textStarPlayer != null)
             textStarPlayer.text = bestPlayer.GetFullName();

@@ -80,7 +80,7 @@ public class UIMainMenu : UIBaseMenu
         if (DatabaseManager.Instance.HasGameSavesFor(CareerGlobals.GetSelectedCupFirstCompetitionId()))
             ShowLoadCareerPopup();
         else
-            ShowMenu(menuNewCareer);
+            ShowMenu(menuNewCareer, true);
     }
 
     public void GotoRussiaCup()
@@ -94,7 +94,7 @@ public class UIMainMenu : UIBaseMenu
         if (DatabaseManager.Instance.HasGameSavesFor(CareerGlobals.GetSelectedCupFirstCompetitionId()))
             ShowLoadCareerPopup();
         else
-            ShowMenu(menuNewCareer);
+            ShowMenu(menuNewCareer, true);
     }
 
     private bool FirstCompetitionUnlockedCheck()
@@ -108,7 +108,7 @@ public class UIMainMenu : UIBaseMenu
     {
         popupLoadCareer.Show(DatabaseManager.Instance.GetGameSaves(CareerGlobals.GetSelectedCupFirstCompetitionId()), delegate
         {
-            ShowMenu(menuNewCareer);
+            ShowMenu(menuNewCareer, true);
         },
         delegate (GameSaveInfo loadSave)
         {
@@ -160,7 +160,7 @@ public class UIMainMenu : UIBaseMenu
     public void GotoMultiplayer()
     {
         GameMode.mode = GameMode.EMode.Multiplayer;
-        ShowMenu(menuMultiplayer);
+        ShowMenu(menuMultiplayer, true);
     }
 
     /// <summary>

@@ -101,6 +101,8 @@ namespace Game.Tests
             float pausedAt = GameSession.GameTotalTimeSeconds;
             EngineLoop.RunFrames(120);
             Assert.True(pause.gameObject.activeSelf && Pause.IsGamePaused());
+            // A quick match keeps the quit button.
+            Assert.True(pause.buttonQuit != null);
             Assert.Equal(pausedAt, GameSession.GameTotalTimeSeconds);
             top.RequestPause();
             EngineLoop.RunFrames(120);

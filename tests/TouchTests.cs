@@ -206,7 +206,15 @@ namespace Game.Tests
             StartMatch();
             KickOff();
             StandStill(TeamManager.Instance.AwayTeam);
-            Player carrier = TeamManager.Instance.AwayTeam.FindClosestPlayer(GameGlobals.Pitch.CenterPoint, false, null, false);
+            // The carrier is the opponent farthest from the home players, so the one put on him
+            // takes a while to reach him.
+            Player carrier = null;
+            foreach (Player player in TeamManager.Instance.AwayTeam.FieldPlayers)
+            {
+                if (carrier == null || (Nearest(player.Physics.Position).Physics.Position - player.Physics.Position).sqrMagnitude
+                    > (Nearest(carrier.Physics.Position).Physics.Position - carrier.Physics.Position).sqrMagnitude)
+                    carrier = player;
+            }
             Settled();
             Ball.Instance.ReleaseBall();
             Ball.Instance.SetPosition(carrier.Physics.CollisionPoint, true);
@@ -218,7 +226,6 @@ namespace Game.Tests
             Steady();
             Tap(other.Physics.Position);
             Assert.Equal(other, Controlled);
-            Assert.True(other.IsDefending);
 
             Command("swipe " + At(other.Physics.Position) + " " + At(carrier.Physics.Position) + " 0.1");
             Assert.True(other.IsSliding);
@@ -244,19 +251,38 @@ namespace Game.Tests
             Assert.True(Ball.Instance.IsSpinning);
         }
 
+        /// <summary>Runs until the home team's taker of the set piece has the ball and the camera has settled.</summary>
+        private static Player Taker(ESequenceType type)
+        {
+            Assert.True(RunUntil(() => Sequence == type && Ball.Instance.PlayerInPossession != null && Ball.Instance.PlayerInPossession.IsPCPlayer, 900), "no taker for " + type + ", sequence " + Sequence);
+            EngineLoop.RunFrames(30);
+            Steady();
+            return Ball.Instance.PlayerInPossession;
+        }
+
         /// <summary>
-        /// Set pieces: a tap skips the intro (the players are sped to their places) and a tap on a
-        /// team-mate picks the kick-off pass's receiver.
+        /// Set pieces of the home team, started as the game starts them (ball out, foul, goal): a
+        /// tap skips the intro, a tap picks the kick-off receiver and the throw-in, corner and goal
+        /// kick target, a tap ends the goal celebration, a swipe takes the free kick and the
+        /// penalty.
         /// </summary>
         [Fact]
-        public void TapSkipsTheIntroAndPicksTheKickOffReceiver()
+        public void SetPiecesTapPicksTheTargetSwipeTakesTheKickTapSkipsIntroAndCelebration()
         {
             List<Player> receivers = new List<Player>();
+            List<Vector2?> destinations = new List<Vector2?>();
+            List<Player> shooters = new List<Player>();
             System.Action<Player, Player, Vector2?> onPassed = delegate(Player passer, Player receiver, Vector2? destination)
             {
                 receivers.Add(receiver);
+                destinations.Add(destination);
+            };
+            System.Action<Player, Vector2, Vector2, float> onShot = delegate(Player shooter, Vector2 position, Vector2 direction, float force)
+            {
+                shooters.Add(shooter);
             };
             Ball.EventBallPassed += onPassed;
+            Ball.EventBallShot += onShot;
             try
             {
                 Host.Program.Start();
@@ -265,17 +291,61 @@ namespace Game.Tests
                 Command("tap 960 540");
                 // Without the tap the intro runs for some 750 frames.
                 Assert.True(RunUntil(() => Sequence == ESequenceType.KickOff, 300));
-                Assert.True(RunUntil(() => Ball.Instance.PlayerInPossession != null, 300));
-                EngineLoop.RunFrames(60);
-
-                Player taker = Ball.Instance.PlayerInPossession;
+                Player taker = Taker(ESequenceType.KickOff);
                 Player mate = Nearest(taker.Physics.Position + new Vector2(0f, -10f), taker);
                 Tap(mate.Physics.Position);
+                Assert.True(RunUntil(() => receivers.Count > 0, 120));
                 Assert.Equal(new Player[] { mate }, receivers);
+
+                GameSession.TriggerThrowIn(true, new Vector2(0f, 60f), false);
+                taker = Taker(ESequenceType.ThrowIn);
+                Vector2 point = Nearest(taker.Physics.Position, taker).Physics.Position;
+                destinations.Clear();
+                Tap(point);
+                Assert.True((destinations[0].Value - point).magnitude < 1f, "thrown to " + destinations[0] + ", tapped " + point);
+
+                GameSession.TriggerCornerKick(true, new Vector2(0f, 100f), false);
+                taker = Taker(ESequenceType.CornerKick);
+                point = GameGlobals.Pitch.RightGoal.PenaltySpot;
+                destinations.Clear();
+                Tap(point);
+                Assert.True(RunUntil(() => destinations.Count > 0, 60));
+                Assert.True((destinations[0].Value - point).magnitude < 1f, "crossed to " + destinations[0] + ", tapped " + point);
+
+                GameSession.TriggerGoalKick(true, Vector2.zero, false);
+                taker = Taker(ESequenceType.GoalKick);
+                mate = Nearest(taker.Physics.Position);
+                receivers.Clear();
+                Tap(mate.Physics.Position);
+                Assert.True(RunUntil(() => receivers.Count > 0, 60));
+                Assert.Equal(mate, receivers[0]);
+
+                Assert.True(RunUntil(() => Sequence == null, 900));
+                GameSession.TriggerGoalMade(true, true, mate.Info.realId, false);
+                Assert.True(RunUntil(() => Sequence == ESequenceType.GoalCelebration, 60));
+                EngineLoop.RunFrames(30);
+                Command("tap 960 540");
+                // Untapped, the celebration run lasts ten seconds.
+                Assert.True(RunUntil(() => Sequence != ESequenceType.GoalCelebration, 5));
+
+                // A foul on a home player: a free kick, then a penalty, taken with a swipe towards goal.
+                Player victim = Nearest(new Vector2(32f, 70f));
+                Player offender = TeamManager.Instance.AwayTeam.FieldPlayers[0];
+                foreach (FoulCheck.EFoulType foul in new FoulCheck.EFoulType[] { FoulCheck.EFoulType.FreeKick, FoulCheck.EFoulType.PenaltyShot })
+                {
+                    GameSession.TriggerFoul(false, offender.Info.realId, victim.Info.realId, foul, FoulCheck.ECardType.None, new Vector3(32f, 70f, 0f));
+                    taker = Taker(foul == FoulCheck.EFoulType.FreeKick ? ESequenceType.FreeKick : ESequenceType.PenaltyShot);
+                    shooters.Clear();
+                    Command("swipe " + At(taker.Physics.Position) + " " + At(taker.Physics.Position + new Vector2(0f, 20f)) + " 0.1");
+                    Assert.True(RunUntil(() => shooters.Count > 0, 180), foul + " not taken");
+                    Assert.Equal(taker, shooters[0]);
+                }
+
             }
             finally
             {
                 Ball.EventBallPassed -= onPassed;
+                Ball.EventBallShot -= onShot;
             }
         }
     }

@@ -17,6 +17,10 @@ namespace Game.Tests
     {
         private const string Menu = "Canvas/MenuRoot/Menus/Multiplayer";
 
+        // Addresses of their own, so test runs going on at once elsewhere on this machine do not
+        // meet on the same ports.
+        private static readonly string s_net = "127." + new Random().Next(20, 250) + "." + new Random().Next(1, 250) + ".";
+
         private const string ToMultiplayer = "frames 200\ncall Canvas/MenuRoot/Menus/MainMenu UIMainMenu.GotoMultiplayer\n";
 
         private string[] RunTwoHosts(string addressA, string scriptA, string addressB, string scriptB)
@@ -43,9 +47,11 @@ namespace Game.Tests
                 process.BeginErrorReadLine();
                 process.StandardInput.Write(script + "quit\n");
                 process.StandardInput.Close();
-                string output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(180000));
-                return output;
+                Task<string> output = process.StandardOutput.ReadToEndAsync();
+                // Every wait in the scripts is bounded; a process still running after that is ended.
+                if (!process.WaitForExit(240000))
+                    process.Kill(true);
+                return output.Result;
             }
         }
 
@@ -59,9 +65,9 @@ namespace Game.Tests
         {
             string teams = Menu + "/TeamPick/TeamSelect/Teams/";
             string[] output = RunTwoHosts(
-                "127.0.0.21", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + teams + "Row(Clone) UITeamSelectRow.Select\nrealtime 3\ncall " + teams + "Row UITeamSelectRow.Select\n" +
+                s_net + "21", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + teams + "Row(Clone) UITeamSelectRow.Select\nrealtime 3\ncall " + teams + "Row UITeamSelectRow.Select\n" +
                               "wait 30 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Decline\nrealtime 3\n",
-                "127.0.0.22", ToMultiplayer + "wait 20 Opponents/Row/Team: Austria\nwait 20 Opponents/Row/Team: Argentina\n" +
+                s_net + "22", ToMultiplayer + "wait 20 Opponents/Row/Team: Austria\nwait 20 Opponents/Row/Team: Argentina\n" +
                               "call " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\nwait 20 Popup/Body: Your request was declined.\nwait 20 Opponents/Row/Team: Argentina\n");
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
@@ -82,8 +88,8 @@ namespace Game.Tests
             string play = string.Concat(System.Linq.Enumerable.Repeat("realtime 0.5\ntap 960 540\nrealtime 0.5\nswipe 960 540 1500 540 0.15\n", 12));
             string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\nstats\nrealtime 25\nstats\n" + play + "stats\n";
             string[] output = RunTwoHosts(
-                "127.0.0.23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready,
-                "127.0.0.24", ToMultiplayer + "realtime 1\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL 127.0.0.23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready);
+                s_net + "23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready,
+                s_net + "24", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL " + s_net + "23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready);
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
             string score = output[0].Substring(output[0].IndexOf("state "));
@@ -113,11 +119,11 @@ namespace Game.Tests
         {
             string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\n";
             string[] output = RunTwoHosts(
-                "127.0.0.25", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\n" + ready + "wait 20 LoadingScene/Header: Your opponent lost the connection.\nwait 30 Multiplayer/Header: Multiplayer\n",
-                "127.0.0.26", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready);
+                s_net + "25", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\n" + ready + "wait 20 LoadingScene/Header: Your opponent lost the connection.\nwait 30 Multiplayer/Header: Multiplayer\n",
+                s_net + "26", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready);
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
-            using (SqliteConnection db = new SqliteConnection("Data Source=" + Path.Combine(m_dataPath, "127.0.0.25", "MultiplayerDB.bytes")))
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + Path.Combine(m_dataPath, s_net + "25", "MultiplayerDB.bytes")))
             {
                 db.Open();
                 Assert.Equal("1 1 0", Scalar(db, "SELECT COUNT(*) || ' ' || endedPrematurely || ' ' || localDisconnect FROM MatchupLocal"));

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Vector2/3/4, Quaternion, Mathf, Rect, Bounds, Color, Color32, Random,
+// Stand-in for the Unity engine: Vector2/3/4, Quaternion, Mathf, Rect, Bounds, Color, Random,
 // with the engine's rules (approximate ==, tiny vectors normalize to zero, rounding to even, Sign(0) = 1).
 using System;
 using System.Globalization;
@@ -495,32 +495,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-        }
-    }
-
-    public partial struct Color32
-    {
-        public byte r;
-        public byte g;
-        public byte b;
-        public byte a;
-
-        public Color32(byte r, byte g, byte b, byte a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
-
-        public static implicit operator Color32(Color c)
-        {
-            return new Color32((byte)(Mathf.Clamp01(c.r) * 255f), (byte)(Mathf.Clamp01(c.g) * 255f), (byte)(Mathf.Clamp01(c.b) * 255f), (byte)(Mathf.Clamp01(c.a) * 255f));
-        }
-
-        public static implicit operator Color(Color32 c)
-        {
-            return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
         }
     }
 

@@ -256,8 +256,8 @@ public class Team : MonoBehaviour {
 	// Get the dynamic information so that we can build upon the player's experience, that carries 
 	// from one match to the next
 	public void AssignPlayerDynamicInfos(bool isPlayerTeam) {
-		// Dynamic info is only loaded or created when the game mode is still unset.
-		if (GameMode.mode != GameMode.EMode.Unset) {
+		// Only a career carries the players' experience from one match to the next.
+		if (GameMode.mode != GameMode.EMode.Career) {
 			return;
 		}
 

@@ -93,11 +93,17 @@ public class BallOut : MonoBehaviour
 		Ball ball = Ball.Instance;
 		Rect bounds = GameGlobals.Pitch.Bounds;
 		bool ballOnPitch = bounds.Contains(ball.Position);
+		// The ball is out only when it is wholly over the line.
+		Rect outBounds = new Rect(bounds.xMin - ball.Radius, bounds.yMin - ball.Radius, bounds.width + ball.Radius * 2f, bounds.height + ball.Radius * 2f);
 
-		// Both flags last until the ball is back on the pitch (thrown in, or placed for the restart).
-		if (ballOnPitch)
+		// Both flags last until the ball is back in play (thrown in, or placed for the restart):
+		// out until it is no longer wholly over the line, in the goal until it is on the pitch.
+		if (outBounds.Contains(ball.Position))
 		{
 			BallIsOut = false;
+		}
+		if (ballOnPitch)
+		{
 			BallIsInGoal = false;
 		}
 
@@ -121,8 +127,6 @@ public class BallOut : MonoBehaviour
 			return;
 		}
 
-		// The ball is out only when it is wholly over the line.
-		Rect outBounds = new Rect(bounds.xMin - ball.Radius, bounds.yMin - ball.Radius, bounds.width + ball.Radius * 2f, bounds.height + ball.Radius * 2f);
 		if (outBounds.Contains(ball.Position))
 		{
 			return;

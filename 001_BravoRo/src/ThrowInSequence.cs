@@ -294,10 +294,10 @@ public class ThrowInSequence : PostponableSequence
             }
         }
 
-        if (m_state == EState.WaitForPlayer || m_state == EState.WaitForBall)
+        if (m_state == EState.WaitForBall)
         {
-            // The sequence ends only when the ball is inside the pitch rectangle captured at
-            // activation.
+            // The sequence ends only when the thrown ball is inside the pitch rectangle captured at
+            // activation (a thrower standing inside it has not thrown yet).
             if (m_pitchBounds.Contains(Ball.Instance.Position))
             {
                 m_state = EState.Done;

@@ -96,6 +96,12 @@ namespace UnityEngine
         public static void LoadScene(string sceneName)
         {
             ProcessDestroys();
+            // As in Unity, every object of the scene is disabled before any is destroyed.
+            foreach (GameObject go in s_objects.ToArray())
+            {
+                if (!go.m_destroyed && ReferenceEquals(go.m_transform.m_parent, null) && !go.m_dontDestroyOnLoad && go.activeInHierarchy)
+                    Deactivate(go);
+            }
             foreach (GameObject go in s_objects.ToArray())
             {
                 if (!go.m_destroyed && ReferenceEquals(go.m_transform.m_parent, null) && !go.m_dontDestroyOnLoad)
@@ -144,6 +150,11 @@ namespace UnityEngine
             s_sceneOps.Clear();
             s_buildDepth = 0;
             s_touched.Clear();
+            foreach (GameObject go in s_objects.ToArray())
+            {
+                if (!go.m_destroyed && ReferenceEquals(go.m_transform.m_parent, null) && go.activeInHierarchy)
+                    Deactivate(go);
+            }
             for (int pass = 0; pass < 3 && s_objects.Count > 0; pass++)
             {
                 foreach (GameObject go in s_objects.ToArray())

@@ -31,6 +31,8 @@ namespace Game.Tests
                 StringWriter output = new StringWriter();
                 Host.Commands.Run(new StringReader("match France Germany 1\n"), output);
                 Assert.Contains("loading Game", output.ToString());
+                // The tutorial behind the main menu ran its own sequences before.
+                sequences.Clear();
                 Assert.True(RunUntil(() => GameSession.Exists() && GameGlobals.BallOut != null, 100));
                 GameGlobals.BallOut.EventGoalMade += delegate { goalEvents++; };
 
@@ -84,8 +86,8 @@ namespace Game.Tests
                 Assert.True(RunFramesUntil(() => GameSession.Exists() && GameSession.State == EGameState.FirstPeriodStarted));
 
                 GameSession.EndGame(false);
-                // The menu is back once the loading overlay has gone.
-                Assert.True(RunFramesUntil(() => !GameSession.Exists() && TeamManager.HasInstance && !Host.Commands.Find("LoadingScene").activeSelf));
+                // The menu (with its tutorial arena) is back once the loading overlay has gone.
+                Assert.True(RunFramesUntil(() => TutorialGameManager.HasInstance && TeamManager.HasInstance && !Host.Commands.Find("LoadingScene").activeSelf));
 
                 Host.Commands.Run(new StringReader("match Spain Italy 1\n"), new StringWriter());
                 Assert.True(RunFramesUntil(() => GameSession.Exists() && GameSession.State == EGameState.FirstPeriodStarted));

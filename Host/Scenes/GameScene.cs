@@ -14,7 +14,7 @@ namespace Host
         public static void Build()
         {
             GameObject canvas = SceneObjects.Create("Canvas", null, typeof(RectTransform), typeof(Canvas));
-            MenuScene.BuildPopup(canvas.transform);
+            UIPopup popup = MenuScene.BuildPopup(canvas.transform);
 
             GameObject tapHelper = SceneObjects.Create("PenaltyTapHelper", canvas.transform, typeof(RectTransform));
             UIPenaltyTapHelper helper = tapHelper.AddComponent<UIPenaltyTapHelper>();
@@ -25,6 +25,7 @@ namespace Host
 
             BuildMatch();
             SceneObjects.Create("ReplayManager", null, typeof(ReplayManager));
+            IngameMenus.Build(popup);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,11 +15,13 @@ namespace Host
         public static void Build()
         {
             // Persistent handlers; later copies (from reloading this scene) remove themselves.
-            SceneObjects.Create("HandlerGroupPersistent", null, typeof(HandlerGroupPersistent));
+            GameObject handlers = SceneObjects.Create("HandlerGroupPersistent", null, typeof(HandlerGroupPersistent), typeof(FormationColors));
+            MenuPanels.BuildSounds(handlers);
 
             GameObject overlay = SceneObjects.Create("LoadingScene", null, typeof(RectTransform), typeof(Canvas));
             LoadingScene loading = overlay.AddComponent<LoadingScene>();
             loading.labelHeader = SceneObjects.CreateText("Header", overlay.transform);
+            MenuPanels.BuildHint(overlay.transform);
 
             GameObject canvas = SceneObjects.Create("Canvas", null, typeof(RectTransform), typeof(Canvas));
             SceneObjects.Create("DevArea", canvas.transform, typeof(UIDevArea));
@@ -26,16 +29,25 @@ namespace Host
 
             // The databases start at once; the team manager reads them in its Awake, so it stays
             // inactive until Loader activates it last.
-            DatabaseObjects.Build();
+            DataLoader dataLoader = DatabaseObjects.Build();
             GameObject teamManager = TeamObjects.Build(null).gameObject;
             teamManager.SetActive(false);
+            // The tutorial arena reads the team manager as it wakes, so it comes online after it.
+            List<GameObject> lastActivate = new List<GameObject> { teamManager };
+            lastActivate.AddRange(TutorialObjects.Build(canvas.transform));
 
             // The menu panels go under MenuRoot; Loader brings them online one per frame.
             GameObject menuRoot = SceneObjects.Create("MenuRoot", canvas.transform, typeof(RectTransform));
+            MenuPanels.Build(menuRoot.transform, dataLoader);
+            CareerObjects.Build(menuRoot.transform.GetChild(0), dataLoader);
+            MultiplayerObjects.Build(menuRoot.transform);
             menuRoot.SetActive(false);
             Loader loader = SceneObjects.Create("Loader", null).AddComponent<Loader>();
             loader.m_root = menuRoot.transform;
-            loader.m_lastActivate = new GameObject[] { teamManager };
+            // The splash shows the main menu once the data is loaded: after the arena has started.
+            dataLoader.gameObject.SetActive(false);
+            lastActivate.Add(dataLoader.gameObject);
+            loader.m_lastActivate = lastActivate.ToArray();
         }
 
         public static UIPopup BuildPopup(Transform parent)

@@ -1,0 +1,124 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// LAN multiplayer between two Host processes on this machine, each on its own loopback address
+    /// and data folder, driven by typed commands from their starts. "wait" runs frames at real time
+    /// until a text is on screen and prints "seen ..." or "timeout waiting for ...".
+    /// </summary>
+    public class MultiplayerTests : EngineTest
+    {
+        private const string Menu = "Canvas/MenuRoot/Menus/Multiplayer";
+
+        private const string ToMultiplayer = "frames 200\ncall Canvas/MenuRoot/Menus/MainMenu UIMainMenu.GotoMultiplayer\n";
+
+        private string[] RunTwoHosts(string addressA, string scriptA, string addressB, string scriptB)
+        {
+            Task<string> a = Task.Run(() => RunHost(addressA, scriptA, addressA + "," + addressB));
+            Task<string> b = Task.Run(() => RunHost(addressB, scriptB, addressA + "," + addressB));
+            return new string[] { a.Result, b.Result };
+        }
+
+        private string RunHost(string address, string script, string discovery)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet");
+            start.ArgumentList.Add(typeof(Host.Program).Assembly.Location);
+            start.ArgumentList.Add("--data");
+            start.ArgumentList.Add(Path.Combine(m_dataPath, address));
+            start.Environment[UnityEngine.Networking.NetworkTransport.LoopbackAddressSetting] = address;
+            start.Environment[UnityEngine.Networking.NetworkTransport.DiscoveryAddressesSetting] = discovery;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            using (Process process = Process.Start(start))
+            {
+                process.ErrorDataReceived += delegate { };
+                process.BeginErrorReadLine();
+                process.StandardInput.Write(script + "quit\n");
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(180000));
+                return output;
+            }
+        }
+
+        /// <summary>
+        /// Lobby: each side lists the other with its team and hears a changed team; a challenge from
+        /// the list reaches the other side, which declines; the challenger is told and lists the
+        /// other side again.
+        /// </summary>
+        [Fact]
+        public void LobbyChallengeFromTheListAndDecline()
+        {
+            string teams = Menu + "/TeamPick/TeamSelect/Teams/";
+            string[] output = RunTwoHosts(
+                "127.0.0.21", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + teams + "Row(Clone) UITeamSelectRow.Select\nrealtime 3\ncall " + teams + "Row UITeamSelectRow.Select\n" +
+                              "wait 30 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Decline\nrealtime 3\n",
+                "127.0.0.22", ToMultiplayer + "wait 20 Opponents/Row/Team: Austria\nwait 20 Opponents/Row/Team: Argentina\n" +
+                              "call " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\nwait 20 Popup/Body: Your request was declined.\nwait 20 Opponents/Row/Team: Argentina\n");
+
+            Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
+            Assert.Contains("seen JoinRequest/Opponent/Team", output[0]);
+            Assert.Contains("seen Popup/Body: Your request was declined.", output[1]);
+            Assert.EndsWith("seen Opponents/Row/Team: Argentina", output[1].Trim());
+        }
+
+        /// <summary>
+        /// A challenge by typed address (ManualRequest, the address popup) is accepted: both sides go
+        /// to the squad screen, both are ready, and the game scene starts the same match on both, from the intro to the kick-off.
+        /// </summary>
+        [Fact]
+        public void ManualChallengeAcceptedStartsTheMatchOnBothSides()
+        {
+            string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\nstats\nrealtime 25\nstats\n";
+            string[] output = RunTwoHosts(
+                "127.0.0.23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready,
+                "127.0.0.24", ToMultiplayer + "realtime 1\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL 127.0.0.23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready);
+
+            Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
+            string score = output[0].Substring(output[0].IndexOf("state "));
+            score = score.Split('\n')[1];
+            Assert.Matches("^\\w+ 0 - 0 \\w+$", score.Trim());
+            Assert.Contains(score, output[1]);
+            // The intro (the remote team walking on by its own physics) ends on both sides and
+            // the kick-off follows.
+            Assert.Contains("sequence KickOff", output[0]);
+            Assert.Contains("sequence KickOff", output[1]);
+        }
+
+        /// <summary>
+        /// One side drops out of a running match (its process ends): the other ends the match early
+        /// with the leave message, returns to the multiplayer menu and writes the match to the multiplayer database as cut short by the
+        /// opponent, with both teams' results.
+        /// </summary>
+        [Fact]
+        public void AnOpponentWhoDropsEndsTheMatchEarlyAndItIsRecorded()
+        {
+            string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\n";
+            string[] output = RunTwoHosts(
+                "127.0.0.25", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\n" + ready + "wait 20 LoadingScene/Header: Your opponent lost the connection.\nwait 30 Multiplayer/Header: Multiplayer\n",
+                "127.0.0.26", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready);
+
+            Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + Path.Combine(m_dataPath, "127.0.0.25", "MultiplayerDB.bytes")))
+            {
+                db.Open();
+                Assert.Equal("1 1 0", Scalar(db, "SELECT COUNT(*) || ' ' || endedPrematurely || ' ' || localDisconnect FROM MatchupLocal"));
+                Assert.Equal("1", Scalar(db, "SELECT COUNT(*) FROM OpponentLocal o JOIN MatchupLocal m ON m.opponentId = o.id"));
+                Assert.Equal("0 1", Scalar(db, "SELECT SUM(goals) || ' ' || SUM(isOpponent) FROM MatchupTeamResult r JOIN MatchupLocal m ON r.matchupId = m.id"));
+            }
+        }
+
+        private static string Scalar(SqliteConnection db, string sql)
+        {
+            using (SqliteCommand command = new SqliteCommand(sql, db))
+                return command.ExecuteScalar().ToString();
+        }
+    }
+}

@@ -224,8 +224,13 @@ namespace Game.Tests
             Player first = Controlled;
             Player other = Nearest(carrier.Physics.Position, first);
             Steady();
-            Tap(other.Physics.Position);
-            Assert.Equal(other, Controlled);
+            Vector2 tapped = other.Physics.Position;
+            Tap(tapped);
+            // The control goes to the team-mate under the finger (the collider boxes of players
+            // close together overlap, so it may be his neighbour).
+            Assert.NotEqual(first, Controlled);
+            other = Controlled;
+            Assert.True((other.Physics.Position - tapped).magnitude < 6f);
 
             Command("swipe " + At(other.Physics.Position) + " " + At(carrier.Physics.Position) + " 0.1");
             Assert.True(other.IsSliding);

@@ -315,7 +315,8 @@ namespace Game.Tests
 
         /// <summary>
         /// The career match: the squad screen starts it with the week's weather (forced on); at full
-        /// time PlayerMatchOver and NextRound run, the hub opens on the next week with the match's
+        /// time the starters' records and the season's summary count the match, PlayerMatchOver and
+        /// NextRound run, the hub opens on the next week with the match's
         /// score in the player's results and in the week's results.
         /// </summary>
         [Fact]
@@ -333,8 +334,11 @@ namespace Game.Tests
                 Assert.Equal(0.85f, WeatherManager.FrictionFactor);
                 Team germany = TeamManager.Instance.PlayerControlledTeam;
                 Assert.Equal("Germany", germany.Info.name);
+                int starter = germany.AllFieldPlayers[0].Info.id;
 
                 FinishCareerMatch(60000);
+                Assert.Equal(1, PlayerRecordData.LoadOrCreate(starter).matchesPlayed);
+                Assert.Equal(1, CareerManager.PlayerData.SummaryData.matchesPlayed);
                 MatchUp played = CareerManager.GetRound(1, 1).PlayerMatch;
                 Assert.NotEqual("-", played.GetScoreAsString(false));
                 Assert.Equal(played.GetScoreAsString(true), Rows("Career/Results/Rows", "Result")[0]);

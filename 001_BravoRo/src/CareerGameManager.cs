@@ -93,6 +93,7 @@ public class CareerGameManager : MonoBehaviour
 
 		// Records are saved first, then the result is reported and the season advances.
 		PlayerRecordData.SaveRecords( playerRecords );
+		GameSession.Stats.UpdateCareerSummary();
 
 		CareerManager.PlayerMatchOver( GameSession.Stats.GetTeamStats( teamControlledByPlayer ), GameSession.Stats.GetTeamStats( TeamManager.Instance.OpponentControlledTeam ) );
 		CareerManager.NextRound();

@@ -37,10 +37,14 @@ public class FullTeamData : TeamData
 
     /// <summary>
     /// Loads the squad of the team (a filler team's from the dynamic database) and parses each
-    /// player's positions.
+    /// player's positions; a squad already loaded is kept (with the players' dynamic info).
     /// </summary>
     public void GetPlayers(bool includeOverall = true, bool isFillerTeam = false)
     {
+        if (Players != null)
+        {
+            return;
+        }
         Players = DatabaseManager.Instance.GetPlayersOfTeam(id, isFillerTeam);
         foreach (PlayerData player in Players)
         {

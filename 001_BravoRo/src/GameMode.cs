@@ -6,8 +6,7 @@ public static class GameMode
 	{
 		Career,
 		Multiplayer,
-		QuickMatch,
-		Unset
+		QuickMatch
 	}
 
 	/// <summary>

@@ -256,8 +256,8 @@ public class Team : MonoBehaviour {
 	// Get the dynamic information so that we can build upon the player's experience, that carries 
 	// from one match to the next
 	public void AssignPlayerDynamicInfos(bool isPlayerTeam) {
-		// Dynamic info is only loaded or created when the game mode is still unset.
-		if (GameMode.mode != GameMode.EMode.Unset) {
+		// In multiplayer the players' dynamic info (line-up) comes with the team info, so it is kept.
+		if (GameMode.IsMultiplayer()) {
 			return;
 		}
 

@@ -126,5 +126,73 @@ namespace Game.Tests
                 MPClient.OnDataEvent -= onData;
             }
         }
+
+        private static object Member(object target, string name, object value = null)
+        {
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            System.Reflection.PropertyInfo property = target.GetType().GetProperty(name, flags);
+            System.Reflection.FieldInfo field = target.GetType().GetField(name, flags);
+            if (value != null)
+            {
+                if (property != null) property.SetValue(target, value); else field.SetValue(target, value);
+            }
+            return (property != null) ? property.GetValue(target) : field.GetValue(target);
+        }
+
+        [Fact]
+        public void EachGameMessageArrivesWithTheValuesSent()
+        {
+            Peer hostSide = new Peer(), clientSide = new Peer();
+            UNetNetwork host = Endpoint("127.0.0.8", hostSide);
+            Assert.True(host.CreateHost("MATCH", 29020, 2));
+            Assert.True(Endpoint("127.0.0.9", clientSide).Connect("127.0.0.8", 29020, string.Empty));
+            Assert.True(RunUntil(() => hostSide.remote != -1));
+
+            FullTeamData team = new FullTeamData() { id = 42, homeKit = "Red", goalkeeperAwayKitShorts = "Grey", selectedFormation = EFormationType.T451, Players = new List<PlayerData>() };
+            MPUser user = new MPUser("Anna", "Reds", team, true) { isHomeTeam = true };
+            MPUser remoteUser = new MPUser("?", "?", new FullTeamData() { Players = new List<PlayerData>() }, false);
+            MPGame.LatencyCheck latency = new MPGame.LatencyCheck();
+            INetworkMessage ready = (INetworkMessage)Activator.CreateInstance(typeof(MPGame).GetNestedType("MatchReadyMessage", System.Reflection.BindingFlags.NonPublic), true);
+            Member(ready, "gameTime", 63.5f);
+            MPSubstitution substitution = new MPSubstitution(false);
+            Member(substitution, "isRequested", true);
+            bool requested = false;
+            MPSubstitution.OnRemoteSubsRequested = () => requested = true;
+            new GameObject("Session").AddComponent<GameSession>();
+            MPGameManager manager = new GameObject("Manager").AddComponent<MPGameManager>();
+            ((List<MPGameManager.ESubPacketType>)Member(manager, "packagesToSend")).AddRange(new[] { MPGameManager.ESubPacketType.GamePeriod, MPGameManager.ESubPacketType.GameTime });
+            MPDeviceState device = new GameObject("Device").AddComponent<MPDeviceState>();
+            Member(device, "state", Enum.ToObject(typeof(MPDeviceState).GetNestedType("EPauseState", System.Reflection.BindingFlags.NonPublic), 2));
+
+            // Sent message, the object that reads it, and what that reader holds afterwards.
+            var table = new List<(INetworkMessage sent, INetworkMessage reader, Func<object> read, object expected)>
+            {
+                (user, remoteUser, () => (remoteUser.name, remoteUser.isHomeTeam, remoteUser.teamInfo.name, remoteUser.teamInfo.teamData.homeKit,
+                    remoteUser.teamInfo.teamData.goalkeeperAwayKitShorts, remoteUser.teamInfo.teamData.selectedFormation), ("Anna", true, "Reds", "Red", "Grey", EFormationType.T451)),
+                (latency, latency, () => latency.hasSentCheck, false),
+                (ready, (INetworkMessage)Activator.CreateInstance(ready.GetType(), true), null, 63.5f),
+                (substitution, new MPSubstitution(false), () => requested, true),
+                (manager, manager, () => (GameSession.Period, GameSession.GameTimeMinutes), (EGamePeriod.SecondOvertime, 77)),
+                (device, device, () => Pause.IsGamePaused(), true),
+            };
+            GameSession.Period = EGamePeriod.SecondOvertime;
+            GameSession.GameTimeMinutes = 77;
+            foreach (var row in table)
+            {
+                host.Send(row.sent, DeliveryIntent.RELIABLE, hostSide.remote);
+            }
+            GameSession.Period = EGamePeriod.First;
+            GameSession.GameTimeMinutes = 0;
+            Assert.True(RunUntil(() => clientSide.data.Count == table.Count));
+            for (int i = 0; i < table.Count; i++)
+            {
+                Assert.Equal(table[i].sent.type, clientSide.data[i].Key);
+                Assert.True(table[i].reader.Deserialize(clientSide.data[i].Value));
+                Assert.Equal(table[i].expected, (table[i].read != null) ? table[i].read() : Member(table[i].reader, "gameTime"));
+            }
+            MPSubstitution.OnRemoteSubsRequested = null;
+            Pause.ResumeGame();
+            GameSession.Release();
+        }
     }
 }

@@ -256,6 +256,54 @@ namespace Game.Tests
             Assert.True(Ball.Instance.IsSpinning);
         }
 
+        /// <summary>
+        /// First-time pass (InputTimer): while a pass runs to a team-mate, a tap on another
+        /// team-mate has the receiver pass on to him at his first touch.
+        /// </summary>
+        [Fact]
+        public void TapWhileThePassRunsPassesOnFirstTime()
+        {
+            List<string> passes = new List<string>();
+            System.Action<Player, Player, Vector2?> onPassed = delegate(Player passer, Player receiver, Vector2? destination)
+            {
+                passes.Add(passer.PlayerName + " > " + (receiver != null ? receiver.PlayerName : "-"));
+            };
+            Ball.EventBallPassed += onPassed;
+            try
+            {
+                StartMatch();
+                KickOff();
+                StandStill(TeamManager.Instance.AwayTeam);
+                Player holder = Settled();
+                Steady();
+                // A team-mate far enough for the ball to run while the second tap is made.
+                Player receiver = null;
+                foreach (Player player in Home.FieldPlayers)
+                {
+                    float distance = (player.Physics.Position - holder.Physics.Position).magnitude;
+                    if (!player.IsGoalKeeper && distance > 10f && (receiver == null
+                        || distance < (receiver.Physics.Position - holder.Physics.Position).magnitude))
+                        receiver = player;
+                }
+                Player next = Nearest(receiver.Physics.Position, receiver, holder);
+                passes.Clear();
+                Tap(receiver.Physics.Position);
+                // The second tap after the double-tap time, so it is a tap of its own.
+                EngineLoop.RunFrames(20);
+                Assert.True(Ball.Instance.IsLoose);
+                // A quick tap: the camera follows the ball, and a finger left down for the Host's
+                // 0.1 s tap slides more than InputWrapper's tap threshold over the pitch.
+                Command("hold " + At(next.Physics.Position) + " 0.02");
+                Assert.Equal(Player.EPlayerAction.Pass, receiver.ActionState);
+                Assert.True(RunUntil(() => passes.Count == 2, 300));
+                Assert.Equal(new string[] { holder.PlayerName + " > " + receiver.PlayerName, receiver.PlayerName + " > " + next.PlayerName }, passes);
+            }
+            finally
+            {
+                Ball.EventBallPassed -= onPassed;
+            }
+        }
+
         /// <summary>Runs until the home team's taker of the set piece has the ball and the camera has settled.</summary>
         private static Player Taker(ESequenceType type)
         {

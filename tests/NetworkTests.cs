@@ -191,8 +191,165 @@ namespace Game.Tests
                 Assert.Equal(table[i].expected, (table[i].read != null) ? table[i].read() : Member(table[i].reader, "gameTime"));
             }
             MPSubstitution.OnRemoteSubsRequested = null;
+            MPSubstitution.RemoteSubsActive = false;
             Pause.ResumeGame();
             GameSession.Release();
+        }
+
+        /// <summary>What a guest's MPBall writes while in control: its control flag, then the ball as MPBall writes it.</summary>
+        private class GuestBall : INetworkMessage
+        {
+            public MPBall ball;
+            public short type { get { return ball.type; } set { } }
+            public bool Serialize(NetworkWriter writer) { writer.Write(true); return ball.Serialize(writer); }
+            public bool Deserialize(NetworkReader reader) { return false; }
+        }
+
+        /// <summary>
+        /// An MP match in this process as the host (MPGame from the join to the kick-off, the game scene with MPTeam,
+        /// MPGoalKeeper, MPBall and MPBallInfo on its objects); the endpoint on the other address plays a guest with the
+        /// same squad. The host's own team, keeper, ball and shot messages, sent from the guest's endpoint, reach the
+        /// host's copies of the guest's side through MPGame and carry the values sent.
+        /// </summary>
+        [Fact]
+        public void MatchStateMessagesArriveWithTheValuesSent()
+        {
+            MPGame.EState state = MPGame.EState.Idle;
+            GameMode.EMode mode = GameMode.mode;
+            int localId = -1, remoteId = -1;
+            List<short> arrived = new List<short>();
+            Action<bool, int> onConnect = (isLocal, id) => { if (isLocal) localId = id; else remoteId = id; };
+            Action<MPGame.EState> onState = s => state = s;
+            Action<short, NetworkReader> onData = (type, reader) => arrived.Add(type);
+            MPClient.OnClientConnectEvent += onConnect;
+            MPGame.OnStateChange += onState;
+            MPClient.OnDataEvent += onData;
+            try
+            {
+                Host.Program.Start();
+                Assert.True(RunUntil(() => Host.Commands.Find("MainMenu") != null && Host.Commands.Find("MainMenu").activeSelf, 300));
+                TutorialGameManager.Instance.CloseTutorial();
+                GameMode.mode = GameMode.EMode.Multiplayer;
+                FullTeamData squad = DatabaseManager.Instance.GetTeam("France").GetFullTeamData();
+                Environment.SetEnvironmentVariable(NetworkTransport.LoopbackAddressSetting, "127.0.0.12");
+                MPClient.GetClient().CreateServer(29000);
+                Peer guestSide = new Peer();
+                UNetNetwork guest = Endpoint("127.0.0.13", guestSide);
+                UnityEngine.Object.DontDestroyOnLoad(guest.gameObject);
+                Assert.True(guest.Connect("127.0.0.12", 29000, string.Empty));
+                Assert.True(RunUntil(() => remoteId != -1 && guestSide.remote != -1));
+
+                // UIMultiplayerMenu.OnClientConnect, then the guest's user, its ready and match ready (UISquadMenu).
+                squad.Initialize();
+                MPGame.Create(string.Empty, squad, localId, remoteId);
+                MPGame.SetGameTime(3f);
+                MPUser guestUser = new MPUser("Guest", squad.name, squad, false);
+                guest.Send(guestUser, DeliveryIntent.RELIABLE, guestSide.remote);
+                Assert.True(RunUntil(() => state == MPGame.EState.WaitingForStart));
+                MPGame.LocalUserIsReady();
+                guest.Send(guestUser, DeliveryIntent.RELIABLE, guestSide.remote);
+                Assert.True(RunUntil(() => MPGame.IsBothUsersReady()));
+                GameSession.Release();
+                TeamManager.Instance.PrepareForGame();
+                TeamFormationData.ClearCache();
+                LoadingScene.LoadLevel(Scenes.GameSceneName, string.Empty, null, () => MPGame.StartMatch());
+                INetworkMessage ready = (INetworkMessage)Activator.CreateInstance(typeof(MPGame).GetNestedType("MatchReadyMessage", System.Reflection.BindingFlags.NonPublic), true);
+                guest.Send(ready, DeliveryIntent.RELIABLE, guestSide.remote);
+                Assert.True(RunUntil(() => state == MPGame.EState.Running, 1000));
+
+                // The host holds the kick-off until the guest is ready (MPGameManager's SequenceReady of section 0).
+                MPGame game = MPClient.GetClient().GetComponent<MPGame>();
+                MPGameManager manager = (MPGameManager)Member(game, "gameManager");
+                Assert.True(RunUntil(() => GameSession.IsRunningSequence(ESequenceType.KickOff), 3000));
+                List<MPGameManager.ESubPacketType> packets = (List<MPGameManager.ESubPacketType>)Member(manager, "packagesToSend");
+                packets.Add(MPGameManager.ESubPacketType.SequenceReady);
+                guest.Send(manager, DeliveryIntent.RELIABLE, guestSide.remote);
+                // The guest's team kicks off; the guest ends the sequence (MPGameManager's SequenceEnd).
+                Assert.True(RunUntil(() => Member(GameSession.SequenceOverseer.ActiveSequence, "m_state").ToString() == "WaitForPlayer", 3000));
+                Member(manager, "deactivatedSequence", ESequenceType.KickOff);
+                packets.Add(MPGameManager.ESubPacketType.SequenceEnd);
+                guest.Send(manager, DeliveryIntent.RELIABLE, guestSide.remote);
+                Assert.True(RunUntil(() => !GameSession.IsRunningAnySequence, 3000));
+
+                // Play stands still while the messages cross (a silent pause), once the players' states are set for
+                // open play; the host's ball has been its own for more than the half second in which it refuses the guest's.
+                EngineLoop.RunFrames(10);
+                Pause.PauseGame(false, true);
+                EngineLoop.RunFrames(40);
+                Team local = TeamManager.Instance.PlayerControlledTeam, remote = TeamManager.Instance.OpponentControlledTeam;
+                MPTeam sentTeam = local.GetComponent<MPTeam>();
+                Player carrier = local.FieldPlayers[3], keeper = local.GoalKeeper;
+                carrier.SetSliding(true);
+                Ball ball = Ball.Instance;
+                ball.AssignPlayerInPossession(carrier);
+                ball.Height = 0.4f;
+                ball.SetVelocity3D(new Vector3(4f, -2f, 3f));
+                List<object> sent = new List<object>();
+                foreach (Player player in local.AllFieldPlayers)
+                {
+                    PlayerMovement physics = player.Physics;
+                    sent.Add((player.Info.realId, physics.Position + physics.Velocity * 0.05f, physics.Velocity,
+                              player.IsDribbling ? physics.RunDestination : physics.CurrentDesiredPosition, player.FacingDirectionReal, player.IsSliding));
+                }
+                sent.Add(local.OffsideLine);
+                sent.Add((keeper.Physics.Position, keeper.Physics.Direction, keeper.Physics.CurrentPlayerHeight, keeper.PlayerUI.LastAnimation));
+                sent.Add((ball.IsGraphicsVisible(), ball.Position, ball.Height, (Vector2)ball.Velocity, ball.ZVelocity, carrier.Info.realId, remote));
+
+                // Each side's state as it stands right after MPGame has handed a message on.
+                List<object> read = new List<object>();
+                Action<short, NetworkReader> onRead = delegate(short type, NetworkReader reader)
+                {
+                    Player otherKeeper = remote.GoalKeeper;
+                    UIPlayer.EAnimation animation = UIPlayer.EAnimation.IdleNorth;
+                    if (type == sentTeam.type)
+                    {
+                        foreach (Player sender in local.AllFieldPlayers)
+                        {
+                            MPPlayer player = ((Dictionary<int, MPPlayer>)Member(remote.GetComponent<MPTeam>(), "allPlayers"))[sender.Info.realId];
+                            read.Add((player.id, player.lastPosition, player.lastVelocity, player.lastDestination, player.lastFacing, player.player.IsSliding));
+                        }
+                        read.Add(remote.OffsideLine);
+                    }
+                    else if (type == sentTeam.goalKeeper.type && otherKeeper.PlayerUI.EventAnimationOverride(UIPlayer.EDirection.North, otherKeeper.PlayerUI, out animation))
+                        read.Add((otherKeeper.Physics.Position, otherKeeper.Physics.Direction, otherKeeper.Physics.CurrentPlayerHeight, animation));
+                    else if (type == ball.GetComponent<MPBall>().type)
+                        read.Add((ball.IsGraphicsVisible(), ball.Position, ball.Height, (Vector2)ball.Velocity, ball.ZVelocity, ball.PlayerInPossession.Info.realId, ball.PlayerInPossession.Team));
+                };
+                MPClient.OnDataEvent += onRead;
+                arrived.Clear();
+                try
+                {
+                    guest.Send(sentTeam, DeliveryIntent.RELIABLE, guestSide.remote);
+                    guest.Send(sentTeam.goalKeeper, DeliveryIntent.RELIABLE, guestSide.remote);
+                    guest.Send(new GuestBall() { ball = ball.GetComponent<MPBall>() }, DeliveryIntent.RELIABLE, guestSide.remote);
+                    carrier.SetSliding(false);
+                    ball.SetPosition(Vector2.zero);
+                    Assert.True(RunUntil(() => arrived.Count == 3));
+                }
+                finally
+                {
+                    MPClient.OnDataEvent -= onRead;
+                }
+                Assert.Equal(new short[] { 125, 124, 127 }, arrived);
+                Assert.Equal(sent, read);
+
+                // MPBallInfo: the shot's share of the target, as the shooter's side sends it.
+                MPBallInfo info = ball.GetComponent<MPBallInfo>();
+                Member(info, "message", Enum.Parse(typeof(MPBallInfo).GetNestedType("EMessage", System.Reflection.BindingFlags.NonPublic), "BallShoot"));
+                ball.shotPercentageToTarget = 0.75f;
+                guest.Send(info, DeliveryIntent.RELIABLE, guestSide.remote);
+                ball.shotPercentageToTarget = 0f;
+                Assert.True(RunUntil(() => arrived.Count == 4));
+                Assert.Equal(0.75f, ball.shotPercentageToTarget);
+            }
+            finally
+            {
+                Pause.ResumeGame();
+                GameMode.mode = mode;
+                MPClient.OnClientConnectEvent -= onConnect;
+                MPGame.OnStateChange -= onState;
+                MPClient.OnDataEvent -= onData;
+            }
         }
     }
 }

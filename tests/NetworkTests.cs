@@ -205,6 +205,15 @@ namespace Game.Tests
             public bool Deserialize(NetworkReader reader) { return false; }
         }
 
+        /// <summary>Bytes as they came, sent again.</summary>
+        private class Echo : INetworkMessage
+        {
+            public short type { get; set; }
+            public List<byte> bytes = new List<byte>();
+            public bool Serialize(NetworkWriter writer) { bytes.ForEach(writer.Write); return true; }
+            public bool Deserialize(NetworkReader reader) { while (reader.Position < reader.Length) bytes.Add(reader.ReadByte()); return true; }
+        }
+
         /// <summary>
         /// An MP match in this process as the host (MPGame from the join to the kick-off, the game scene with MPTeam,
         /// MPGoalKeeper, MPBall and MPBallInfo on its objects); the endpoint on the other address plays a guest with the
@@ -341,6 +350,33 @@ namespace Game.Tests
                 ball.shotPercentageToTarget = 0f;
                 Assert.True(RunUntil(() => arrived.Count == 4));
                 Assert.Equal(0.75f, ball.shotPercentageToTarget);
+
+                // MPTeam's tackle: the host's player stand-tackles the guest's copy of himself (same realId); the guest's
+                // report of its own tackle on him (the same bytes) comes within the second in which the host drops it.
+                Player tackler = local.FieldPlayers[5];
+                guestSide.data.Clear();
+                Player.EventTackleOccurred(tackler, remote.FindPlayerByRealId(tackler.Info.realId), Vector2.right, 0.5f, false, false);
+                Echo report = null;
+                int seen = 0;
+                Assert.True(RunUntil(delegate
+                {
+                    for (; report == null && seen < guestSide.data.Count; seen++)
+                    {
+                        Echo packet = new Echo() { type = guestSide.data[seen].Key };
+                        if (packet.Deserialize(guestSide.data[seen].Value) && packet.type == sentTeam.type && packet.bytes[0] == 0)
+                            report = packet;
+                    }
+                    return report != null;
+                }));
+                guest.Send(report, DeliveryIntent.RELIABLE, guestSide.remote);
+                Assert.True(RunUntil(() => arrived.Count == 5));
+                Assert.False(tackler.IsNudged);
+                // A second later the same report nudges him, and the guest's player takes the ball.
+                EngineLoop.RunFrames(60);
+                guest.Send(report, DeliveryIntent.RELIABLE, guestSide.remote);
+                Assert.True(RunUntil(() => arrived.Count == 6));
+                Assert.True(tackler.IsNudged);
+                Assert.Equal(remote.FindPlayerByRealId(tackler.Info.realId), ball.PlayerInPossession);
             }
             finally
             {

@@ -533,11 +533,13 @@ public class MPTeam : MonoBehaviour, INetworkMessage
 			Debug.LogError("Failed to deserialize tackle, no player (tackler) by id: " + tacklerId);
 			return false;
 		}
+		// The stand-tackle times are recorded by OnTackled, which runs on the MPTeam of the tackler's (remote) team.
+		Dictionary<Player, float> tackleCooldownMapping = player.Team.GetComponent<MPTeam>().tackleCooldownMapping;
 		if (slideTackle)
 		{
 			player.SlideTackle(mpplayer.player, new bool?(wasInjured));
 		}
-		else if (!this.tackleCooldownMapping.ContainsKey(mpplayer.player) || this.tackleCooldownMapping[mpplayer.player] + 1f < Time.realtimeSinceStartup)
+		else if (!tackleCooldownMapping.ContainsKey(mpplayer.player) || tackleCooldownMapping[mpplayer.player] + 1f < Time.realtimeSinceStartup)
 		{
 			mpplayer.player.Nudged(player, direction);
 		}

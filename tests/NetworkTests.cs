@@ -293,6 +293,8 @@ namespace Game.Tests
                 ball.AssignPlayerInPossession(carrier);
                 ball.Height = 0.4f;
                 ball.SetVelocity3D(new Vector3(4f, -2f, 3f));
+                local.SetReceiver(local.FieldPlayers[1]);
+                local.BestPositionedPlayer = local.FieldPlayers[2];
                 List<object> sent = new List<object>();
                 foreach (Player player in local.AllFieldPlayers)
                 {
@@ -300,7 +302,7 @@ namespace Game.Tests
                     sent.Add((player.Info.realId, physics.Position + physics.Velocity * 0.05f, physics.Velocity,
                               player.IsDribbling ? physics.RunDestination : physics.CurrentDesiredPosition, player.FacingDirectionReal, player.IsSliding));
                 }
-                sent.Add(local.OffsideLine);
+                sent.Add((local.OffsideLine, (int?)local.Receiver.Info.realId, (int?)local.BestPositionedPlayer.Info.realId));
                 sent.Add((keeper.Physics.Position, keeper.Physics.Direction, keeper.Physics.CurrentPlayerHeight, keeper.PlayerUI.LastAnimation));
                 sent.Add((ball.IsGraphicsVisible(), ball.Position, ball.Height, (Vector2)ball.Velocity, ball.ZVelocity, carrier.Info.realId, remote));
 
@@ -317,7 +319,7 @@ namespace Game.Tests
                             MPPlayer player = ((Dictionary<int, MPPlayer>)Member(remote.GetComponent<MPTeam>(), "allPlayers"))[sender.Info.realId];
                             read.Add((player.id, player.lastPosition, player.lastVelocity, player.lastDestination, player.lastFacing, player.player.IsSliding));
                         }
-                        read.Add(remote.OffsideLine);
+                        read.Add((remote.OffsideLine, remote.Receiver?.Info.realId, remote.BestPositionedPlayer?.Info.realId));
                     }
                     else if (type == sentTeam.goalKeeper.type && otherKeeper.PlayerUI.EventAnimationOverride(UIPlayer.EDirection.North, otherKeeper.PlayerUI, out animation))
                         read.Add((otherKeeper.Physics.Position, otherKeeper.Physics.Direction, otherKeeper.Physics.CurrentPlayerHeight, animation));

@@ -218,7 +218,7 @@ namespace Game.Tests
         /// An MP match in this process as the host (MPGame from the join to the kick-off, the game scene with MPTeam,
         /// MPGoalKeeper, MPBall and MPBallInfo on its objects); the endpoint on the other address plays a guest with the
         /// same squad. The host's own team, keeper, ball and shot messages, sent from the guest's endpoint, reach the
-        /// host's copies of the guest's side through MPGame and carry the values sent.
+        /// host's copies of the guest's side through MPGame and carry the values sent; so does a tackle report.
         /// </summary>
         [Fact]
         public void MatchStateMessagesArriveWithTheValuesSent()

@@ -45,12 +45,36 @@ namespace Host
         [Command("wait")]
         private static void Wait(string argument, TextWriter output)
         {
+            WaitFor(argument, output, OnScreen);
+        }
+
+        /// <summary>
+        /// until &lt;seconds&gt; &lt;text&gt; | &lt;command&gt;: as wait, with the output of the command (e.g.
+        /// stats or an invoke) in place of the screen.
+        /// </summary>
+        [Command("until")]
+        private static void Until(string argument, TextWriter output)
+        {
+            int bar = argument.IndexOf(" | ");
+            if (bar < 0)
+                throw new ArgumentException("usage: until <seconds> <text> | <command>");
+            string command = argument.Substring(bar + 3);
+            WaitFor(argument.Substring(0, bar), output, delegate (string text)
+            {
+                StringWriter result = new StringWriter();
+                Commands.Run(new StringReader(command), result);
+                return result.ToString().Contains(text);
+            });
+        }
+
+        private static void WaitFor(string argument, TextWriter output, Func<string, bool> seen)
+        {
             string[] parts = argument.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             double seconds;
             if (parts.Length < 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
                 throw new ArgumentException("usage: wait <seconds> <text>");
             Stopwatch clock = Stopwatch.StartNew();
-            while (!OnScreen(parts[1]))
+            while (!seen(parts[1]))
             {
                 if (clock.Elapsed.TotalSeconds >= seconds)
                 {

@@ -77,26 +77,45 @@ namespace Game.Tests
 
         /// <summary>
         /// A challenge by typed address (ManualRequest, the address popup) is accepted: both sides go
-        /// to the squad screen, both are ready, and the game scene starts the same match on both, from the intro to the kick-off.
-        /// (Play on past the kick-off is not asserted: a set piece can still stall in two-process play.)
+        /// to the squad screen, both are ready, and the same match runs on both on the host's clock
+        /// to full time: each human side taps to take its kick-offs, the host puts the ball over the goal
+        /// line (a goal kick its keeper takes while the other side walks him to the ball) and into the goal, and
+        /// ends each half. Both show the same result, and each writes the match to its multiplayer database.
         /// </summary>
         [Fact]
-        public void ManualChallengeAcceptedStartsTheMatchOnBothSides()
+        public void ManualChallengeAcceptedPlaysTheMatchToFullTimeOnBothSides()
         {
-            string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \nrealtime 2\nstats\nrealtime 25\nstats\n";
+            string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \n";
+            string kickOff = "until 60 WaitForPlayer | invoke GameSession.SequenceOverseer.ActiveSequence.m_state\ntap 960 540\nuntil 30 sequence none | stats\n";
+            string ballTo = "invoke Ball.Instance.ReleaseBall\ninvoke Ball.Instance.SetPosition {0} true\ninvoke MPBall.ForceControl\n";
+            string endHalf = "realtime 1\ninvoke GameSession.TriggerEndHalf\n";
+            string fullTime = "until 150 GameOver | stats\nrealtime 5\nstats\ncall IngameMenus/Outro UIOutroMenu.Close\nwait 30 Multiplayer/Header: Multiplayer\n";
+            // The client's (home) team kicks off; the host's team takes the goal kick, concedes the goal and
+            // kicks off after it and in the second half.
             string[] output = RunTwoHosts(
-                s_net + "23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready,
-                s_net + "24", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL " + s_net + "23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready);
+                s_net + "23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready +
+                              "until 60 sequence KickOff | stats\nuntil 30 sequence none | stats\n" + string.Format(ballTo, "5,101") + "until 5 sequence GoalKick | stats\nuntil 30 sequence none | stats\n" +
+                              "realtime 3\n" + string.Format(ballTo, "32.5,101") + kickOff + endHalf + kickOff + "until 20 minute 46 | stats\n" + endHalf + fullTime,
+                s_net + "24", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL " + s_net + "23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready +
+                              kickOff + fullTime);
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
-            string score = output[0].Substring(output[0].IndexOf("state "));
-            score = score.Split('\n')[1];
-            Assert.Matches("^\\w+ 0 - 0 \\w+$", score.Trim());
-            Assert.Contains(score, output[1]);
-            // The intro (the remote team walking on by its own physics) ends on both sides and
-            // the kick-off follows.
-            Assert.Contains("sequence KickOff", output[0]);
-            Assert.Contains("sequence KickOff", output[1]);
+            Assert.Contains("seen sequence GoalKick", output[0]);
+            string result = output[0].Substring(output[0].LastIndexOf("state "));
+            result = result.Substring(0, result.IndexOf("\n", result.IndexOf("\n") + 1));
+            Assert.StartsWith("state GameOver, period End", result);
+            Assert.Contains(" 1 - 0 ", result);
+            Assert.Contains(result, output[1]);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.EndsWith("seen Multiplayer/Header: Multiplayer", output[i].Trim());
+                using (SqliteConnection db = new SqliteConnection("Data Source=" + Path.Combine(m_dataPath, s_net + (23 + i), "MultiplayerDB.bytes")))
+                {
+                    db.Open();
+                    Assert.Equal("1 0 0 1 1", Scalar(db, "SELECT COUNT(*) || ' ' || endedPrematurely || ' ' || localDisconnect || ' ' || (SELECT SUM(goals) || ' ' || SUM(isOpponent) FROM MatchupTeamResult) " +
+                                                        "FROM MatchupLocal m JOIN OpponentLocal o ON m.opponentId = o.id"));
+                }
+            }
         }
 
         /// <summary>

@@ -283,6 +283,8 @@ public class MPBall : MonoBehaviourEx, INetworkMessage
         //Possession
         ReadPlayerInfo(reader, (player) =>
         {
+            // Both sides now know this holder, so a later local change away from it is one to send.
+            lastLocalPlayerInPossession = player;
             if (player != null)
             {
                 if (ball.PlayerInPossession != player)

@@ -278,12 +278,15 @@ public class SequenceOverseer : MonoBehaviour
         m_activeParams = data;
 
         sequence.Prepare(this, type, data);
-        sequence.Activate(wasReactivated, data);
 
+        // The listeners wake and clear the players first (e.g. MPGameManager turns the remote
+        // players' AI on); the sequence then takes over the players it controls.
         if (OnSequenceActivated != null)
         {
             OnSequenceActivated(type);
         }
+
+        sequence.Activate(wasReactivated, data);
     }
 
     /// <summary>

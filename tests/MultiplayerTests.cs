@@ -78,9 +78,10 @@ namespace Game.Tests
         /// <summary>
         /// A challenge by typed address (ManualRequest, the address popup) is accepted: both sides go
         /// to the squad screen, both are ready, and the same match runs on both on the host's clock
-        /// to full time: each human side taps to take its kick-offs, the host puts the ball over the goal
-        /// line (a goal kick its keeper takes while the other side walks him to the ball) and into the goal, and
-        /// ends each half. Both show the same result, and each writes the match to its multiplayer database.
+        /// to full time: each human side taps to take its kick-offs; the host puts the ball over the goal
+        /// line (a goal kick for its team: the client walks its copy of the host's keeper to the ball and
+        /// reports ready, then the keeper kicks) and into the goal, and ends each half. Both show the same
+        /// result, and each writes the match to its multiplayer database.
         /// </summary>
         [Fact]
         public void ManualChallengeAcceptedPlaysTheMatchToFullTimeOnBothSides()

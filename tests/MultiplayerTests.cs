@@ -80,28 +80,43 @@ namespace Game.Tests
         /// to the squad screen, both are ready, and the same match runs on both on the host's clock
         /// to full time: each human side taps to take its kick-offs; the host puts the ball over the goal
         /// line (a goal kick for its team: the client walks its copy of the host's keeper to the ball and
-        /// reports ready, then the keeper kicks) and into the goal, and ends each half. Both show the same
+        /// reports ready, then the keeper kicks; before it the host's substitution screen swaps a player,
+        /// and the client, paused meanwhile, shows the same team) and into the goal, and ends each half. Both show the same
         /// result, and each writes the match to its multiplayer database.
         /// </summary>
         [Fact]
         public void ManualChallengeAcceptedPlaysTheMatchToFullTimeOnBothSides()
         {
             string ready = "wait 20 Squad/Header: \nrealtime 2\ncall Canvas/MenuRoot/Menus/Squad UISquadMenu.ReadyForMatch\nwait 30 HomeTeam: \n";
-            string kickOff = "until 60 WaitForPlayer | invoke GameSession.SequenceOverseer.ActiveSequence.m_state\ntap 960 540\nuntil 30 sequence none | stats\n";
+            // The kick-off is taken a few seconds after the taker is ready, as a player would: the other side, whose
+            // intro (or celebration) may end a little later, must be in its kick-off too.
+            string kickOff = "until 60 WaitForPlayer | invoke GameSession.SequenceOverseer.ActiveSequence.m_state\nrealtime 5\ntap 960 540\nuntil 30 sequence none | stats\n";
             string ballTo = "invoke Ball.Instance.ReleaseBall\ninvoke Ball.Instance.SetPosition {0} true\ninvoke MPBall.ForceControl\n";
             string endHalf = "realtime 1\ninvoke GameSession.TriggerEndHalf\n";
+            string swap = "invoke UISubstitution.fieldRowSelected.playerData.GetFullName true false\ninvoke UISubstitution.benchedRowSelected.playerData.GetFullName true false\n" +
+                          "call IngameMenus/Substitution UISubstitution.Swap\nuntil 30 True | invoke UISubstitution.backButton.activeSelf\ncall IngameMenus/Substitution UISubstitution.Close\n";
             string fullTime = "until 150 GameOver | stats\nrealtime 5\nstats\ncall IngameMenus/Outro UIOutroMenu.Close\nwait 30 Multiplayer/Header: Multiplayer\n";
             // The client's (home) team kicks off; the host's team takes the goal kick, concedes the goal and
             // kicks off after it and in the second half.
             string[] output = RunTwoHosts(
                 s_net + "23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready +
-                              "until 60 sequence KickOff | stats\nuntil 30 sequence none | stats\n" + string.Format(ballTo, "5,101") + "until 5 sequence GoalKick | stats\nuntil 30 sequence none | stats\n" +
+                              "until 60 sequence KickOff | stats\nuntil 30 sequence none | stats\ninvoke SubstitutionManager.RequestSubstitution\n" + string.Format(ballTo, "5,101") +
+                              "until 5 sequence Substitution | stats\nrealtime 1\n" + swap + "until 30 sequence GoalKick | stats\nuntil 30 sequence none | stats\npositions\ninvoke away:keeper.PlayerName\n" +
                               "realtime 3\n" + string.Format(ballTo, "32.5,101") + kickOff + endHalf + kickOff + "until 20 minute 46 | stats\n" + endHalf + fullTime,
                 s_net + "24", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL " + s_net + "23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready +
-                              kickOff + fullTime);
+                              kickOff + "until 60 sequence GoalKick | stats\nuntil 60 sequence none | stats\npositions\ninvoke away:keeper.PlayerName\n" + fullTime);
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
             Assert.Contains("seen sequence GoalKick", output[0]);
+            // The host's substitution: the player it brought on stands in both sides' team, the one taken off in neither.
+            string[] names = output[0].Substring(0, output[0].IndexOf("seen True")).Split("ok: ");
+            string off = names[names.Length - 2].Split('\n')[0], on = names[names.Length - 1].Split('\n')[0];
+            for (int i = 0; i < 2; i++)
+            {
+                string team = output[i].Substring(output[i].LastIndexOf("sequence none, ball"));
+                Assert.Contains(on, team);
+                Assert.DoesNotContain(off, team);
+            }
             string result = output[0].Substring(output[0].LastIndexOf("state "));
             result = result.Substring(0, result.IndexOf("\n", result.IndexOf("\n") + 1));
             Assert.StartsWith("state GameOver, period End", result);

@@ -452,6 +452,14 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
         // Unhooked so the mirrored deactivation is not sent back as a new SequenceEnd.
         SequenceOverseer.OnSequenceDeactivated -= OnSequenceDeactivated;
 
+        // Ending the running sequence here ends its handshake, as OnSequenceDeactivated does.
+        if (GameSession.SequenceOverseer.GetActiveSequenceType() == type)
+        {
+            Sequence.OnWaitingForReady = null;
+            Sequence.OnReady = null;
+            readySequenceMap.Clear();
+        }
+
         try
         {
             GameSession.SequenceOverseer.DeactivateSequence(type);
@@ -547,7 +555,6 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
         // Assigning null drops any handler left from an earlier sequence before subscribing again.
         Sequence.OnWaitingForReady = null;
         Sequence.OnReady = null;
-        readySequenceMap.Clear();
 
         bool isActingAsHost = isHost;
 
@@ -614,6 +621,11 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
         {
             return;
         }
+
+        // Cleared when a handshake sequence ends here, not when the next one starts: the other side
+        // may report ready for the next one while this side still runs one of its own (the host's
+        // substitution before a goal kick).
+        readySequenceMap.Clear();
 
         // Removes the handler by isHost, so after a GK possession led by the other role the
         // handler added then stays subscribed until the next activation clears it.
@@ -753,10 +765,11 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
 
     private void OnSubsStarted()
     {
-        // Pauses only when no local substitution is already pausing the game.
+        // Pauses only when no local substitution is already pausing the game. Silent: the pause is
+        // not sent back to the other side, whose substitution runs on.
         if (!SubstitutionManager.IsSubstitutionRequested && !SubstitutionManager.IsSubstitutionStarted)
         {
-            Pause.PauseGame(false, false, true);
+            Pause.PauseGame(false, true, true);
         }
     }
 

@@ -96,12 +96,7 @@ namespace UnityEngine
         public static void LoadScene(string sceneName)
         {
             ProcessDestroys();
-            // As in Unity, every object of the scene is disabled before any is destroyed.
-            foreach (GameObject go in s_objects.ToArray())
-            {
-                if (!go.m_destroyed && ReferenceEquals(go.m_transform.m_parent, null) && !go.m_dontDestroyOnLoad && go.activeInHierarchy)
-                    Deactivate(go);
-            }
+            DeactivateRoots(false);
             foreach (GameObject go in s_objects.ToArray())
             {
                 if (!go.m_destroyed && ReferenceEquals(go.m_transform.m_parent, null) && !go.m_dontDestroyOnLoad)
@@ -115,6 +110,19 @@ namespace UnityEngine
                 return;
             }
             Build(delegate() { SceneBuilder(sceneName); });
+        }
+
+        /// <summary>
+        /// As in Unity, every object of the scene is disabled before any is destroyed; with
+        /// includeKept, also those kept with DontDestroyOnLoad.
+        /// </summary>
+        private static void DeactivateRoots(bool includeKept)
+        {
+            foreach (GameObject go in s_objects.ToArray())
+            {
+                if (!go.m_destroyed && ReferenceEquals(go.m_transform.m_parent, null) && (includeKept || !go.m_dontDestroyOnLoad) && go.activeInHierarchy)
+                    Deactivate(go);
+            }
         }
 
         /// <summary>
@@ -150,11 +158,7 @@ namespace UnityEngine
             s_sceneOps.Clear();
             s_buildDepth = 0;
             s_touched.Clear();
-            foreach (GameObject go in s_objects.ToArray())
-            {
-                if (!go.m_destroyed && ReferenceEquals(go.m_transform.m_parent, null) && go.activeInHierarchy)
-                    Deactivate(go);
-            }
+            DeactivateRoots(true);
             for (int pass = 0; pass < 3 && s_objects.Count > 0; pass++)
             {
                 foreach (GameObject go in s_objects.ToArray())

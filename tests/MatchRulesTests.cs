@@ -157,6 +157,14 @@ namespace Game.Tests
             Assert.True(Play(OpenPlay, 3000));
             Assert.Equal(m_right, Ball.Instance.LastPlayerToTouch.Team);
             Assert.False(GameSession.IsGamePaused);
+
+            // A second yellow is a red card: the tackler walks off the pitch and stays off, his team plays on with ten.
+            Assert.Equal(FoulCheck.ECardType.RedCard, SlideTackle(tackler, victim, new Vector2(40, 26)));
+            Assert.True(Play(() => !tackler.gameObject.activeSelf, 1200));
+            Assert.True(Running(ESequenceType.FreeKick));
+            Assert.True(Play(OpenPlay, 3000));
+            Assert.False(tackler.gameObject.activeSelf || GameGlobals.Pitch.Bounds.Contains(tackler.Physics.Position));
+            Assert.DoesNotContain(tackler, m_left.FieldPlayers);
         }
 
         [Fact]

@@ -78,11 +78,11 @@ public static class SubstitutionManager
 
     /// <summary>
     /// With both players registered and a substitution left, the swap begins: the field player
-    /// starts to run off.
+    /// starts to run off. A player sent off (banned, as in the squad menu) is not replaced.
     /// </summary>
     public static bool CheckForSubstitutionReady()
     {
-        if (!s_isStarted || s_fieldPlayer == null || s_benchedPlayer == null || !TeamHasSubstitutionLeft(s_team == TeamManager.Instance.HomeTeam))
+        if (!s_isStarted || s_fieldPlayer == null || s_benchedPlayer == null || s_fieldPlayer.DynamicInfo.IsBanned || !TeamHasSubstitutionLeft(s_team == TeamManager.Instance.HomeTeam))
         {
             return false;
         }

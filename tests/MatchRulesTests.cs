@@ -70,8 +70,10 @@ namespace Game.Tests
             Assert.True(Ball.Instance.Position.x < 0);
             Assert.True(GameSession.IsGamePaused);
 
-            Assert.True(Play(OpenPlay, 3000));
-            Assert.True(OnPitch());
+            // The throw stops just short of the line: play was handed back, so it is played on.
+            Assert.True(Play(() => Ball.Instance.Velocity.sqrMagnitude > 0, 3000));
+            Ball.Instance.SetPosition(new Vector2(-0.03f, Ball.Instance.Position.y), true);
+            Assert.True(Play(() => OpenPlay() && OnPitch(), 3000));
             Assert.Equal(m_right, Ball.Instance.LastPlayerToTouch.Team);
             Assert.False(GameSession.IsGamePaused);
         }
@@ -157,6 +159,11 @@ namespace Game.Tests
             Assert.True(Play(OpenPlay, 3000));
             Assert.Equal(m_right, Ball.Instance.LastPlayerToTouch.Team);
             Assert.False(GameSession.IsGamePaused);
+
+            // Full time before the wall has dispersed: every player walks off and the outro ends.
+            GameSession.TriggerGameOver();
+            Assert.True(Running(ESequenceType.Outro) && m_left.FieldPlayers.Exists(p => p.GetComponent<WallPlayerAI>() != null));
+            Assert.True(Play(OpenPlay, 3000));
         }
 
         [Fact]

@@ -188,13 +188,19 @@ public class Sequence : MonoBehaviour
 
     /// <summary>
     /// Open play resumes (team AIs and player controller on) while this sequence may still run,
-    /// e.g. until a thrown-in ball is back on the pitch.
+    /// e.g. until a thrown-in ball is back on the pitch. Collisions come back on with it: left off
+    /// (DeactivateControl), a throw that stopped short of the touchline was never played again.
     /// </summary>
     protected void InvokeActivateGameSequence()
     {
         if (m_overseer != null)
         {
             m_overseer.ActivateGameSequence();
+        }
+
+        if (CollisionChecker.HasInstance)
+        {
+            CollisionChecker.Instance.enabled = true;
         }
     }
 

@@ -72,8 +72,10 @@ public class TemporaryPlayerAI : MonoBehaviour
         if( TeamManager.HasInstance )
         {
             // If the AI team is set inactive, its outfield players stay without AI after the set
-            // piece ends; goalkeepers and human-side players always get theirs back.
-            if( TeamManager.Instance.InactivateAITeam && !m_player.IsPCPlayer && !m_player.IsGoalKeeper )
+            // piece ends; goalkeepers and human-side players always get theirs back. After full time
+            // none does, the outro walks them off (a wall that dispersed after the outro had taken the
+            // players over turned their AI back on: they never walked off, the outro never ended).
+            if( (TeamManager.Instance.InactivateAITeam && !m_player.IsPCPlayer && !m_player.IsGoalKeeper) || (GameSession.Exists() && GameSession.State == EGameState.GameOver) )
             {
                 m_player.PlayerAI.enabled = false;
             }

@@ -234,10 +234,13 @@ namespace Game.Tests
         public void GoalIsCelebratedAndTheOtherTeamKicksOffAndAGoalAtTheEndOfAHalfEndsIt()
         {
             StartMatch();
+            SubstitutionManager.RequestSubstitution(); // requested in play: one screen, after the celebration
             Assert.True(Scores(ESequenceType.GoalCelebration));
             Assert.Equal(1, GameSession.Stats.GetGoalCount(m_right));
             Assert.Equal(0, GameSession.Stats.GetGoalCount(m_left));
-            Assert.True(Play(() => Running(ESequenceType.KickOff), 3000));
+            Assert.True(Play(() => Running(ESequenceType.Substitution), 1000));
+            SubstitutionManager.SubstitutionDone(false);
+            Assert.True(Play(() => Running(ESequenceType.KickOff) || SubstitutionManager.IsSubstitutionStarted, 3000) && Running(ESequenceType.KickOff));
             Assert.Equal(GameGlobals.Pitch.CenterPoint, Ball.Instance.Position);
             Assert.True(Play(OpenPlay, 3000));
             Assert.Equal(m_left, Ball.Instance.LastPlayerToTouch.Team);
@@ -292,6 +295,7 @@ namespace Game.Tests
                 List<Team> shooters = new List<Team>();
                 Action<Player, Vector2, Vector2, float> onShot = delegate(Player p, Vector2 a, Vector2 b, float f) { shooters.Add(p.Team); };
                 Ball.EventBallShot += onShot;
+                UnityEngine.Random.InitState(2); // the left team is one ahead after five kicks each: it has won
                 GameSession.TriggerEndHalf();
                 Assert.True(Running(ESequenceType.PenaltyShootout));
                 Assert.Equal(EGameState.PenaltyShootout, GameSession.State);
@@ -304,7 +308,7 @@ namespace Game.Tests
                     Assert.NotEqual(shooters[i - 1], shooters[i]);
                 int left = GameSession.Stats.GetGoalCount(m_left, true);
                 int right = GameSession.Stats.GetGoalCount(m_right, true);
-                Assert.True(shooters.Count >= 5);
+                Assert.Equal(10, shooters.Count);
                 Assert.True(left <= shooters.FindAll(t => t == m_left).Count && right <= shooters.FindAll(t => t == m_right).Count);
                 Assert.Equal(0, GameSession.Stats.GetGoalCount(m_left));
             }

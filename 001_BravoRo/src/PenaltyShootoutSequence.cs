@@ -373,10 +373,13 @@ public class PenaltyShootoutSequence : PenaltyShotSequence
     {
         int homeTeamGoals = GameSession.Stats.GetGoalCount(m_homeTeam, true);
         int awayTeamGoals = GameSession.Stats.GetGoalCount(m_awayTeam, true);
+        // Run calls this before NextShooter/NextRound, so m_roundCount misses the round the team
+        // that kicked second has just closed; it is counted here.
+        int roundCount = m_roundCount + (m_homeTeamStarted == (m_kickingTeam == m_homeTeam) ? 0 : 1);
 
         // From here on, each round is decided on its own and a winner is only checked after both
         // teams have shot.
-        if(m_roundCount >= c_regularRoundsNum) //Sudden death started
+        if(roundCount >= c_regularRoundsNum) //Sudden death started
         {
             // No winner while goals are level, or while the team that started has just shot and
             // the other team still has its reply.
@@ -396,7 +399,7 @@ public class PenaltyShootoutSequence : PenaltyShotSequence
         {
             // A team wins early when its lead is bigger than the rounds left. Example: round 3,
             // score 3–0, lead 3 > 5−3, so home wins.
-            if(Mathf.Abs(homeTeamGoals - awayTeamGoals) > c_regularRoundsNum - m_roundCount)
+            if(Mathf.Abs(homeTeamGoals - awayTeamGoals) > c_regularRoundsNum - roundCount)
             {
                 return homeTeamGoals > awayTeamGoals ? m_homeTeam : m_awayTeam;
             }

@@ -72,6 +72,8 @@ public class PenaltyShotAI : TemporaryPlayerAI
 			bool shotInit = true;
 			if( m_playerControlledTeam )
 			{
+				// Nothing else advanced m_waitTime, so an idle human never got the random shot.
+				m_waitTime += Time.deltaTime;
 				if( m_hasSwiped )              
 				{                    
 					m_player.RequestShoot( m_swipeDirection, m_shotTarget, m_shootForceLevel, m_shootCurveAngle );                

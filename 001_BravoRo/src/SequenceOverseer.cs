@@ -157,9 +157,10 @@ public class SequenceOverseer : MonoBehaviour
 
     public void QueueSequence(ESequenceType type, SequenceParams data)
     {
-        if (m_activeSequence == null)
+        // Queued even when none runs: StartSequenceInternal queues the substitution before starting
+        // the goal or card it follows; a type already waiting (a goal asks twice) is not added again.
+        if (m_queue.Exists(entry => entry.Key == type))
         {
-            ActivateSequence(type, data, false);
             return;
         }
 

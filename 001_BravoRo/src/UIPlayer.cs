@@ -812,7 +812,8 @@ public class UIPlayer : AnimationController
             sprite = m_diveShadowSprite;
             m_shadowSprite.gameObject.SetActive(false);
 
-            if (m_player.Physics.CurrentHeightStatus != PlayerMovement.EPlayerHeight.Grounded)
+            // On the ground is Low: CurrentHeightStatus never returns Grounded, so != Grounded was always true.
+            if (m_player.Physics.CurrentHeightStatus != PlayerMovement.EPlayerHeight.Low)
             {
                 displacement = m_diveShadowDisplacement;
             }

@@ -62,7 +62,12 @@ namespace Host
                 }
                 catch (TargetInvocationException e)
                 {
-                    output.WriteLine("error: " + e.InnerException.Message);
+                    // call and invoke add their own reflection layer: the innermost exception is the real error.
+                    Exception inner = e.InnerException;
+                    while (inner is TargetInvocationException && inner.InnerException != null)
+                        inner = inner.InnerException;
+                    output.WriteLine("error: " + inner.GetType().Name + ": " + inner.Message);
+                    Console.Error.WriteLine(inner);
                 }
                 output.Flush();
             }
@@ -171,16 +176,28 @@ namespace Host
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// The object of a path or name; a suffix #n picks the n-th such object in creation order
+        /// (clones share one name, e.g. the list rows Row(Clone)#7), the first one without it.
+        /// </summary>
         public static GameObject Find(string path)
         {
+            int n;
+            int hash = path.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n))
+                path = path.Substring(0, hash);
+            else
+                n = 1;
+            int left = n;
             foreach (GameObject go in EngineLoop.Objects)
             {
-                if (PathOf(go) == path)
+                if (PathOf(go) == path && --left == 0)
                     return go;
             }
+            left = n;
             foreach (GameObject go in EngineLoop.Objects)
             {
-                if (go.name == path)
+                if (go.name == path && --left == 0)
                     return go;
             }
             return null;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -56,8 +57,8 @@ namespace Host
         }
 
         /// <summary>
-        /// positions: the screen pixel of the ball and of every player (controlled player, ball
-        /// holder and receiver marked), with the sequence running.
+        /// positions: the screen pixel of the ball and of every player, keeper included (keeper,
+        /// controlled player, ball holder and receiver marked), with the sequence running.
         /// </summary>
         [Command("positions")]
         private static void Positions(string argument, TextWriter output)
@@ -74,10 +75,14 @@ namespace Host
             foreach (Team team in new Team[] { TeamManager.Instance.HomeTeam, TeamManager.Instance.AwayTeam })
             {
                 output.WriteLine(team.TeamName + (team.IsPlayerControlled ? " (touch)" : " (AI)") + (team.IsLeftSide ? ", defends the left goal" : ", defends the right goal"));
-                foreach (Player player in team.FieldPlayers)
+                // The keeper (none in the tutorial) first: he takes goal kicks and holds the ball too.
+                List<Player> players = new List<Player>(team.FieldPlayers);
+                if (team.GoalKeeper != null)
+                    players.Insert(0, team.GoalKeeper);
+                foreach (Player player in players)
                 {
-                    output.WriteLine(string.Format("  {0,-24} {1}{2}{3}{4}", player.PlayerName, Pixel(player.Physics.Position),
-                        player == controlled ? " controlled" : "", player == Ball.Instance.PlayerInPossession ? " ball" : "", player == team.Receiver ? " receiver" : ""));
+                    output.WriteLine(string.Format("  {0,-24} {1}{2}{3}{4}{5}", player.PlayerName, Pixel(player.Physics.Position),
+                        player == team.GoalKeeper ? " keeper" : "", player == controlled ? " controlled" : "", player == Ball.Instance.PlayerInPossession ? " ball" : "", player == team.Receiver ? " receiver" : ""));
                 }
             }
         }

@@ -187,19 +187,19 @@ namespace Game.Tests
             main.GotoQuickMatch();
             UIQuickMatchMenu quickMatch = Menu<UIQuickMatchMenu>("QuickMatch");
             Assert.Equal(DatabaseManager.Instance.GetUnlockedTeams().Count, quickMatch.team1Select.GetComponentsInChildren<UITeamSelectRow>().Length);
-            PickTeam(quickMatch.team1Select, "Spain");
+            PickTeam(quickMatch.team1Select, "Argentina");
             PickTeam(quickMatch.team2Select, "Italy");
             quickMatch.NextGameTime();
             Assert.Equal(quickMatch.availableGameTimes[1].ToString(), quickMatch.gameTimeLabel.text);
 
-            // Back to the main menu and in again: team 1 is still Spain.
+            // Back to the main menu and in again: team 1 is still Argentina, on the list's reused first row.
             quickMatch.ShowPrevMenu();
             EngineLoop.RunFrames(30);
             main.GotoQuickMatch();
             PickTeam(quickMatch.team2Select, "Italy");
             quickMatch.ShowNextMenu();
             Assert.Equal(GameMode.EMode.QuickMatch, GameMode.mode);
-            Assert.Equal("Spain", TeamManager.Instance.HomeTeam.Info.name);
+            Assert.Equal("Argentina", TeamManager.Instance.HomeTeam.Info.name);
             Assert.Equal("Italy", TeamManager.Instance.AwayTeam.Info.name);
             Assert.True(TeamManager.Instance.HomeTeam.IsPlayerControlled);
             Assert.Equal(quickMatch.availableGameTimes[1], QuickGameManager.gameTimeRealMinutes);

@@ -79,6 +79,11 @@ namespace Game.Tests
 
                 AwaitInstruction("SWIPE TO SHOOT");
                 Assert.True(Until(() => Holder != null && !Holder.IsDribbling, 600));
+                // A straight swipe along the pitch shoots along it (wide of the goal from here, and the
+                // step starts again).
+                Touch(Holder.Physics.Position, Holder.Physics.Position + new Vector2(0f, 30f));
+                Assert.True(Until(() => Ball.Instance.Position.y > 100f, 120), "shot to " + Ball.Instance.Position);
+                Assert.True(Until(() => Holder != null && !Holder.IsDribbling, 3000));
                 Vector2 goal = GameGlobals.Pitch.RightGoal.GoalLineCenterPoint;
                 Touch(Holder.Physics.Position, Holder.Physics.Position + (goal - Holder.Physics.Position).normalized * 30f);
 

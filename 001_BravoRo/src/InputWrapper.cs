@@ -336,7 +336,9 @@ public class InputWrapper : MonoBehaviour
 	/// </summary>
 	private float CalculateSwipeCurveAngle(List<Vector2> swipePoints, out Vector2 swipeVector)
 	{
-		Vector2 vector = Vector2.zero;
+		// The bend starts at the swipe's start, on the chord, not at Vector2.zero: a straight swipe has no
+		// point off the chord and kept the pitch origin as its bend, so its shot flew off the pitch.
+		Vector2 vector = swipePoints[0];
 		float num = 0f;
 		float num2 = 0f;
 		Vector2 vector2 = swipePoints[0];

@@ -24,6 +24,9 @@ public class UITeamSelect : MonoBehaviourCached
     {
         // Child 0 is assumed to be firstRow and is kept; every other child is destroyed.
         allRows.Clear();
+        // No row is selected in a new list: a kept selectedRow that is the reused firstRow made its
+        // Select below do nothing, so OnSelected never gave the menu its team.
+        selectedRow = null;
 
         //Clear children
         for (int i = 1; i < transform.childCount; i++)

@@ -117,6 +117,8 @@ namespace Host
             step.m_bigInstructionKey = "Tutorial." + name + ".Instruction";
             step.m_bigInstructionLabel = bigLabel;
             step.m_visualInstruction = SceneObjects.Create("Marker", step.transform).transform;
+            // Hidden as in the scene: only the step's own StartStep shows it (LearnTackle's Setup hides none).
+            step.m_visualInstruction.gameObject.SetActive(false);
             if (checklist != null)
             {
                 GameObject entry = SceneObjects.Create(name, checklist, typeof(RectTransform), typeof(CanvasGroup));

@@ -55,16 +55,17 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Lobby: each side lists the other with its team and hears a changed team; a challenge from
-        /// the list reaches the other side, which declines; the challenger is told and lists the
-        /// other side again.
+        /// Lobby: each side lists the other with its team and hears a changed team, the first after its own
+        /// challenge to an empty address has failed (its match finder starts again); a challenge from
+        /// the list reaches it, and it declines; the challenger is told and lists the other side again.
         /// </summary>
         [Fact]
         public void LobbyChallengeFromTheListAndDecline()
         {
             string teams = Menu + "/TeamPick/TeamSelect/Teams/";
             string[] output = RunTwoHosts(
-                s_net + "21", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + teams + "Row(Clone) UITeamSelectRow.Select\nrealtime 3\ncall " + teams + "Row UITeamSelectRow.Select\n" +
+                s_net + "21", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ncall Canvas/URLInput UIURLInput.DoYes\ncall Canvas/Popup UIPopup.DoYes\n" +
+                              "call " + teams + "Row(Clone) UITeamSelectRow.Select\nrealtime 3\ncall " + teams + "Row UITeamSelectRow.Select\n" +
                               "wait 30 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Decline\nrealtime 3\n",
                 s_net + "22", ToMultiplayer + "wait 20 Opponents/Row/Team: Austria\nwait 20 Opponents/Row/Team: Argentina\n" +
                               "call " + Menu + "/ListedGames/Opponents/Row UIMultiplayerOpponentRow.Select\nwait 20 Popup/Body: Your request was declined.\nwait 20 Opponents/Row/Team: Argentina\n");
@@ -81,7 +82,8 @@ namespace Game.Tests
         /// to full time: each human side taps to take its kick-offs; the host puts the ball over the goal
         /// line (a goal kick for its team: the client walks its copy of the host's keeper to the ball and
         /// reports ready, then the keeper kicks; before it the host's substitution screen swaps a player,
-        /// and the client, paused meanwhile, shows the same team) and into the goal, and ends each half. Both show the same
+        /// and the client, paused meanwhile, shows the same team) and, once the clock waits at 45 minutes for the ball
+        /// to go out, into the goal, which ends the half on both sides; the host ends the second half. Both show the same
         /// result, and each writes the match to its multiplayer database.
         /// </summary>
         [Fact]
@@ -96,15 +98,15 @@ namespace Game.Tests
             string swap = "invoke UISubstitution.fieldRowSelected.playerData.GetFullName true false\ninvoke UISubstitution.benchedRowSelected.playerData.GetFullName true false\n" +
                           "call IngameMenus/Substitution UISubstitution.Swap\nuntil 30 True | invoke UISubstitution.backButton.activeSelf\ncall IngameMenus/Substitution UISubstitution.Close\n";
             string fullTime = "until 150 GameOver | stats\nrealtime 5\nstats\ncall IngameMenus/Outro UIOutroMenu.Close\nwait 30 Multiplayer/Header: Multiplayer\n";
-            // The client's (home) team kicks off; the host's team takes the goal kick, concedes the goal and
-            // kicks off after it and in the second half.
+            // The client's (home) team kicks off; the host's team takes the goal kick, concedes the goal at 45
+            // minutes (the clock set to 44 for it) and kicks off the second half.
             string[] output = RunTwoHosts(
                 s_net + "23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready +
                               "until 60 sequence KickOff | stats\nuntil 30 sequence none | stats\ninvoke SubstitutionManager.RequestSubstitution\n" + string.Format(ballTo, "5,101") +
                               "until 5 sequence Substitution | stats\nrealtime 1\n" + swap + "until 30 sequence GoalKick | stats\nuntil 30 sequence none | stats\npositions\ninvoke away:keeper.PlayerName\n" +
-                              "realtime 3\n" + string.Format(ballTo, "32.5,101") + kickOff + endHalf + kickOff + "until 20 minute 46 | stats\n" + endHalf + fullTime,
+                              "realtime 3\ninvoke GameSession.set_GameTimeMinutes 44\nuntil 20 True | invoke GameSession.IsWaitingOnBallOut\n" + string.Format(ballTo, "32.5,101") + kickOff + "until 20 minute 46 | stats\n" + endHalf + fullTime,
                 s_net + "24", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL " + s_net + "23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready +
-                              kickOff + "until 60 sequence GoalKick | stats\nuntil 60 sequence none | stats\npositions\ninvoke away:keeper.PlayerName\n" + fullTime);
+                              kickOff + "until 60 sequence GoalKick | stats\nuntil 60 sequence none | stats\npositions\ninvoke away:keeper.PlayerName\nuntil 60 HalfTime | stats\nuntil 60 sequence none | stats\n" + fullTime);
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
             Assert.Contains("seen sequence GoalKick", output[0]);

@@ -97,6 +97,7 @@ public class GameSession : MonoBehaviour
     public static bool IsWaitingOnBallOut
     {
         get { Validate(); return session.isWaitingOnBallOut; }
+        set { Validate(); session.isWaitingOnBallOut = value; }
     }
 
     public static float GameTimeSeconds

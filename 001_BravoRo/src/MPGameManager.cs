@@ -377,6 +377,9 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
             switch (type)
             {
                 case ESequenceType.Goal:
+                    // Only the host runs the clock, so the guest takes its waiting on the ball out from the
+                    // packet: a goal then ends the period here too (it ran a plain celebration and its own kick-off).
+                    GameSession.IsWaitingOnBallOut = reader.ReadBoolean();
                     // Argument order matches OnGoalMade: scorer team side, scorer player's side,
                     // realId.
                     GameSession.TriggerGoalMade(reader.ReadBoolean(), reader.ReadBoolean(), reader.ReadInt32(), true);
@@ -659,6 +662,7 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
         triggeredPackages.Add((writer) =>
         {
             writer.Write((byte)ESequenceType.Goal);
+            writer.Write(GameSession.IsWaitingOnBallOut);
             writer.Write(scorerTeam.IsLeftSide);
             writer.Write(scorerPlayer.Team.IsLeftSide);
             // realId identifies the scorer across both clients.

@@ -110,12 +110,13 @@ namespace Game.Tests
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
             Assert.Contains("seen sequence GoalKick", output[0]);
-            // The host's substitution: the player it brought on stands in both sides' team, the one taken off in neither.
+            // The host's substitution: the player it brought on stands in both sides' team, the one taken off in neither
+            // (the host's team, listed second by positions: a name may repeat in the other team).
             string[] names = output[0].Substring(0, output[0].IndexOf("seen True")).Split("ok: ");
             string off = names[names.Length - 2].Split('\n')[0], on = names[names.Length - 1].Split('\n')[0];
             for (int i = 0; i < 2; i++)
             {
-                string team = output[i].Substring(output[i].LastIndexOf("sequence none, ball"));
+                string team = output[i].Substring(output[i].LastIndexOf(", defends"));
                 Assert.Contains(on, team);
                 Assert.DoesNotContain(off, team);
             }

@@ -22,7 +22,7 @@ namespace Host
             TutorialSequenceBase step = manager.SequenceOverseer.ActiveSequence as TutorialSequenceBase;
             output.WriteLine("step " + (step != null ? step.GetType().Name : "none") + ", tutorial_completed "
                 + PlayerPrefs.GetInt(TutorialCompleted.TutorialCompleteKey, 0));
-            if (manager.m_instructionBigLabel.gameObject.activeInHierarchy)
+            if (manager.m_instructionBigLabel.gameObject.activeInHierarchy && manager.m_instructionBigWidget.alpha > 0f) // a step's label fades out after 3 s
                 output.WriteLine("instruction: " + manager.m_instructionBigLabel.text);
             foreach (UICheckbox checkbox in manager.m_allInstructions)
             {

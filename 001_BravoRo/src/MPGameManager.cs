@@ -127,6 +127,7 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
         GameSession.OnMinuteTick -= OnGameTimeUpdate;
         GameSession.OnHalfTime -= OnHalfTime;
         GameSession.OnGameStateChange -= OnGameStateChange;
+        GameSession.OnPenaltyShootoutOverride -= OnPenaltyShootout;
 
         FoulCheck.EventFoulOccurred -= OnFoulOccurred;
 

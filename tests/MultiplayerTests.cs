@@ -103,10 +103,10 @@ namespace Game.Tests
             string[] output = RunTwoHosts(
                 s_net + "23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready +
                               "until 60 sequence KickOff | stats\nuntil 30 sequence none | stats\ninvoke SubstitutionManager.RequestSubstitution\n" + string.Format(ballTo, "5,101") +
-                              "until 5 sequence Substitution | stats\nrealtime 1\n" + swap + "until 30 sequence GoalKick | stats\nuntil 30 sequence none | stats\npositions\ninvoke away:keeper.PlayerName\n" +
+                              "until 5 sequence Substitution | stats\nrealtime 1\n" + swap + "until 30 sequence GoalKick | stats\nuntil 30 sequence none | stats\npositions\n" +
                               "realtime 3\ninvoke GameSession.set_GameTimeMinutes 44\nuntil 20 True | invoke GameSession.IsWaitingOnBallOut\n" + string.Format(ballTo, "32.5,101") + kickOff + "until 20 minute 46 | stats\n" + endHalf + fullTime,
                 s_net + "24", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL " + s_net + "23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready +
-                              kickOff + "until 60 sequence GoalKick | stats\nuntil 60 sequence none | stats\npositions\ninvoke away:keeper.PlayerName\nuntil 60 HalfTime | stats\nuntil 60 sequence none | stats\n" + fullTime);
+                              kickOff + "until 60 sequence GoalKick | stats\nuntil 60 sequence none | stats\npositions\nuntil 60 HalfTime | stats\nuntil 60 sequence none | stats\n" + fullTime);
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
             Assert.Contains("seen sequence GoalKick", output[0]);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -102,7 +103,7 @@ namespace Game.Tests
             // minutes (the clock set to 44 for it) and kicks off the second half.
             string[] output = RunTwoHosts(
                 s_net + "23", ToMultiplayer + "wait 20 JoinRequest/Opponent/Team\ncall " + Menu + "/JoinRequest UIMultiplayerJoinRequest.Accept\n" + ready +
-                              "until 60 sequence KickOff | stats\nuntil 30 sequence none | stats\ninvoke SubstitutionManager.RequestSubstitution\n" + string.Format(ballTo, "5,101") +
+                              "until 60 sequence KickOff | stats\nuntil 30 sequence none | stats\npositions\ninvoke SubstitutionManager.RequestSubstitution\n" + string.Format(ballTo, "5,101") +
                               "until 5 sequence Substitution | stats\nrealtime 1\n" + swap + "until 30 sequence GoalKick | stats\nuntil 30 sequence none | stats\npositions\n" +
                               "realtime 3\ninvoke GameSession.set_GameTimeMinutes 44\nuntil 20 True | invoke GameSession.IsWaitingOnBallOut\n" + string.Format(ballTo, "32.5,101") + kickOff + "until 20 minute 46 | stats\n" + endHalf + fullTime,
                 s_net + "24", ToMultiplayer + "wait 20 Opponents/Row/Team\ncall " + Menu + " UIMultiplayerMenu.ManualRequest\ntype Canvas/URLInput/URL " + s_net + "23\ncall Canvas/URLInput UIURLInput.DoYes\n" + ready +
@@ -110,15 +111,17 @@ namespace Game.Tests
 
             Assert.False((output[0] + output[1]).Contains("timeout"), output[0] + "\n====\n" + output[1]);
             Assert.Contains("seen sequence GoalKick", output[0]);
-            // The host's substitution: the player it brought on stands in both sides' team, the one taken off in neither
-            // (the host's team, listed second by positions: a name may repeat in the other team).
+            // The host's substitution: in both sides' team the player it brought on stands once more than before it,
+            // the one taken off once less (the host's team, listed second by positions; a name may repeat in a team).
+            string beforeSubstitution = output[0].Substring(0, output[0].IndexOf("seen sequence Substitution"));
             string[] names = output[0].Substring(0, output[0].IndexOf("seen True")).Split("ok: ");
             string off = names[names.Length - 2].Split('\n')[0], on = names[names.Length - 1].Split('\n')[0];
+            string before = beforeSubstitution.Substring(beforeSubstitution.LastIndexOf(", defends"));
             for (int i = 0; i < 2; i++)
             {
                 string team = output[i].Substring(output[i].LastIndexOf(", defends"));
-                Assert.Contains(on, team);
-                Assert.DoesNotContain(off, team);
+                Assert.Equal(Listed(before, on) + 1, Listed(team, on));
+                Assert.Equal(Listed(before, off) - 1, Listed(team, off));
             }
             string result = output[0].Substring(output[0].LastIndexOf("state "));
             result = result.Substring(0, result.IndexOf("\n", result.IndexOf("\n") + 1));
@@ -158,6 +161,12 @@ namespace Game.Tests
                 Assert.Equal("1", Scalar(db, "SELECT COUNT(*) FROM OpponentLocal o JOIN MatchupLocal m ON m.opponentId = o.id"));
                 Assert.Equal("0 1", Scalar(db, "SELECT SUM(goals) || ' ' || SUM(isOpponent) FROM MatchupTeamResult r JOIN MatchupLocal m ON r.matchupId = m.id"));
             }
+        }
+
+        /// <summary>How many players of a positions listing bear the name.</summary>
+        private static int Listed(string listing, string name)
+        {
+            return listing.Split('\n').Count(line => line.StartsWith("  " + name + " "));
         }
 
         private static string Scalar(SqliteConnection db, string sql)

@@ -146,6 +146,7 @@ namespace Game.Tests
 
             Assert.NotEqual(FoulCheck.ECardType.None, card);
             Assert.True(Running(ESequenceType.Card));
+            Assert.Null(Ball.Instance.PlayerInPossession);
             Assert.Equal(card, tackler.DynamicInfo.Card);
             GameStatistics stats = GameSession.Stats.GetTeamStats(m_left);
             Assert.Equal(1, stats.FoulsConceded);

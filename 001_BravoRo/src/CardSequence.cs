@@ -24,6 +24,7 @@ public class CardSequence : Sequence
         GameSession.IsGamePaused = true;
 
         m_params.Player.Stop(false);
+        Ball.Instance.ReleaseBall();
 
         if (m_params.CardType == FoulCheck.ECardType.RedCard)
         {

@@ -95,7 +95,7 @@ namespace BravoRo.Competition.Cups
                 var t = teams[k];
                 // Deals teams round-robin across groups: with 8 teams and 2 groups, teams 0,2,4,6
                 // go to group 0 and 1,3,5,7 to group 1.
-                t.groupId = k % NumOfGroups;
+                t.groupId = k % Mathf.Max(1, NumOfGroups);
                 m_competitionTeamPools[t.groupId].AddTeam(CareerTeamDataManager.GetTeam(t.teamId));
                 DatabaseManager.Instance.UpdateTeamGroup(t.id, t.groupId);
 
@@ -132,8 +132,8 @@ namespace BravoRo.Competition.Cups
                     {
                         // Pairs all but the last four teams: with 12 teams groupPairCount is 4,
                         // and k takes 0 and 2, giving pairs (0,5), (1,4), (2,7), (3,6).
-                        int groupPairCount = (tPool.Teams.Count - 4) / 2;
-                        for (int k = 0; k < groupPairCount; k += 2)
+                        int groupPairCount = Mathf.Max(tPool.Teams.Count - 4, 0) / 2;
+                        for (int k = 0; k + 1 < groupPairCount; k += 2)
                         {
                             {
                                 TeamData t1 = tPool.Teams[k];
@@ -149,6 +149,15 @@ namespace BravoRo.Competition.Cups
                                 f.AddMatchUp(new MatchUp(f.weekNum, CompetitionData.id, t1.id, t2.id, -1, -1, 0, 0));
                             }
                         }
+                        // An odd pair count leaves one pair after the loop: with 6 teams, (0,1).
+                        if (groupPairCount % 2 != 0)
+                        {
+                            TeamData t1 = tPool.Teams[groupPairCount - 1];
+                            TeamData t2 = tPool.Teams[2 * groupPairCount - 1];
+
+                            f.AddMatchUp(new MatchUp(f.weekNum, CompetitionData.id, t1.id, t2.id, -1, -1, 0, 0));
+                        }
+                        if (tPool.Teams.Count >= 4)
                         {
                             // The last four teams are paired separately as outer and inner: with
                             // 12 teams, (8,11) and (10,9).
@@ -166,6 +175,13 @@ namespace BravoRo.Competition.Cups
 
                                 f.AddMatchUp(new MatchUp(f.weekNum, CompetitionData.id, t1.id, t2.id, -1, -1, 0, 0));
                             }
+                        }
+                        else if (tPool.Teams.Count == 2)
+                        {
+                            TeamData t1 = tPool.Teams[0];
+                            TeamData t2 = tPool.Teams[1];
+
+                            f.AddMatchUp(new MatchUp(f.weekNum, CompetitionData.id, t1.id, t2.id, -1, -1, 0, 0));
                         }
                     }
                     else
@@ -453,7 +469,7 @@ namespace BravoRo.Competition.Cups
             // Shuffled before the round-robin deal, so group makeup differs between setups.
             competitionTeams.Shuffle();
 
-            if (competitionTeams.Count % NumOfGroups != 0)
+            if (competitionTeams.Count % Mathf.Max(1, NumOfGroups) != 0)
             {
                 Debug.LogWarning("CupCompetition.GetCompetitionTeams: teams are not divided evenly among the groups");
             }
@@ -461,7 +477,7 @@ namespace BravoRo.Competition.Cups
             {
                 // Deals teams in turn, so group sizes differ by at most one when the count is
                 // uneven.
-                m_competitionTeamPools[i % NumOfGroups].AddTeam(competitionTeams[i]);
+                m_competitionTeamPools[i % Mathf.Max(1, NumOfGroups)].AddTeam(competitionTeams[i]);
             }
         }
 

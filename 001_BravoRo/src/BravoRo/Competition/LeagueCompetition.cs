@@ -65,7 +65,7 @@ namespace BravoRo.Competition
             for (int k = 0; k < teams.Count; k++)
             {
                 var t = teams[k];
-                t.groupId = k % NumOfGroups;
+                t.groupId = k % Mathf.Max(1, NumOfGroups);
                 m_competitionTeamPools[t.groupId].AddTeam(CareerTeamDataManager.GetTeam(t.teamId));
                 DatabaseManager.Instance.UpdateTeamGroup(t.id, t.groupId);
 
@@ -174,7 +174,7 @@ namespace BravoRo.Competition
             for (int i = 0; i < competitionTeams.Count; i++)
             {
                 // Added straight to the Teams list, bypassing AddTeam.
-                m_competitionTeamPools[i % NumOfGroups].Teams.Add(competitionTeams[i]);
+                m_competitionTeamPools[i % Mathf.Max(1, NumOfGroups)].Teams.Add(competitionTeams[i]);
             }
         }
 
@@ -250,9 +250,9 @@ namespace BravoRo.Competition
                         int awayTeamIndex = homeTeamIndex - zigZagOffset + Mathf.Max(1, matchUpIndex);
                         if (awayTeamIndex >= shuffledTeams.Count)
                         {
-                            awayTeamIndex -= shuffledTeams.Count;
+                            awayTeamIndex %= shuffledTeams.Count;
                         }
-                        TeamData homeTeamData = shuffledTeams[homeTeamIndex - zigZagOffset];
+                        TeamData homeTeamData = shuffledTeams[(homeTeamIndex - zigZagOffset) % shuffledTeams.Count];
                         TeamData awayTeamData = shuffledTeams[awayTeamIndex];
                         MatchUp m = new MatchUp(f.weekNum, CompetitionData.id, homeTeamData.id, awayTeamData.id, -1, -1, 0, 0);
                         f.AddMatchUp(m);

@@ -108,6 +108,9 @@ public class CameraFollowTarget : MonoBehaviour
     //(only when scrolling)
     private bool m_instantArenaZoom;
 
+    //the running routine that zooms out once the arena target position is reached
+    private Coroutine m_arenaZoomRoutine;
+
     //flag that states that the top part of the camera is offset upwards with the pitch top bounds
     //(this flag is only used for throw in offsets, not used for AI substitution)
     private bool m_offsetActive;
@@ -454,11 +457,12 @@ public class CameraFollowTarget : MonoBehaviour
         if (m_instantArenaZoom)
         {
             transform.position = m_targetPosition;
+            m_newCameraPosition = transform.position;
             Zoom(m_arenaZoom,m_instantArenaZoom);
         }
         else
         {
-            StartCoroutine(ArenaZoomWhenTargetReachedRoutine());
+            m_arenaZoomRoutine = StartCoroutine(ArenaZoomWhenTargetReachedRoutine());
         }
        
         //no camera following happens in arena mode, so we can unsubscribe from all events.
@@ -501,6 +505,12 @@ public class CameraFollowTarget : MonoBehaviour
     /// </summary>
     private void ArenaViewExit()
     {
+        if (m_arenaZoomRoutine != null)
+        {
+            StopCoroutine(m_arenaZoomRoutine);
+            m_arenaZoomRoutine = null;
+        }
+
         //camera following resumes after arena mode, so we subscribe to the events again.
         Ball.EventBallPositionChanged += OnBallPositionChanged;
         Ball.EventBallShot += OnBallShot;

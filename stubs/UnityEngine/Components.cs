@@ -97,6 +97,12 @@ namespace UnityEngine
             EngineLoop.StopCoroutines(this, methodName);
         }
 
+        public void StopCoroutine(Coroutine routine)
+        {
+            routine.m_done = true;
+            EngineLoop.s_coroutines.Remove(routine);
+        }
+
         public void StopAllCoroutines()
         {
             EngineLoop.StopCoroutines(this, null);

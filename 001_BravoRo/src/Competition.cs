@@ -699,25 +699,25 @@ public abstract class Competition
                         // allaway goals scored
                         if (score1 > score2)
                         {
-                            teams.Add(m.awayTeamId);
+                            teams.Add(winning ? m.awayTeamId : m.homeTeamId);
                         }
                         else if (score2 > score1)
                         {
-                            teams.Add(m.homeTeamId);
+                            teams.Add(winning ? m.homeTeamId : m.awayTeamId);
                         }
                         else
                         {
                             if (m2.awayTeamScore > m.awayTeamScore)
                             {
-                                teams.Add(m2.awayTeamId);
+                                teams.Add(winning ? m2.awayTeamId : m2.homeTeamId);
                             }
                             else if (m.awayTeamScore > m2.awayTeamScore)
                             {
-                                teams.Add(m.awayTeamId);
+                                teams.Add(winning ? m.awayTeamId : m.homeTeamId);
                             }
                             else
                             {
-                                teams.Add(m.homeTeamPenaltyScore > m.awayTeamPenaltyScore ? m.homeTeamId : m.awayTeamId);
+                                teams.Add((m.homeTeamPenaltyScore > m.awayTeamPenaltyScore) == winning ? m.homeTeamId : m.awayTeamId);
                             }
                         }
                     }

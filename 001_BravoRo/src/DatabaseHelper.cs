@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using SimpleSQL;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Builds one INSERT with a SELECT per object joined by UNION, so many rows go in one statement.
@@ -56,7 +57,7 @@ public class DatabaseHelper
                     continue;
                 }
 
-                select += '"' + field.GetValue(t, null).ToString().Replace("\"", "\'") + "\" AS `" + field.Name + "`,";
+                select += '"' + FormatValue(field.GetValue(t, null)).Replace("\"", "\'") + "\" AS `" + field.Name + "`,";
             }
             // Removes the trailing comma after the last value.
             select = select.Substring(0, select.LastIndexOf(',')) + "\n";
@@ -64,6 +65,13 @@ public class DatabaseHelper
         }
 
         return string.Format("INSERT INTO {0} ({1}) {2}", tableName, columnNames, select);
+    }
+
+    private static string FormatValue(object value)
+    {
+        if (value is bool)
+            return (bool)value ? "1" : "0";
+        return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     private static bool DoSkipMember(System.Reflection.MemberInfo info)

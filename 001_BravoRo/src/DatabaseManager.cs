@@ -1502,10 +1502,10 @@ public class DatabaseManager : MonoBehaviour
                 List<string> teamSQLIds = isNextFormationLoop ? leagueRankBelowTeams : leagueRankThisTeams;
                 int numTransferCandidates = isNextFormationLoop ? countPerCategoryNext : countPerCategory;
 
-                string query = string.Format("SELECT * FROM PlayerData WHERE (length(firstName) > 0 OR length(lastName) > 0) AND id NOT IN ({2}) AND teamId IN({3}) AND formationData = '{4}' " +
+                string query = string.Format("SELECT * FROM PlayerData WHERE (length(firstName) > 0 OR length(lastName) > 0) AND levelNeeded >= ? AND levelNeeded <= ? AND id NOT IN ({2}) AND teamId IN({3}) AND formationData = '{4}' " +
                     "ORDER BY RANDOM() LIMIT {5}", minLevel, maxLevel, skipPlayersSQL, string.Join(",", teamSQLIds.ToArray()), formation.ToString(), numTransferCandidates);
 
-                List<PlayerData> players = m_staticDatabase.Query<PlayerData>(query);
+                List<PlayerData> players = m_staticDatabase.Query<PlayerData>(query, minLevel, maxLevel);
 
                 // Only the primary pass warns on a short result. The lower-rank pass may
                 // legitimately return fewer rows.

@@ -82,12 +82,17 @@ public class Formation
     {
         string formationName = GetFormationNameFromTeam(startingPlayers);
         Formation formation = new Formation(formationName);
-        // Benched players get keys 0, 1, 2... in list order, which can share keys with real pitch
-        // indices of the same value.
+        // Benched players get the lowest keys, in list order, that no other player in the list
+        // holds as a real pitch index.
         int benchedCount = 0;
         foreach (PlayerData player in startingPlayers)
         {
             TextAsset formationRoleData = FormationData.GetFormationRoleData(player.StartPosition);
+
+            if (player.DynamicInfo.PitchIndex == EPitchIndex.Benched)
+                while (startingPlayers.Exists(p => p.DynamicInfo.PitchIndex != EPitchIndex.Benched &&
+                                                   (int)p.DynamicInfo.PitchIndex == benchedCount))
+                    benchedCount++;
 
             formation.UpdatePositionData(player.DynamicInfo.PitchIndex == EPitchIndex.Benched ? benchedCount++ : (int)player.DynamicInfo.PitchIndex,
                                          TACParser.LoadFormationRoleAsset(formationRoleData));

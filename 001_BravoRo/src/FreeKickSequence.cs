@@ -320,6 +320,8 @@ public class FreeKickSequence : PostponableSequence
 
     private void InitiateWallPlayersDestroy()
 	{
+		if(m_wallPlayers == null)
+			return;
 		foreach(WallPlayerAI wall in m_wallPlayers)
 		{
 			wall.DisperseAndDestroy();

@@ -33,6 +33,7 @@ public class GKDiveToBall : IState<GoalKeeperAI.EGoalKeeperState>
     {
         m_doStrafe = true;
         m_hasLanded = false;
+        m_hasBall = false;
         m_waitingForOptimalDive = true;
         m_landWaitTime = m_goalKeeperAI.LandStayTime;
         m_currentHeight = 0;
@@ -451,6 +452,7 @@ public class GKDiveToBall : IState<GoalKeeperAI.EGoalKeeperState>
                 ball.ReleaseBall();
             }
 
+            m_hasBall = false;
             return;
         }
 

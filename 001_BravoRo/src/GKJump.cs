@@ -147,7 +147,7 @@ public class GKJump : IState<GoalKeeperAI.EGoalKeeperState>
         {
             HasBall();
 
-            hasBall = true;
+            hasBall = m_hasBall;
         }
 
         return hasBall;

@@ -23,7 +23,7 @@ public class GameSettings : MonoBehaviour
 		{
 			var split = dataRow.Split('=');
 			key = split[0];
-			zoom = (float)Convert.ToDouble(split[1]);
+			zoom = (float)Convert.ToDouble(split[1], System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -646,7 +646,7 @@ public class GameSettings : MonoBehaviour
 				{
 					var split = s.Split('=');
 					EFormationPosition formationPosition = (EFormationPosition)Enum.Parse(typeof(EFormationPosition), split[0]);
-					float angle = (float)Convert.ToDouble(split[1]);
+					float angle = (float)Convert.ToDouble(split[1], System.Globalization.CultureInfo.InvariantCulture);
 
 					// The indexer is used rather than Add, so a repeated position keeps the last
 					// value.

@@ -65,9 +65,9 @@ public class GoalKickSequence : PostponableSequence
 
 		// Place ball on kick off position
 		Ball.Instance.SetPosition(m_params.Position, true);
-		// Positions are taken from the centre cell, not the ball's real cell at the goal kick
+		// Positions are taken from the ball's real cell at the goal kick
 		// spot.
-		var ballCell = PitchPositionHelper.GetBallCell(GameGlobals.Pitch.CenterPoint);
+		var ballCell = PitchPositionHelper.GetBallCell(m_params.Position);
 
 		// Start seek returns for the players in order to 
 		// run to their kick off positions

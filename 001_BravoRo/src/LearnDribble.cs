@@ -88,7 +88,7 @@ public class LearnDribble : TutorialSequenceBase
     {
         // First wait for the dribble to begin, then wait for it to finish with the ball held
         // again.
-        while (!Ball.Instance.PlayerInPossession.IsDribbling)
+        while (Ball.Instance.PlayerInPossession == null || !Ball.Instance.PlayerInPossession.IsDribbling)
         {
             yield return new WaitForEndOfFrame();
         }

@@ -101,7 +101,7 @@ public class MPBallInfo : MonoBehaviour, INetworkMessage
             if (GameGlobals.BallOut.BallIsInGoal)
             {
                 // A guest's in-goal flag is dropped once the ball is back inside the pitch.
-                if (!GameGlobals.Pitch.Bounds.Contains(Ball.Instance.Position))
+                if (GameGlobals.Pitch.Bounds.Contains(Ball.Instance.Position))
                 {
                     GameGlobals.BallOut.BallIsInGoal = false;
                 }

@@ -85,6 +85,7 @@ public class MPDeviceState : MonoBehaviour, INetworkMessage
 		}
 
 		Pause.OnPause -= OnUserPause ;
+		silent = false ;
 
 		if ( pause )
 		{
@@ -133,7 +134,7 @@ public class MPDeviceState : MonoBehaviour, INetworkMessage
 	private void SendState ( EPauseState nextState )
 	{
 		// A silent user pause is never sent, and neither is the resume that follows it, because
-		// the flag stays set until the next user pause.
+		// the flag stays set until the next user or device pause.
 		if ( silent ) 
 		{
 			return ;

@@ -36,8 +36,8 @@ public class MPGoalKeeper : INetworkMessage
     {
         this.isLocal = isLocal;
         this.goalKeeper = goalKeeper;
-        // The hook is removed only in the finalizer, so the keeper still calls UpdateHook until
-        // this object is collected.
+        // The hook moves with ChangeKeeper and is otherwise removed only in the finalizer, so the
+        // keeper still calls UpdateHook until this object is collected.
         this.goalKeeper.OnUpdateHook += UpdateHook;
         if (!isLocal)
         {
@@ -56,12 +56,19 @@ public class MPGoalKeeper : INetworkMessage
     }
 
     /// <summary>
-    /// Only the field changes, so the UpdateHook subscription stays on the keeper given to the
-    /// constructor.
+    /// Moves the UpdateHook subscription from the previous keeper to the new one.
     /// </summary>
     public void ChangeKeeper(GoalKeeperAI goalKeeper)
     {
+        if (this.goalKeeper != null)
+        {
+            this.goalKeeper.OnUpdateHook -= UpdateHook;
+        }
         this.goalKeeper = goalKeeper;
+        if (goalKeeper != null)
+        {
+            goalKeeper.OnUpdateHook += UpdateHook;
+        }
     }
 
     public bool IsControllingKeeper(GoalKeeperAI goalKeeper)

@@ -103,6 +103,7 @@ public class MPPlayer : INetworkMessage
 		this.state = (MPPlayer.EState)reader.ReadByte();
 		if (this.state == MPPlayer.EState.Controlled)
 		{
+			this.lastState = this.state;
 			// A controlled block must always be consumed even when not applied, or every following
 			// player in the same packet would be misread.
 			if (GameSession.IsMPSequenceTeamSyncable(this.player))

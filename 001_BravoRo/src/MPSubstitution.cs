@@ -14,6 +14,16 @@ public class MPSubstitution : INetworkMessage
 		// Only the local side listens to SubstitutionManager; the remote instance only receives.
 		if (isLocal)
 		{
+			// A newer local instance takes over the SubstitutionManager handlers from the previous one.
+			if (MPSubstitution.localInstance != null)
+			{
+				SubstitutionManager.EventSubstitutionRequested -= MPSubstitution.localInstance.OnSubsRequested;
+				SubstitutionManager.EventSubstitutionStart -= MPSubstitution.localInstance.OnSubsStart;
+				SubstitutionManager.EventSubstitutionDone -= MPSubstitution.localInstance.OnSubsEnd;
+				SubstitutionManager.EventSubstitutionSwapBegin -= MPSubstitution.localInstance.OnSubSwapBegin;
+				SubstitutionManager.EventSubstitutionSwapEnd -= MPSubstitution.localInstance.OnSubSwapEnd;
+			}
+			MPSubstitution.localInstance = this;
 			SubstitutionManager.EventSubstitutionRequested += this.OnSubsRequested;
 			SubstitutionManager.EventSubstitutionStart += this.OnSubsStart;
 			SubstitutionManager.EventSubstitutionDone += this.OnSubsEnd;
@@ -204,6 +214,8 @@ public class MPSubstitution : INetworkMessage
 	private Team team;
 
 	private bool isLocal;
+
+	private static MPSubstitution localInstance;
 
 	private enum EMessage
 	{

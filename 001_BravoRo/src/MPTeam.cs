@@ -242,15 +242,15 @@ public class MPTeam : MonoBehaviour, INetworkMessage
 		{
 			MPPlayer mpplayer = this.allPlayers[fieldPlayer.Info.realId];
 			MPPlayer item = this.allPlayers[benchedPlayer.Info.realId];
-			// The benched MPPlayer moves out of field players and the outgoing one moves in, so
+			// The outgoing MPPlayer moves out of field players and the benched one moves in, so
 			// the packet order and count stay in step on both sides.
-			if (this.allFieldPlayers.Contains(item))
+			if (!this.allFieldPlayers.Contains(mpplayer))
 			{
-				Debug.LogError("Benched player isn't in MP field players, can't be removed from field!");
+				Debug.LogError("Field player isn't in MP field players, can't be removed from field!");
 				return;
 			}
-			this.allFieldPlayers.Remove(item);
-			this.allFieldPlayers.Add(mpplayer);
+			this.allFieldPlayers.Remove(mpplayer);
+			this.allFieldPlayers.Add(item);
 		}
 	}
 

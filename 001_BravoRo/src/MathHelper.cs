@@ -398,10 +398,9 @@ public static partial class MathHelper
     /// <returns>True if they are intersecting each other's area, false if not.</returns>
     public static bool RectIntersection(Rect rect1, Rect rect2)
     {
-        // This treats x and y as centre coordinates. A Rect's x and y are its minimum corner, so
-        // the result matches a true overlap only when the sizes make the two readings agree.
-        return Mathf.Abs(rect1.x - rect2.x) < Mathf.Abs(rect1.width + rect2.width) * 0.5f &&
-                 Mathf.Abs(rect1.y - rect2.y) < Mathf.Abs(rect1.height + rect2.height) * 0.5f;
+        // This compares the rect centres, since a Rect's x and y are its minimum corner.
+        return Mathf.Abs(rect1.center.x - rect2.center.x) < Mathf.Abs(rect1.width + rect2.width) * 0.5f &&
+                 Mathf.Abs(rect1.center.y - rect2.center.y) < Mathf.Abs(rect1.height + rect2.height) * 0.5f;
     }
 
     /// <summary>

@@ -105,7 +105,7 @@ public static class PaletteColorizer
         }
         else if (type == ESpriteKitColorType.GKShorts)
         {
-            return new HSBColor(60, 100, 100);
+            return new HSBColor(70, 100, 100);
         }
         else if (type == ESpriteKitColorType.Boots)
         {

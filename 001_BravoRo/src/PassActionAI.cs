@@ -185,6 +185,7 @@ public class PassActionAI : TemporaryPlayerAI
 		{            
 			if( m_player.IsPCPlayer && m_inputReceived )            
 			{                
+				m_inputReceived = false;
 				DoAction();            
 			}            
 

@@ -742,8 +742,8 @@ public class Player : MonoBehaviour
         this.Stop(true);
         StartInteractionCooldown(c_fellOverCooldownTime);
         // A given isInjured forces the outcome. A null value rolls against slideTackleInjuryRisk.
-        // In both cases injury happens only when DynamicInfo already reports the player injured.
-        if (this.IsInjured && (isInjured.HasValue && isInjured.Value || !isInjured.HasValue && Random.Range(0.0f, 1.0f) <= GameSettings.Current.slideTackleInjuryRisk)) // Injured by tackle
+        // In both cases injury happens only when DynamicInfo does not already report the player injured.
+        if (!this.IsInjured && (isInjured.HasValue && isInjured.Value || !isInjured.HasValue && Random.Range(0.0f, 1.0f) <= GameSettings.Current.slideTackleInjuryRisk)) // Injured by tackle
         {
             Injured();
             return true;

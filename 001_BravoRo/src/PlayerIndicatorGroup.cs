@@ -98,7 +98,7 @@ public class PlayerIndicatorGroup : MonoBehaviourCached {
 
 		// Keeps blinking past the time until the icon is back on, so it never ends hidden; e.g.
 		// 1.2s gives three toggles, then one more.
-		while(time > 0 || imageIcon.enabled)
+		while(time > 0 || !imageIcon.enabled)
 		{			
 			yield return new WaitForSeconds(0.5f);
 			imageIcon.enabled = !imageIcon.enabled;

@@ -265,7 +265,7 @@ public class PlayerIndicators : MonoBehaviourCached
     private void OnOneTwoRunStart(Player player)
     {
         PlayerIndicatorGroup group = GetAvailableGroup(player);
-        group.ShowIcon(player, PlayerIndicatorGroup.EIconType.Runner, -1f, -1f);
+        group.ShowIcon(player, PlayerIndicatorGroup.EIconType.Runner, 1.0f, -1f);
     }
 
     private void OnOneTwoRunEnd(Player player)

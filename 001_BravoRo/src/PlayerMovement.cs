@@ -646,6 +646,7 @@ public class PlayerMovement : MovingObjectBase
 			// is 0.6 of half the pitch at the centre line and fades to 0 at the ends. Example:
 			// halfway between centre and end, the shift is 0.3 of half the pitch.
 			float normalizedPositionScale = 1 - (Mathf.Abs(Position.y - GameGlobals.Pitch.CenterPoint.y) / pitchHalf);
+			m_currentDesiredPosition = m_trueDesiredPosition;
 			m_currentDesiredPosition.y += (pitchHalf * 0.6f) * (m_player.IsOnLeftSide ? -1f : 1f) * normalizedPositionScale ; 
 			m_currentDesiredPosition = GetPointInBounds(m_currentDesiredPosition);
 			RestrictPositionToForbiddenArea();
@@ -1010,8 +1011,8 @@ public class PlayerMovement : MovingObjectBase
 		{
 			deltaT = TimeToCoverDistance(player, bPos);
 			player = bPos; // Assume player is reaching the ball
-			bPos = ball.FuturePosition(deltaT);
 			timeToReach += deltaT;
+			bPos = ball.FuturePosition(timeToReach);
 			
 			if(deltaT <= 0.1f)
 			{ // Close enough!

@@ -17,6 +17,7 @@ public class ReplayManager : MonoBehaviour
             Pause.OnPause += OnPause;
             
             SequenceOverseer.OnSequenceActivated += OnSequenceActivated;
+            SequenceOverseer.OnSequenceDeactivated += OnSequenceDeactivated;
 
             IsInitialized = true;
 		}

@@ -287,7 +287,7 @@ public class TeamAI : MonoBehaviour
 
             // Auto take shot if in penalty area.
             bool shoot = inPenaltyArea;
-            if (!shoot && inPenaltyArea)
+            if (!shoot && !inPenaltyArea)
             {
                 CollisionChecker.Instance.CheckOpponentsInVicinity(receiver, Player.ThreatDistance, out oppInPossession);
                 if (length <= 12 || (oppTeam.GoalKeeper != null && oppTeam.GoalKeeper.IsDiving))

@@ -43,6 +43,12 @@ public class TeamBenchSetup : MonoBehaviour
         SequenceOverseer.OnSequenceDeactivated += OnSequenceDeactivated;
     }
 
+    private void OnDisable()
+    {
+        SequenceOverseer.OnSequenceActivated -= OnSequenceActivated;
+        SequenceOverseer.OnSequenceDeactivated -= OnSequenceDeactivated;
+    }
+
     void Update()
     {
         // Visibility is only checked during a sequence and for a short time after it, not every

@@ -100,8 +100,8 @@ public class TeamFormationData
 
         benchLayout = string.Join(",", benchedPlayerMappings.ChangeType<int, string>().ToArray());
 
-        // A row is updated only when a cached copy existed; otherwise it is inserted.
-        if (loaded != null) {
+        // A row is updated when a cached copy existed or this instance came from the database; otherwise it is inserted.
+        if (loaded != null || id != 0) {
             DatabaseManager.Instance.UpdateObject(this);
         }
         else {
@@ -167,8 +167,8 @@ public class TeamFormationData
                 Debug.LogWarning("Failed to find player of id!");
 
                 // A mapped player who left the team is replaced by the first benched player not
-                // already used as a substitute.
-                data = teamData.Players.Find(p => !usedPlayers.Contains(p) && p.DynamicInfo.PitchIndex == EPitchIndex.Benched);
+                // already used as a substitute and not mapped to a position itself.
+                data = teamData.Players.Find(p => !usedPlayers.Contains(p) && p.DynamicInfo.PitchIndex == EPitchIndex.Benched && !playerMappings.Exists(m => m.playerId == p.id));
                 if (data != null)
                 {
                     usedPlayers.Add(data);

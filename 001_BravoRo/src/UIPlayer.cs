@@ -553,7 +553,7 @@ public class UIPlayer : AnimationController
                 state = EBallDiveState.Miss;
             }
 
-            animation = GetBallDiveAnimation(state, direction, true);
+            animation = GetBallDiveAnimation(state, direction, direction != EDirection.West);
         }
         else
         {

@@ -111,7 +111,7 @@ public class UISquadMenu : UIBaseMenu
     {
         // While swapping, the second pick completes the swap with the previously selected player
         // instead of changing selection.
-        if (isSwapping)
+        if (isSwapping && selectedPlayerData != null)
         {
             SwapPlayers(selectedPlayerData, playerData);
         } else

@@ -136,8 +136,8 @@ public class UISubstitution : UIIngameMenuBase
 	private void Update()
 	{
 		// The 0.05 and 0.95 margins hide an arrow once the view is near that end of the list.
-		arrowUp.SetActive(scrollRect.verticalNormalizedPosition > 0.05f);
-		arrowDown.SetActive(scrollRect.verticalNormalizedPosition < 0.95f);
+		arrowUp.SetActive(scrollRect.verticalNormalizedPosition < 0.95f);
+		arrowDown.SetActive(scrollRect.verticalNormalizedPosition > 0.05f);
 	}
 
 	private void OnFieldPlayerSelected(UIPlayerSelectRow row)

@@ -423,7 +423,8 @@ namespace Velverix.Utilities
 
             // A reply without a transport error can still be non-image data; this check catches
             // that case.
-            if(www.texture == null)
+            Texture2D texture = www.texture;
+            if(texture == null)
             {
                 string error = "(Velverix) RequestImage passed base error check, but still no texture.";
                 if(onError != null)
@@ -442,11 +443,12 @@ namespace Velverix.Utilities
                 // Fills the caller's texture in place, and that same texture is what gets
                 // returned, so existing references to it see the new image.
                 www.LoadImageIntoTexture(targetTexture);
+                Destroy(texture);
             }
 
             if(onResponse != null)
             {
-                onResponse(targetTexture != null ? targetTexture : www.texture);
+                onResponse(targetTexture != null ? targetTexture : texture);
             }
         }
 

@@ -119,8 +119,8 @@ namespace Game.Tests
             Assert.Equal(m_left.GoalKeeper, Ball.Instance.LastPlayerToTouch);
         }
 
-        /// <summary>The tackler slides into the victim (at the given spot) before touching the ball.</summary>
-        private static FoulCheck.ECardType SlideTackle(Player tackler, Player victim, Vector2 spot)
+        /// <summary>The tackler slides into the victim (at the given spot) before touching the ball; injured forces the injury roll, as a multiplayer guest replays it.</summary>
+        private static FoulCheck.ECardType SlideTackle(Player tackler, Player victim, Vector2 spot, bool? injured = null)
         {
             FoulCheck.ECardType card = FoulCheck.ECardType.None;
             Action<Player, Player, FoulCheck.EFoulType, FoulCheck.ECardType, Vector2> onFoul = delegate(Player p, Player v, FoulCheck.EFoulType f, FoulCheck.ECardType c, Vector2 pos) { card = c; };
@@ -131,7 +131,7 @@ namespace Game.Tests
             Ball.Instance.AssignPlayerInPossession(victim);
             tackler.Physics.SetPosition(spot + new Vector2(0, 1.5f));
             tackler.DoSlide(new Vector2(0, -1));
-            tackler.SlideTackle(victim);
+            tackler.SlideTackle(victim, injured);
             FoulCheck.EventFoulOccurred -= onFoul;
             return card;
         }
@@ -181,7 +181,8 @@ namespace Game.Tests
             StartMatch();
             Player victim = m_right.FindClosestPlayer(new Vector2(32.5f, 12));
             Player tackler = m_left.FindClosestPlayer(new Vector2(32.5f, 12));
-            SlideTackle(tackler, victim, new Vector2(32.5f, 12));
+            SlideTackle(tackler, victim, new Vector2(32.5f, 12), true);
+            Assert.True(victim.IsInjured);
 
             Assert.True(Play(() => Running(ESequenceType.PenaltyShot), 600));
             Assert.Equal(m_right, GameSession.SequenceOverseer.ActiveSequence.GetTeamInControl());

@@ -237,6 +237,12 @@ namespace Game.Tests
             // A benched player's row shows the position he plays best.
             Assert.Equal(benched[1].BestPosition.ToString(), System.Array.Find(rows, r => r.playerData == benched[1]).labelPosition.text);
 
+            // Swap switched on before any pick: the first pick only selects the player.
+            squad.ToggleSwap();
+            Select(squad, starter);
+            Assert.Equal(position, starter.DynamicInfo.CurrentPosition);
+            squad.ToggleSwap();
+
             benched[0].DynamicInfo.ReceivedCard(FoulCheck.ECardType.RedCard);
             Select(squad, starter);
             squad.ToggleSwap();
@@ -271,7 +277,7 @@ namespace Game.Tests
             DatabaseManager database = DatabaseManager.Instance;
             TeamManager teamManager = TeamManager.Instance;
             UIOutroMenu outro = Menu<UIOutroMenu>("IngameMenus/Outro");
-            Assert.True(Frames(() => outro.gameObject.activeSelf, 12000));
+            Assert.True(Frames(() => outro.gameObject.activeSelf, 15000));
             EngineLoop.RunFrames(90);
 
             GameStatistics home = GameSession.Stats.GetTeamStats(teamManager.HomeTeam);

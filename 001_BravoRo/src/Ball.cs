@@ -310,7 +310,7 @@ public class Ball : MovingObjectBase
 	{
 		this.m_minVelocity = 0.1f;
 		this.m_radius = 0.15f;
-		this.m_ballUpdateTimer = 1f;
+		this.m_ballUpdateTimer = c_ballUpdateTime;
 	}
 
 	public void SetStartPosition()
@@ -341,7 +341,7 @@ public class Ball : MovingObjectBase
         {
             Ball.EventBallPositionChanged(this.m_position, this.m_ballCell);
         }
-        this.m_ballUpdateTimer = 1f;
+        this.m_ballUpdateTimer = c_ballUpdateTime;
     }
 
 	public bool IsVelocityTooHigh(Player player, float scale = 1f)
@@ -350,10 +350,10 @@ public class Ball : MovingObjectBase
 		// Gives the speed above which a player cannot control the ball. It rises with technique,
 		// and for keepers it is scaled by 1.5 for shots far off target, down to 0.25 for shots
 		// close to target.
-		float num = (!player.IsGoalKeeper) ? Mathf.Lerp(settings.bounceThresholdPlayerMin, settings.bounceThresholdPlayerMax, (float)player.TechniqueSkill / (float)GameGlobals.SkillMax) : (Mathf.Lerp(settings.bounceThresholdGKMin, settings.bounceThresholdGKMax, (float)player.TechniqueSkill / (float)GameGlobals.SkillMax) * Mathf.Lerp(1.5f, 0.25f, this.shotPercentageToTarget));
-		num *= scale;
+		float maxControllableSpeed = (!player.IsGoalKeeper) ? Mathf.Lerp(settings.bounceThresholdPlayerMin, settings.bounceThresholdPlayerMax, (float)player.TechniqueSkill / (float)GameGlobals.SkillMax) : (Mathf.Lerp(settings.bounceThresholdGKMin, settings.bounceThresholdGKMax, (float)player.TechniqueSkill / (float)GameGlobals.SkillMax) * Mathf.Lerp(1.5f, 0.25f, this.shotPercentageToTarget));
+		maxControllableSpeed *= scale;
 		// Squared values are compared to avoid a square root.
-		return this.m_velocity.sqrMagnitude > num * num;
+		return this.m_velocity.sqrMagnitude > maxControllableSpeed * maxControllableSpeed;
 	}
 
 	public void BounceOffPlayer(Player player, float dampeningFactor, bool bounce3D = false, Vector3? direction = null)
@@ -594,7 +594,7 @@ public class Ball : MovingObjectBase
         {
             this.m_swerveVelocity += this.m_swerveDeceleration * Time.deltaTime;
             float d = this.m_swerveVelocity * Time.deltaTime;
-            this.m_velocity = MathHelper.RotateVector(this.m_velocity, d * 0.017453292f * (float)this.m_swerveDirectionSign * Mathf.Sign(this.m_velocity.y));
+            this.m_velocity = MathHelper.RotateVector(this.m_velocity, d * Mathf.Deg2Rad * (float)this.m_swerveDirectionSign * Mathf.Sign(this.m_velocity.y));
             if (Vector2.Angle(this.m_initialVelDirection, this.m_velocity.normalized) > this.m_shotCurveAngle)
             {
                 this.IsSwerving = false;
@@ -610,7 +610,7 @@ public class Ball : MovingObjectBase
             {
                 float diffAngle = Vector2.Angle(this.m_shotTarget - this.m_position, this.m_velocity.normalized);
                 this.IsSwerving = false;
-                this.m_velocity = MathHelper.RotateVector(this.m_velocity, -diffAngle * 0.017453292f * (float)this.m_swerveDirectionSign * Mathf.Sign(this.m_velocity.y));
+                this.m_velocity = MathHelper.RotateVector(this.m_velocity, -diffAngle * Mathf.Deg2Rad * (float)this.m_swerveDirectionSign * Mathf.Sign(this.m_velocity.y));
             }
             else if (angleToTarget < 0f)
             {
@@ -629,7 +629,7 @@ public class Ball : MovingObjectBase
 
                 this.m_prevAngle = currentAngle;
 
-                this.m_velocity = MathHelper.RotateVector(this.m_velocity, -newAngle * 0.017453292f * (float)this.m_swerveDirectionSign);
+                this.m_velocity = MathHelper.RotateVector(this.m_velocity, -newAngle * Mathf.Deg2Rad * (float)this.m_swerveDirectionSign);
 
                 if (this.m_travelTime > this.m_targetTravelTime)
                 {
@@ -657,14 +657,14 @@ public class Ball : MovingObjectBase
         if (this.m_travelTime > 0f)
         {
             float travelTimeNorm = this.m_travelTime / this.m_targetTravelTime;
-            float nextDiviationAngle = this.m_diviationAngle;
+            float previousDiviationAngle = this.m_diviationAngle;
             // The rotation speed grows with the fraction of flight elapsed, so the drift is small
             // just after the kick and larger later.
             this.m_diviationAngle = Mathf.MoveTowards(this.m_diviationAngle, this.m_targetDiviationAngle, m_divationSpeed * travelTimeNorm * Time.deltaTime);
             
             // Rotates by this frame's change in deviation angle only, since the velocity already
             // carries the earlier rotations.
-            this.m_velocity = MathHelper.RotateVector(this.m_velocity, (this.m_diviationAngle - nextDiviationAngle) * 0.017453292f);
+            this.m_velocity = MathHelper.RotateVector(this.m_velocity, (this.m_diviationAngle - previousDiviationAngle) * Mathf.Deg2Rad);
 
             // Deviation also stops once the vertical speed is zero, which means the ball is
             // rolling or has settled.
@@ -689,9 +689,9 @@ public class Ball : MovingObjectBase
 	{
 		// Stopping distance under constant deceleration is v^2 / (2*|f|). For example speed 6 with
 		// friction 3 gives 36 / 6 = 6 units along the current heading.
-		float num = Mathf.Abs(this.m_friction);
-		float d = this.m_velocity.sqrMagnitude / (num * 2f);
-		return this.m_position + this.m_velocity.normalized * d * scale;
+		float frictionMagnitude = Mathf.Abs(this.m_friction);
+		float stopDistance = this.m_velocity.sqrMagnitude / (frictionMagnitude * 2f);
+		return this.m_position + this.m_velocity.normalized * stopDistance * scale;
 	}
 
 	/// <summary>
@@ -701,26 +701,26 @@ public class Ball : MovingObjectBase
 	/// </summary>
 	public bool PositionAtHeight(float height, out UnityEngine.Vector2 position, bool useCollisionPoint = false)
 	{
-		float num = 0.05f;
-		float num2 = 0f;
-		float num3 = this.m_height;
+		float time = 0.05f;
+		float prevTime = 0f;
+		float prevHeight = this.m_height;
 		for (int i = 0; i < 20; i++)
 		{
 			// The first sample is taken at 0.05 s, not 0, so a ball already below the height still
 			// reports a point slightly ahead.
-			float num4 = this.FutureHeight(num);
-			if (num4 <= height)
+			float sampleHeight = this.FutureHeight(time);
+			if (sampleHeight <= height)
 			{
-				if (Mathf.Abs(height - num4) > Mathf.Abs(height - num3))
+				if (Mathf.Abs(height - sampleHeight) > Mathf.Abs(height - prevHeight))
 				{
-					num = num2;
+					time = prevTime;
 				}
-				position = (useCollisionPoint ? this.FutureCollisionPoint(num) : this.FuturePosition(num));
+				position = (useCollisionPoint ? this.FutureCollisionPoint(time) : this.FuturePosition(time));
 				return true;
 			}
-			num2 = num;
-			num3 = num4;
-			num += 0.05f;
+			prevTime = time;
+			prevHeight = sampleHeight;
+			time += 0.05f;
 		}
 		position = Vector2.zero;
 		return false;
@@ -728,24 +728,24 @@ public class Ball : MovingObjectBase
 
 	public UnityEngine.Vector2 FuturePosition(float time)
 	{
-		UnityEngine.Vector2 a = this.m_velocity * time;
+		UnityEngine.Vector2 travel = this.m_velocity * time;
 		// Friction is applied along the velocity direction as constant deceleration, so this is
 		// only valid until the ball would stop; past that time the formula moves the ball
 		// backwards.
-		float num = 0.5f * this.m_friction * time * time;
-		UnityEngine.Vector2 b = num * this.m_velocity.normalized;
-		return this.m_position + a + b;
+		float frictionTravel = 0.5f * this.m_friction * time * time;
+		UnityEngine.Vector2 frictionOffset = frictionTravel * this.m_velocity.normalized;
+		return this.m_position + travel + frictionOffset;
 	}
 
 	public UnityEngine.Vector2 FutureCollisionPoint(float time)
 	{
-		UnityEngine.Vector2 a = this.FuturePosition(time);
-		float num = this.FutureHeight(time);
-		if (num < 0f)
+		UnityEngine.Vector2 position = this.FuturePosition(time);
+		float height = this.FutureHeight(time);
+		if (height < 0f)
 		{
-			num = 0f;
+			height = 0f;
 		}
-		return a + num * this.m_heightDisplacementDir;
+		return position + height * this.m_heightDisplacementDir;
 	}
 
 	public float TimeToHitGround(float height = -1f)
@@ -765,9 +765,9 @@ public class Ball : MovingObjectBase
 
 	public float FutureHeight(float time)
 	{
-		float num = this.m_zVelocity * time;
-		float num2 = 0.5f * this.m_gravity * time * time;
-		return this.m_height + num + num2;
+		float velocityRise = this.m_zVelocity * time;
+		float gravityDrop = 0.5f * this.m_gravity * time * time;
+		return this.m_height + velocityRise + gravityDrop;
 	}
 
 	public float TimeToCoverDistance(UnityEngine.Vector2 to, bool useCollisionPoint = false)
@@ -782,13 +782,13 @@ public class Ball : MovingObjectBase
 
     public float TimeToCoverDistance(UnityEngine.Vector2 to, float force, bool useCollisionPoint = false)
 	{
-		Vector2 zero = this.m_position;
+		Vector2 origin = this.m_position;
 		
         if (useCollisionPoint)
         {
-            zero += m_heightDisplacementDir * m_height;
+            origin += m_heightDisplacementDir * m_height;
         }
-        float distance = (to - zero).magnitude;
+        float distance = (to - origin).magnitude;
         return TimeToCoverDistance(distance, force);
 	}
     public bool WillReachTarget(UnityEngine.Vector2 target)
@@ -833,10 +833,10 @@ public class Ball : MovingObjectBase
 
 	public float ForceToReachHeight(float targetHeight, float startingHeight, float gravity, float time)
 	{
-		float num = Math.Abs(gravity);
+		float gravityMagnitude = Math.Abs(gravity);
 		// Vertical speed v0 so that h0 + v0*t - 0.5*g*t^2 = target. For example target 2, start 0,
 		// |g| 20 and t 1 give (2 + 10 - 0) / 1 = 12. The time must be non-zero.
-		return (targetHeight + 0.5f * num * time * time - startingHeight) / time;
+		return (targetHeight + 0.5f * gravityMagnitude * time * time - startingHeight) / time;
     }
 
     public void AssignPlayerInPossession(Player player)
@@ -1144,7 +1144,7 @@ public class Ball : MovingObjectBase
         }
         // Lifts a moving pass to arrive at the in-air height, with the vertical speed capped at
         // 15.
-        this.m_zVelocity = (float)Mathf.Min(15, this.CalculateHighPassZForce(this.m_inAirHeight, time));
+        this.m_zVelocity = Mathf.Min(15, this.CalculateHighPassZForce(this.m_inAirHeight, time));
 
         if (Ball.EventBallPassedHigh != null)
         {
@@ -1160,12 +1160,12 @@ public class Ball : MovingObjectBase
         float distance = (destination - this.m_playerInPossession.Physics.Position).magnitude;
         PassApplyNoiseToBallDirection(ref direction, this.m_playerInPossession.PassSkill, true, !this.m_playerInPossession.IsPCPlayer);
         ApplyNoiseToBallForce(ref force, this.m_playerInPossession.PassSkill, true, !this.m_playerInPossession.IsPCPlayer);
-        float extraHeight2 = this.CalculatePassZForce(distance, extraHeight);
+        float zForce = this.CalculatePassZForce(distance, extraHeight);
         Player playerInPossession = this.m_playerInPossession;
         this.m_playerInPossession.ReleaseBall();
         this.LastPassingPlayer = this.m_playerInPossession;
         this.AssignPlayerInPossession(null);
-        this.Kick(direction, force, extraHeight2);
+        this.Kick(direction, force, zForce);
         this.lastKickWasPass = true;
         if (Ball.EventBallPassed != null)
         {
@@ -1237,8 +1237,8 @@ public class Ball : MovingObjectBase
         this.AssignPlayerInPossession(null);
         this.Height = this.m_inAirHeight;
         this.m_collisionOffset = this.m_height * this.m_heightDisplacementDir;
-        float num = this.CalculatePassZForce(vector.magnitude);
-        this.Kick(vector.normalized, force, (num <= 0) ? this.CalculateZForceToReachHeight(this.m_inAirHeight) : num);
+        float zVelocity = this.CalculatePassZForce(vector.magnitude);
+        this.Kick(vector.normalized, force, (zVelocity <= 0) ? this.CalculateZForceToReachHeight(this.m_inAirHeight) : zVelocity);
         this.lastKickWasPass = true;
         if (Ball.EventBallPassed != null)
         {
@@ -1272,14 +1272,13 @@ public class Ball : MovingObjectBase
         {
             // Without a direction, the keeper aims at a random point between 25% and 75% of the
             // pitch width, at the centre y.
-            float num = UnityEngine.Random.Range(0.25f, 0.75f) * GameGlobals.Pitch.Bounds.width;
-            float x = num;
+            float targetX = UnityEngine.Random.Range(0.25f, 0.75f) * GameGlobals.Pitch.Bounds.width;
             Vector2 centerPoint = GameGlobals.Pitch.CenterPoint;
-            Vector2 vector = new Vector2(x, centerPoint.y) - kicker.Physics.Position;
+            Vector2 vector = new Vector2(targetX, centerPoint.y) - kicker.Physics.Position;
             shootDirection = new Vector2?(vector.normalized);
         }
-        float num2 = StatCalculationsHelper.CalculateGoalKickForce(kicker.TechniqueSkill, settings.goalKickMinRange, settings.goalKickMaxRange);
-        float force = this.ForceToCoverDistance(num2, this.m_friction);
+        float kickDistance = StatCalculationsHelper.CalculateGoalKickForce(kicker.TechniqueSkill, settings.goalKickMinRange, settings.goalKickMaxRange);
+        float force = this.ForceToCoverDistance(kickDistance, this.m_friction);
         if (this.m_playerInPossession != null)
         {
             this.m_playerInPossession.ReleaseBall();
@@ -1313,21 +1312,21 @@ public class Ball : MovingObjectBase
         GameSettings.Settings settings = GameSettings.Current;
         // The noise scales with the missing skill fraction. For example skill 7 of 10 gives 0.3 of
         // the configured maximum, and maximum skill returns with no noise.
-        float num = (float)(GameGlobals.SkillMax - playerSkill) / (float)GameGlobals.SkillMax;
-        float num2;
+        float missingSkillFraction = (float)(GameGlobals.SkillMax - playerSkill) / (float)GameGlobals.SkillMax;
+        float maxNoise;
         if (isPass)
         {
-            num2 = settings.passAngleNoise * (isAI ? settings.aiPassNoiseFactor : 1f);
+            maxNoise = settings.passAngleNoise * (isAI ? settings.aiPassNoiseFactor : 1f);
         }
         else
         {
-            num2 = settings.GetShootAngleNoise(isAI);
+            maxNoise = settings.GetShootAngleNoise(isAI);
         }
-        float num3 = num * num2 * noiseScale;
+        float noiseLimit = missingSkillFraction * maxNoise * noiseScale;
         // The angle is uniform in 0 to the limit, with a random sign, in degrees.
-        float z = UnityEngine.Random.Range(0f, num3) * (float)((UnityEngine.Random.Range(0f, 1f) > 0.5f) ? -1 : 1);
-        direction = MathHelper.RotateVector(direction, 0.017453292f * z);
-        return z;
+        float angleDegrees = UnityEngine.Random.Range(0f, noiseLimit) * (float)((UnityEngine.Random.Range(0f, 1f) > 0.5f) ? -1 : 1);
+        direction = MathHelper.RotateVector(direction, Mathf.Deg2Rad * angleDegrees);
+        return angleDegrees;
     }
 
     public static float ApplyNoiseToBallForce(ref float force, int playerSkill, bool isPass, bool isAI, bool alwaysPositve = false, float noiseScale = 1f)
@@ -1337,22 +1336,22 @@ public class Ball : MovingObjectBase
             return 0f;
         }
         GameSettings.Settings settings = GameSettings.Current;
-        float num = (float)(GameGlobals.SkillMax - playerSkill) / (float)GameGlobals.SkillMax;
-        float num2;
+        float missingSkillFraction = (float)(GameGlobals.SkillMax - playerSkill) / (float)GameGlobals.SkillMax;
+        float maxNoise;
         if (isPass)
         {
-            num2 = settings.passForceNoise * (isAI ? settings.aiPassNoiseFactor : 1f);
+            maxNoise = settings.passForceNoise * (isAI ? settings.aiPassNoiseFactor : 1f);
         }
         else
         {
-            num2 = settings.GetShootForceNoise(isAI);
+            maxNoise = settings.GetShootForceNoise(isAI);
         }
-        float num3 = num * num2 * noiseScale;
+        float noiseLimit = missingSkillFraction * maxNoise * noiseScale;
         // The force multiplier is 1 plus or minus a random value up to the limit. Close passes use
         // positive-only noise, so they never fall short.
-        float num4 = 1f + UnityEngine.Random.Range(0f, num3) * (float)((!alwaysPositve && UnityEngine.Random.Range(0f, 1f) > 0.5f) ? -1 : 1);
-        force *= num4;
-        return num4;
+        float forceMultiplier = 1f + UnityEngine.Random.Range(0f, noiseLimit) * (float)((!alwaysPositve && UnityEngine.Random.Range(0f, 1f) > 0.5f) ? -1 : 1);
+        force *= forceMultiplier;
+        return forceMultiplier;
     }
 
 	private float GetNoiseDownScale(float distanceToTarget)
@@ -1478,8 +1477,8 @@ public class Ball : MovingObjectBase
 		{
 			return 0f;
 		}
-		float a = GameSettings.Current.longPassHeight * Mathf.Min(1f, passDistance / GameSettings.Current.longPassDistance);
-		return this.CalculateZForceToReachHeight(a + extraHeight);
+		float passHeight = GameSettings.Current.longPassHeight * Mathf.Min(1f, passDistance / GameSettings.Current.longPassDistance);
+		return this.CalculateZForceToReachHeight(passHeight + extraHeight);
 	}
 
 	public float CalculateHighPassZForce(float targetHeight, float time)
@@ -1499,29 +1498,29 @@ public class Ball : MovingObjectBase
 		float goalPostRadius = GameGlobals.Pitch.Info.goalPostRadius;
 		// The usable goal height is the crossbar minus the post thickness and the ball radius. Low
 		// and Middle aim at a quarter and half of it, and High at all of it.
-		float num = goalHeight - goalPostRadius * 2f - this.m_radius;
-		float num2 = num * 0.5f;
-		float num3 = num * 0.25f;
-		float b = 0f;
+		float usableGoalHeight = goalHeight - goalPostRadius * 2f - this.m_radius;
+		float halfHeight = usableGoalHeight * 0.5f;
+		float quarterHeight = usableGoalHeight * 0.25f;
+		float targetHeight = 0f;
 		switch (shotForceLevel)
 		{
 		case Ball.EShotForce.None:
-			b = 0f;
+			targetHeight = 0f;
 			break;
 		case Ball.EShotForce.Low:
-			b = num3;
+			targetHeight = quarterHeight;
 			break;
 		case Ball.EShotForce.Middle:
-			b = num2;
+			targetHeight = halfHeight;
 			break;
 		case Ball.EShotForce.High:
-			b = num;
+			targetHeight = usableGoalHeight;
 			break;
 		default:
-			b = num3;
+			targetHeight = quarterHeight;
 			break;
 		}
-		return this.CalculateZForceToReachHeight(b, this.m_height, time);
+		return this.CalculateZForceToReachHeight(targetHeight, this.m_height, time);
 	}
 
 	public void SetInvincible(Player toPlayer = null)

@@ -822,12 +822,12 @@ public class CameraFollowTarget : MonoBehaviour
         float tempZoomFactor = m_camera.ZoomFactor;
         // Coarse steps of 0.1 come first; the first time the view leaves the bounds it steps back
         // and continues in 0.001 steps, and the second time it stops at the last zoom that fit.
-        bool half = true;
+        bool coarseSteps = true;
 
         //increase the zoom level until the target level is reached
         while (true)
         {
-            m_camera.ZoomFactor = Mathf.MoveTowards(tempZoomFactor, m_desiredZoom,half ? 0.1f : 0.001f);
+            m_camera.ZoomFactor = Mathf.MoveTowards(tempZoomFactor, m_desiredZoom,coarseSteps ? 0.1f : 0.001f);
             m_camera.UpdateCameraMatrix();
             UpdateCameraBounds();
 
@@ -845,10 +845,10 @@ public class CameraFollowTarget : MonoBehaviour
             else
             {
                 //if out of bounds we first reset the zoom level
-                if (half)
+                if (coarseSteps)
                 {
                     m_camera.ZoomFactor = tempZoomFactor;
-                    half = false;
+                    coarseSteps = false;
                 }
                 //then we stop
                 else

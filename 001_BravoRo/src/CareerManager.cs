@@ -334,9 +334,9 @@ public class CareerManager
             }
         }
 
-        // temp collects cups or multi-group competitions that are chained to another of the
-        // player's competitions; it is not read afterwards.
-        List<Competition> temp = new List<Competition>();
+        // chainedCompetitions collects cups or multi-group competitions that are chained to
+        // another of the player's competitions; it is not read afterwards.
+        List<Competition> chainedCompetitions = new List<Competition>();
         foreach (Competition comp in competitions)
         {
             if (comp.CompetitionType == CompetitionDefines.ECompetitionType.Cup || comp.NumOfGroups > 1)
@@ -349,7 +349,7 @@ public class CareerManager
                 Competition link = competitions.Find(c => {
                     return cups.Find(cc => { return cc.id == c.CompetitionData.id; }) != null;
                 });
-                if (link != null) { temp.Add(comp); }
+                if (link != null) { chainedCompetitions.Add(comp); }
             }
         }
 
@@ -546,7 +546,7 @@ public class CareerManager
 
     private static void ForcePlayerTeamData(int teamId, int leagueRank)
     {
-        s_playerData.Team.id = (int)teamId;
+        s_playerData.Team.id = teamId;
         s_playerData.Team.leagueRank = leagueRank;
         DatabaseManager.Instance.DeleteAllObjects(typeof(PlayerTeam).Name);
         DatabaseManager.Instance.InsertObject(s_playerData.Team);
@@ -697,13 +697,13 @@ public class CareerManager
         }
         // s_lastPlayedRound is restored after RunUntilPlayerMatch overwrites it with simulated AI
         // rounds, so it keeps pointing at the player's round.
-        Fixtures temp = s_lastPlayedRound = round;
+        Fixtures playerRound = s_lastPlayedRound = round;
 
         s_activeCompetition.QueueSaveData(s_currentRound.weekNum, false);
 
         RunUntilPlayerMatch();
 
-        s_lastPlayedRound = temp;
+        s_lastPlayedRound = playerRound;
 
 
         GameSaveInfo info = DatabaseManager.Instance.GetLastLoadedGameSave();

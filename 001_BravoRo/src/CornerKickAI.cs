@@ -70,9 +70,9 @@ public class CornerKickAI : PassActionAI
 
     protected override void DoAIPlayerAction()
     {
-        Goal ownGoal = m_player.IsOnLeftSide ? GameGlobals.Pitch.RightGoal : GameGlobals.Pitch.LeftGoal;
+        Goal opponentGoal = m_player.IsOnLeftSide ? GameGlobals.Pitch.RightGoal : GameGlobals.Pitch.LeftGoal;
 
-        Vector2 targetPosition = ownGoal.PenaltySpot;
+        Vector2 targetPosition = opponentGoal.PenaltySpot;
 
         // Up to five teammates near the penalty spot, within a radius equal to the goal-area
         // width, excluding the kicker.

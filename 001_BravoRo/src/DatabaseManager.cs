@@ -1389,11 +1389,11 @@ public class DatabaseManager : MonoBehaviour
         // The candidate set holds the team's own competition by id, plus every competition at its
         // rank and at rank - 1. Any candidate whose rank differs from the team's rank is counted
         // as "below" later on.
-        List<CompetitionData> ossibleCompetitions = m_staticDatabase.Query<CompetitionData>(string.Format("SELECT * FROM CompetitionData WHERE id={0} OR leagueRank={1} OR leagueRank={2}", mapping.competitionId,
+        List<CompetitionData> possibleCompetitions = m_staticDatabase.Query<CompetitionData>(string.Format("SELECT * FROM CompetitionData WHERE id={0} OR leagueRank={1} OR leagueRank={2}", mapping.competitionId,
             leagueRank, leagueRank - 1));
 
         List<int> competitionIds = new List<int>();
-        foreach (CompetitionData compData in ossibleCompetitions)
+        foreach (CompetitionData compData in possibleCompetitions)
         {
             competitionIds.Add(compData.id);
         }
@@ -1405,7 +1405,7 @@ public class DatabaseManager : MonoBehaviour
         // Sort out teams NOT in a competition by using a TeamCompetitionMapping
         foreach (TeamCompetitionMapping teamMapping in teamsWithMappedComps)
         {
-            CompetitionData compData = ossibleCompetitions.Find(c => c.id == teamMapping.competitionId);
+            CompetitionData compData = possibleCompetitions.Find(c => c.id == teamMapping.competitionId);
 
             if (compData == null)
             {
@@ -1438,7 +1438,7 @@ public class DatabaseManager : MonoBehaviour
         {
             for (int i = 0; i < competitionIds.Count; i++)
             {
-                CompetitionData foundCompetition = ossibleCompetitions.Find(c => c.id == competitionIds[i]);
+                CompetitionData foundCompetition = possibleCompetitions.Find(c => c.id == competitionIds[i]);
 
                 if (foundCompetition == null)
                 {
@@ -1951,10 +1951,10 @@ public class DatabaseManager : MonoBehaviour
     {
         m_dynamicDatabase.BeginTransaction();
 
-        foreach (StandingsEntry matchup in entries)
+        foreach (StandingsEntry entry in entries)
         {
             // Each entry supplies its own UPDATE statement.
-            m_dynamicDatabase.Execute(matchup.GetUpdateSQL());
+            m_dynamicDatabase.Execute(entry.GetUpdateSQL());
         }
 
         m_dynamicDatabase.Commit();

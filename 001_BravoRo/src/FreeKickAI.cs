@@ -121,11 +121,11 @@ public class FreeKickAI : PassActionAI
     private void AttemptShot()
     {
         Goal opponentGoal = m_player.IsOnLeftSide ? GameGlobals.Pitch.RightGoal : GameGlobals.Pitch.LeftGoal;
-        float goalLineY = opponentGoal.PositionedGoalFrame.xMin;
+        float goalFrameLeftX = opponentGoal.PositionedGoalFrame.xMin;
 
         Vector2 target = opponentGoal.PositionedGoalFrame.center;
         // x spreads randomly across the goal frame width from xMin.
-        target.x = goalLineY + UnityEngine.Random.Range(0f, opponentGoal.GoalFrame.width);
+        target.x = goalFrameLeftX + UnityEngine.Random.Range(0f, opponentGoal.GoalFrame.width);
 
         Vector2 direction = (target - m_player.Physics.Position).normalized;
 

@@ -78,7 +78,7 @@ public class GKJump : IState<GoalKeeperAI.EGoalKeeperState>
     //--------------------------------------------------------------------------
     private void PerformJump()
     {
-        PlayerMovement azIsUnity = m_goalKeeperAI.Physics;
+        PlayerMovement gkMovement = m_goalKeeperAI.Physics;
 
         if (m_reachedTarget)
         {
@@ -128,7 +128,7 @@ public class GKJump : IState<GoalKeeperAI.EGoalKeeperState>
         }
 
         // The catch height grows to 1.5 times InAirHeight for poorly aimed shots.
-        azIsUnity.SetPlayerHeight(m_currentHeight, Ball.Instance.InAirHeight * Mathf.Lerp(1.5f, 1.0f, Ball.Instance.shotPercentageToTarget));
+        gkMovement.SetPlayerHeight(m_currentHeight, Ball.Instance.InAirHeight * Mathf.Lerp(1.5f, 1.0f, Ball.Instance.shotPercentageToTarget));
     }
 
     //--------------------------------------------------------------------------

@@ -32,7 +32,7 @@ public class GKPossessionAI : GoalKickAI
             {
                 // Once the wait runs out, a goal kick is chosen with 25% probability and a pass
                 // otherwise. Returning false ends the wait.
-                DoPassOrGoalGick(m_player, m_goalKickProbability);
+                DoPassOrGoalKick(m_player, m_goalKickProbability);
                 return false;
             }
         }

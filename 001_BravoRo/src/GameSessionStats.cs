@@ -110,15 +110,15 @@ public class GameSessionStats : MonoBehaviour
     public Team GetLastTeamScoring()
     {
         Team result = null;
-        float num = -1f;
+        float latestGoalTime = -1f;
         foreach (KeyValuePair<Team, GameStatistics> keyValuePair in this.teamStatsMapping)
         {
             foreach (GameStatisticGoalShooter gameStatisticGoalShooter in keyValuePair.Value.GoalShooters)
             {
-                if (gameStatisticGoalShooter.m_realTime > num)
+                if (gameStatisticGoalShooter.m_realTime > latestGoalTime)
                 {
                     result = keyValuePair.Key;
-                    num = gameStatisticGoalShooter.m_realTime;
+                    latestGoalTime = gameStatisticGoalShooter.m_realTime;
                 }
             }
         }
@@ -168,10 +168,10 @@ public class GameSessionStats : MonoBehaviour
         // goal width of the left goal centre, e.g. width 8 around x 0 accepts -4 to 4.
         if (shooter.Team != gkPlayer.Team)
         {
-            float x = Ball.Instance.Position.x;
-            float x2 = GameGlobals.Pitch.LeftGoal.GoalLineCenterPoint.x;
-            float num = GameGlobals.Pitch.Info.goalWidth * 0.5f;
-            if (x >= x2 - num && x <= x2 + num)
+            float ballX = Ball.Instance.Position.x;
+            float goalCenterX = GameGlobals.Pitch.LeftGoal.GoalLineCenterPoint.x;
+            float halfGoalWidth = GameGlobals.Pitch.Info.goalWidth * 0.5f;
+            if (ballX >= goalCenterX - halfGoalWidth && ballX <= goalCenterX + halfGoalWidth)
             {
                 this.teamStatsMapping[shooter.Team].RegisterOnTarget();
             }

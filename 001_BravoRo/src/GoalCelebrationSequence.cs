@@ -238,11 +238,11 @@ public class GoalCelebrationSequence : PostponableSequence
                             playerMovement.SetDesiredPosition(desiredPos, false);
                         }
 
-                        var reachedPos = playerMovement.RunTowardsDesiredPosition(1f);
+                        var isStillRunning = playerMovement.RunTowardsDesiredPosition(1f);
 
-                        // As written, the scorer's direction is flipped and a new target set on
-                        // every frame RunTowardsDesiredPosition returns false.
-                        if (!reachedPos && data.Key == m_params.GoalShooter)
+                        // Once the scorer reaches his target (RunTowardsDesiredPosition returns
+                        // false), his direction is flipped and a new target set.
+                        if (!isStillRunning && data.Key == m_params.GoalShooter)
                         {
                             m_celebratoryCharacters[i] = new KeyValuePair<Player, Vector4>(data.Key, new Vector4(-data.Value.x, - data.Value.y, data.Value.z, data.Value.w));
                             data = m_celebratoryCharacters[i];

@@ -98,14 +98,14 @@ public class GoalKickAI : PassActionAI
 
     protected override void DoAIPlayerAction()
 	{
-        DoPassOrGoalGick( m_player, m_bigKickProbability );
+        DoPassOrGoalKick( m_player, m_bigKickProbability );
     }
 	
     /// <summary>
     /// goalKickProbability runs from 0 to 1. With 0.25, a roll under 0.25 kicks long, and a higher
     /// roll tries a pass first and still kicks long if no pass is found.
     /// </summary>
-    protected void DoPassOrGoalGick( Player player, float goalKickProbability )
+    protected void DoPassOrGoalKick( Player player, float goalKickProbability )
     {
         Player passPlayer = null;
         bool canPass = false;

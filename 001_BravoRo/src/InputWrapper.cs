@@ -160,10 +160,10 @@ public class InputWrapper : MonoBehaviour
 		// its start.
 		if (EasyTouch.GetTouchCount() == 1)
 		{
-			Vector2 vector = MathHelper.ConvertInputPosToWorld(gesture);
-			if ((vector - m_gestureStartPosition).sqrMagnitude <= m_swipeThreshold * m_swipeThreshold)
+			Vector2 touchUpPos = MathHelper.ConvertInputPosToWorld(gesture);
+			if ((touchUpPos - m_gestureStartPosition).sqrMagnitude <= m_swipeThreshold * m_swipeThreshold)
 			{
-				OnGotTap(gesture, vector);
+				OnGotTap(gesture, touchUpPos);
 			}
 		}
 		// Cleared last so the next touch can swipe again after an early end.
@@ -184,18 +184,18 @@ public class InputWrapper : MonoBehaviour
 		if (!(gesture.actionTime <= m_dragHoldTime) || gesture.fingerIndex != 0)
 		{
 			Vector3 position = gesture.position;
-			Vector2 vector = MathHelper.ConvertInputPosToWorld(gesture);
+			Vector2 currentWorldPos = MathHelper.ConvertInputPosToWorld(gesture);
 			// Position is briefly moved back by the frame delta to get last frame's world point,
 			// then restored.
 			gesture.position -= gesture.deltaPosition;
-			Vector2 vector2 = MathHelper.ConvertInputPosToWorld(gesture);
+			Vector2 previousWorldPos = MathHelper.ConvertInputPosToWorld(gesture);
 			gesture.position = position;
-			float magnitude = (vector - vector2).magnitude;
+			float frameMoveDistance = (currentWorldPos - previousWorldPos).magnitude;
 			// Moving more than the checkpoint threshold this frame counts as drag motion; slower
 			// movement restarts the swipe from here.
-			if (magnitude > m_checkpointUpdateThreshold)
+			if (frameMoveDistance > m_checkpointUpdateThreshold)
 			{
-				m_touchCurrentPosition = vector;
+				m_touchCurrentPosition = currentWorldPos;
 				m_dragDistance = (m_touchCurrentPosition - m_holdCheckpointPosition).magnitude;
 				if (m_dragDistance > m_dragThreshold)
 				{
@@ -207,7 +207,7 @@ public class InputWrapper : MonoBehaviour
 			else if (!m_swipeStarted)
 			{
 				m_swipeStarted = true;
-				m_lastStationaryPosition = vector;
+				m_lastStationaryPosition = currentWorldPos;
 				m_swipeStartTime = Time.time;
 				m_swipeInitiated = false;
 				m_swipePoints = null;
@@ -225,10 +225,10 @@ public class InputWrapper : MonoBehaviour
 
 	private void OnGotTap(Gesture gesture, Vector2 currentPos)
 	{
-		float sqrMagnitude = (currentPos - m_lastTapPosition).sqrMagnitude;
+		float distanceSqFromLastTap = (currentPos - m_lastTapPosition).sqrMagnitude;
 		// Taps within a squared distance of 20 (about 4.5 units) count as the same spot.
-		bool flag = sqrMagnitude <= 20f;
-		if (flag && Time.time - m_lastTapTime < m_doubleTapThreshold)
+		bool isNearLastTap = distanceSqFromLastTap <= 20f;
+		if (isNearLastTap && Time.time - m_lastTapTime < m_doubleTapThreshold)
 		{
 			// Zeroing the time stops a third quick tap from being a second double tap.
 			m_lastTapTime = 0f;
@@ -254,19 +254,19 @@ public class InputWrapper : MonoBehaviour
 		{
 			return;
 		}
-		Vector2 vector = MathHelper.ConvertInputPosToWorld(gesture);
+		Vector2 currentPos = MathHelper.ConvertInputPosToWorld(gesture);
 		if (!m_swipeInitiated)
 		{
 			// Until the finger moves the swipe threshold from the last stationary point, nothing
 			// is reported.
-			if ((vector - m_lastStationaryPosition).sqrMagnitude >= m_swipeThreshold * m_swipeThreshold)
+			if ((currentPos - m_lastStationaryPosition).sqrMagnitude >= m_swipeThreshold * m_swipeThreshold)
 			{
 				m_swipeInitiated = true;
 				m_swipePoints = new List<Vector2>();
 				m_swipePoints.Add(m_lastStationaryPosition);
 				// The first direction is snapped to a compass direction so later reversals can be
 				// caught.
-				m_initSwipeCardinalDir = MathHelper.DetermineCompassDirection((vector - m_lastStationaryPosition).normalized);
+				m_initSwipeCardinalDir = MathHelper.DetermineCompassDirection((currentPos - m_lastStationaryPosition).normalized);
 			}
 			else
 			{
@@ -274,17 +274,17 @@ public class InputWrapper : MonoBehaviour
 			}
 		}
 
-		Vector2 normalized = (vector - m_lastStationaryPosition).normalized;
+		Vector2 direction = (currentPos - m_lastStationaryPosition).normalized;
 
 		// Moving back against the first direction ends the swipe early, once at least two points
 		// exist.
-		if (m_swipePoints.Count > 1 && Vector2.Dot(m_initSwipeCardinalDir, normalized) < 0f)
+		if (m_swipePoints.Count > 1 && Vector2.Dot(m_initSwipeCardinalDir, direction) < 0f)
 		{
 			OnGotSwipePrematureEnd(gesture);
 		}
 		else
 		{
-			m_swipePoints.Add(vector);
+			m_swipePoints.Add(currentPos);
 			if (InputWrapper.EventSwipe != null)
 			{
 				InputWrapper.EventSwipe(gesture);
@@ -338,32 +338,32 @@ public class InputWrapper : MonoBehaviour
 	{
 		// The bend starts at the swipe's start, on the chord, not at Vector2.zero: a straight swipe has no
 		// point off the chord and kept the pitch origin as its bend, so its shot flew off the pitch.
-		Vector2 vector = swipePoints[0];
-		float num = 0f;
-		float num2 = 0f;
-		Vector2 vector2 = swipePoints[0];
+		Vector2 bendPoint = swipePoints[0];
+		float maxDistance = 0f;
+		float distance = 0f;
+		Vector2 swipeStart = swipePoints[0];
 		// Needs at least one point; callers always add the start and end.
-		Vector2 b = swipePoints[swipePoints.Count - 1];
+		Vector2 swipeEnd = swipePoints[swipePoints.Count - 1];
 		
 		for (int i = 0; i < swipePoints.Count; i++)
 		{
 			Vector2 p = swipePoints[i];
-			num2 = MathHelper.PointDistanceToLine(vector2, b, p);
-			if (num2 > num)
+			distance = MathHelper.PointDistanceToLine(swipeStart, swipeEnd, p);
+			if (distance > maxDistance)
 			{
-				vector = swipePoints[i];
-				num = num2;
+				bendPoint = swipePoints[i];
+				maxDistance = distance;
 			}
 		}
 
-		swipeVector = b - vector2;
-		Vector2 vector3 = vector - vector2;
-		Vector2 vector4 = b - vector;
-		float num3 = MathHelper.AngleSigned(swipeVector, vector3, Vector3.forward) * 57.29578f;
-		float num4 = MathHelper.AngleSigned(swipeVector, vector4, Vector3.forward) * 57.29578f;
-		float num5 = (Math.Abs(num3) + Math.Abs(num4)) * 0.5f * Mathf.Sign(num3);
-		Vector2 b2 = vector + (b - vector) * 0.5f;
-		swipeVector = b2 - vector2;
-		return num5;
+		swipeVector = swipeEnd - swipeStart;
+		Vector2 startToBend = bendPoint - swipeStart;
+		Vector2 bendToEnd = swipeEnd - bendPoint;
+		float firstLegAngle = MathHelper.AngleSigned(swipeVector, startToBend, Vector3.forward) * Mathf.Rad2Deg;
+		float secondLegAngle = MathHelper.AngleSigned(swipeVector, bendToEnd, Vector3.forward) * Mathf.Rad2Deg;
+		float curveAngle = (Math.Abs(firstLegAngle) + Math.Abs(secondLegAngle)) * 0.5f * Mathf.Sign(firstLegAngle);
+		Vector2 bendLegMidpoint = bendPoint + (swipeEnd - bendPoint) * 0.5f;
+		swipeVector = bendLegMidpoint - swipeStart;
+		return curveAngle;
 	}
 }

@@ -52,9 +52,9 @@ public class LearnDribble : TutorialSequenceBase
     /// Losing possession (new holder null) stops tap handling and hides the hint, so the step
     /// cannot complete until it is reactivated.
     /// </summary>
-    private void OnPossessionChanged(Player arg1, Player arg2)
+    private void OnPossessionChanged(Player player, Player previousPlayer)
     {
-        if (arg1 == null)
+        if (player == null)
         {
             InputWrapper.EventTap -= OnGotTap;
 

@@ -124,9 +124,9 @@ public class LearnPass : TutorialSequenceBase
         to.Physics.SetDesiredPosition(targetPoint.Value);
     }
 
-    private void OnPossessionChanged(Player arg1, Player arg2)
+    private void OnPossessionChanged(Player player, Player previousPlayer)
     {
-        if (arg1 == null)
+        if (player == null)
         {
             ActivateVisuals(false);
         }

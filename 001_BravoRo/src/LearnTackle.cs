@@ -129,11 +129,11 @@ public class LearnTackle : TutorialSequenceBase
         }
     }
 
-    private void OnBallPossessionChanged(Player obj, Player previousPlayer)
+    private void OnBallPossessionChanged(Player player, Player previousPlayer)
     {
         // Only a user-controlled player other than the opponent winning the ball counts as a
         // tackle.
-        if (obj != null && obj.IsPCPlayer && obj != m_opponentPlayer)
+        if (player != null && player.IsPCPlayer && player != m_opponentPlayer)
         {
             Ball.EventBallPossessionChanged -= OnBallPossessionChanged;
             

@@ -16,7 +16,7 @@ public class MPBall : MonoBehaviourEx, INetworkMessage
     /// </summary>
     public short type
     {
-        get { return 127; }
+        get { return (short)MPGame.EPacketType.BallSync; }
         set { throw new UnityException("Can't alter message type!"); }
     }
 
@@ -197,24 +197,24 @@ public class MPBall : MonoBehaviourEx, INetworkMessage
         writer.Write(ball.IsGraphicsVisible());
         // Position is extrapolated by one frame to cover transit time: at 10 units/s and 0.02s it
         // is 0.2 ahead.
-        writer.Write(ball.Position + (Vector2)ball.Velocity * Time.deltaTime);
+        writer.Write(ball.Position + ball.Velocity * Time.deltaTime);
         writer.Write(ball.Height);
         writer.Write(ball.Velocity);
         writer.Write(ball.ZVelocity);
 
         // A possession id goes out only when it changed to a PC player or became empty, which
         // keeps packets small; the receiver reads the same optional layout.
-        var wp = ball.PlayerInPossession != null && ball.PlayerInPossession.IsPCPlayer && ball.PlayerInPossession != lastLocalPlayerInPossession ||
+        var possessionChanged = ball.PlayerInPossession != null && ball.PlayerInPossession.IsPCPlayer && ball.PlayerInPossession != lastLocalPlayerInPossession ||
                  ball.PlayerInPossession == null && lastLocalPlayerInPossession != null;
 
-        var lt = ball.LastPlayerToTouch != null && ball.LastPlayerToTouch.IsPCPlayer && ball.LastPlayerToTouch != lastLocalLastPlayerToTouch ||
+        var lastToTouchChanged = ball.LastPlayerToTouch != null && ball.LastPlayerToTouch.IsPCPlayer && ball.LastPlayerToTouch != lastLocalLastPlayerToTouch ||
                  ball.LastPlayerToTouch == null && lastLocalLastPlayerToTouch != null;
 
-        var wlp = ball.LastPassingPlayer != null && ball.LastPassingPlayer.IsPCPlayer && ball.LastPassingPlayer != lastLocalLastPassingPlayer ||
+        var lastPassingChanged = ball.LastPassingPlayer != null && ball.LastPassingPlayer.IsPCPlayer && ball.LastPassingPlayer != lastLocalLastPassingPlayer ||
                  ball.LastPassingPlayer == null && lastLocalLastPassingPlayer != null;
 
-        writer.Write(wp);
-        if (wp)
+        writer.Write(possessionChanged);
+        if (possessionChanged)
         {
             var hasPlayer = ball.PlayerInPossession != null;
             writer.Write(hasPlayer);
@@ -223,8 +223,8 @@ public class MPBall : MonoBehaviourEx, INetworkMessage
                 writer.Write(ball.PlayerInPossession.Info.realId);
             }
         }
-        writer.Write(lt);
-        if (lt)
+        writer.Write(lastToTouchChanged);
+        if (lastToTouchChanged)
         {
             var hasPlayer = ball.LastPlayerToTouch != null;
             writer.Write(hasPlayer);
@@ -233,8 +233,8 @@ public class MPBall : MonoBehaviourEx, INetworkMessage
                 writer.Write(ball.LastPlayerToTouch.Info.realId);
             }
         }
-        writer.Write(wlp);
-        if (wlp)
+        writer.Write(lastPassingChanged);
+        if (lastPassingChanged)
         {
             var hasPlayer = ball.LastPassingPlayer != null;
             writer.Write(hasPlayer);

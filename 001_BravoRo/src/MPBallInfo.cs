@@ -82,7 +82,7 @@ public class MPBallInfo : MonoBehaviour, INetworkMessage
 
     public short type
     {
-        get { return 128; }
+        get { return (short)MPGame.EPacketType.BallInfo; }
         set { throw new UnityException("Can't alter message type!"); }
     }
 
@@ -220,13 +220,13 @@ public class MPBallInfo : MonoBehaviour, INetworkMessage
             {
                 if (message == EMessage.BallGoal)
                 {
-                    bool inp;
-                    bool straddled;
-                    bool travelling;
-                    Vector3 ballVelocityOnLeave;
+                    bool hitPost;
+                    bool closeCall;
+                    bool travellingTowardsGoal;
+                    Vector3 newDirection;
                     // The guest checks the goal on its own side, which the host's scorer attacks.
                     var teamGoal = TeamManager.Instance.PlayerControlledTeam.IsLeftSide ? GameGlobals.Pitch.LeftGoal : GameGlobals.Pitch.RightGoal;
-                    clientResponse = hasAcceptedBallOut = teamGoal.CheckGoal(Ball.Instance, true, out inp, out straddled, out ballVelocityOnLeave, out travelling);
+                    clientResponse = hasAcceptedBallOut = teamGoal.CheckGoal(Ball.Instance, true, out hitPost, out closeCall, out newDirection, out travellingTowardsGoal);
                     if (clientResponse && message == EMessage.BallGoal)
                     {
                         GameGlobals.BallOut.BallIsInGoal = true;

@@ -34,7 +34,7 @@ public class MPTeam : MonoBehaviour, INetworkMessage
 	{
 		get
 		{
-			return 125;
+			return (short)MPGame.EPacketType.TeamSync;
 		}
 		set
 		{
@@ -240,17 +240,17 @@ public class MPTeam : MonoBehaviour, INetworkMessage
 		}
 		else
 		{
-			MPPlayer mpplayer = this.allPlayers[fieldPlayer.Info.realId];
-			MPPlayer item = this.allPlayers[benchedPlayer.Info.realId];
+			MPPlayer outgoingMPPlayer = this.allPlayers[fieldPlayer.Info.realId];
+			MPPlayer incomingMPPlayer = this.allPlayers[benchedPlayer.Info.realId];
 			// The outgoing MPPlayer moves out of field players and the benched one moves in, so
 			// the packet order and count stay in step on both sides.
-			if (!this.allFieldPlayers.Contains(mpplayer))
+			if (!this.allFieldPlayers.Contains(outgoingMPPlayer))
 			{
 				Debug.LogError("Field player isn't in MP field players, can't be removed from field!");
 				return;
 			}
-			this.allFieldPlayers.Remove(mpplayer);
-			this.allFieldPlayers.Add(item);
+			this.allFieldPlayers.Remove(outgoingMPPlayer);
+			this.allFieldPlayers.Add(incomingMPPlayer);
 		}
 	}
 

@@ -468,7 +468,7 @@ public class Player : MonoBehaviour
             }
         }
 
-        if (couldDoHeader && !IsHeading && ball.ZVelocity < 0.0f && ball.Height <= c_fellOverCooldownTime && ball.Height >= c_defensiveDistance)
+        if (couldDoHeader && !IsHeading && ball.ZVelocity < 0.0f && ball.Height <= 2.5f && ball.Height >= 1.5f)
         {
             if ((m_playerMovement.Position - ball.Position).magnitude <= 0.5f)
             {
@@ -711,7 +711,7 @@ public class Player : MonoBehaviour
     {
         // FallOver runs first because its return value, true when the fall caused an injury, is
         // passed on with the tackle event.
-        bool noAssistOccurredFlag = victim.FallOver(isInjured);
+        bool victimInjured = victim.FallOver(isInjured);
         if (this.Team.Defender == this)
         {
             this.Team.Defender = null; // Fixes random glitch where a team that would already have a Defender would refuse to set a new Defender
@@ -721,7 +721,7 @@ public class Player : MonoBehaviour
         {
             // For slide tackles the event gets the angle between the two facing directions in
             // place of a tackle percentage, and a zero direction.
-            EventTackleOccurred(this, victim, Vector2.zero, Vector2.Angle(this.FacingDirection, victim.FacingDirection), true, noAssistOccurredFlag);
+            EventTackleOccurred(this, victim, Vector2.zero, Vector2.Angle(this.FacingDirection, victim.FacingDirection), true, victimInjured);
         }
     }
 
@@ -1146,7 +1146,7 @@ public class Player : MonoBehaviour
         float currentRadius = m_playerMovement.Radius;
         // The radius is widened 1.5× while heading. The 0.5 s delay restores the captured value,
         // so the delay must not be shorter than the header.
-        m_playerMovement.Radius = currentRadius * c_defensiveDistance;
+        m_playerMovement.Radius = currentRadius * 1.5f;
 
         StartInteractionCooldown(c_interactionCooldownTime);
         StartCoroutine(Delay(0.5f, () =>
@@ -1367,12 +1367,12 @@ public class Player : MonoBehaviour
             // && binds tighter than ||, so the ball height limit applies only to HeadingShot.
             // Shoot and FirstTimeShot fire at any height.
             if (m_playerActionState == Player.EPlayerAction.Shoot || m_playerActionState == Player.EPlayerAction.FirstTimeShot ||
-                    m_playerActionState == Player.EPlayerAction.HeadingShot && Ball.Instance.Height <= Player.c_defensiveDistance)
+                    m_playerActionState == Player.EPlayerAction.HeadingShot && Ball.Instance.Height <= 1.5f)
             {
                 Shoot();
             }
             else if (m_playerActionState == Player.EPlayerAction.Pass || m_playerActionState == Player.EPlayerAction.FirstTimePass ||
-                     m_playerActionState == Player.EPlayerAction.HeadingPass && Ball.Instance.Height <= Player.c_defensiveDistance)
+                     m_playerActionState == Player.EPlayerAction.HeadingPass && Ball.Instance.Height <= 1.5f)
             {
                 Pass(m_playerActionState);
             }

@@ -515,8 +515,8 @@ public class PlayerAI : MonoBehaviour
         else if (threatningPlayer == null && !player_insideOpponentPenaltyArea)
         {
             // In practice this means x below 15 or above 50.
-            bool playerFarFromTeamGoal = m_player.Physics.Position.x < 15 || m_player.Physics.Position.x > 50.0f;
-            if (!playerFarFromTeamGoal || !PassCheck(false, 1f, settings.aiOffensePassCandidates,
+            bool playerNearTouchline = m_player.Physics.Position.x < 15 || m_player.Physics.Position.x > 50.0f;
+            if (!playerNearTouchline || !PassCheck(false, 1f, settings.aiOffensePassCandidates,
                 false, false, true))
             {
                 DribbleDecision(null);

@@ -128,14 +128,14 @@ public class TeamAI : MonoBehaviour
                 // Release defender if computer has been targetted.
                 if (TeamManager.HasInstance)
                 {
-                    Team ptr = TeamManager.Instance.PlayerControlledTeam;
+                    Team playerTeam = TeamManager.Instance.PlayerControlledTeam;
                     // If the missed receiver was under pressure from the user's defender, controls
                     // and the defender link are released.
-                    if (missedReceiver == ptr.DefenderPressureTarget)
+                    if (missedReceiver == playerTeam.DefenderPressureTarget)
                     {
                         PlayerController.Instance.ReleaseControls(false);
-                        ptr.Defender = null;
-                        ptr.DefenderPressureTarget = null;
+                        playerTeam.Defender = null;
+                        playerTeam.DefenderPressureTarget = null;
                     }
                 }
             }

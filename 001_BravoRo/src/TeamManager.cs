@@ -527,27 +527,27 @@ public class TeamManager : MonoBehaviour
                 // colour, and the new shirt and shorts names are written back into teamData.
                 if (m_spriteKitManager.ReplaceColor(ESpriteKitColorType.Shirt, (isHomeTeam ? ColorSettings.Current.GetShirtColor(awayTeamData.awayKitShirt) : ColorSettings.Current.GetShirtColor(homeTeamData.homeKitShirt)), ref colorDictionary))
                 {
-                    string author = colorDictionary[ESpriteKitColorType.Shirt].name;
+                    string shirt = colorDictionary[ESpriteKitColorType.Shirt].name;
                     string shorts = colorDictionary[ESpriteKitColorType.Shorts].name;
                     if (isHomeTeam)
                     {
                         teamData.homeKit = "plain";
-                        Debug.Log("Home shirt - Color change from: " + teamData.homeKitShirt + " to " + author);
+                        Debug.Log("Home shirt - Color change from: " + teamData.homeKitShirt + " to " + shirt);
                     }
                     else
                     {
                         teamData.awayKit = "plain";
-                        Debug.Log("Home shirt - Color change from: " + teamData.awayKitShirt + " to " + author);
+                        Debug.Log("Home shirt - Color change from: " + teamData.awayKitShirt + " to " + shirt);
                     }
 
                     if (isHomeTeam)
                     {
-                        teamData.homeKitShirt = author;
+                        teamData.homeKitShirt = shirt;
                         teamData.homeKitShorts = shorts;
                     }
                     else
                     {
-                        teamData.awayKitShirt = author;
+                        teamData.awayKitShirt = shirt;
                         teamData.awayKitShorts = shorts;
                     }
                 }

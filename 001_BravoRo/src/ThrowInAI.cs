@@ -14,21 +14,21 @@ public class ThrowInAI : PassActionAI
 
 	protected override void OnGotTap( Gesture gesture )
 	{
-		Vector2 ptappedPosition = MathHelper.ConvertInputPosToWorld(gesture);
+		Vector2 tappedPosition = MathHelper.ConvertInputPosToWorld(gesture);
 		
-		if (!GameGlobals.Pitch.Bounds.Contains(ptappedPosition))
+		if (!GameGlobals.Pitch.Bounds.Contains(tappedPosition))
 		{
 			return;
 		}
 		
 		// A throw to a spot where the thrower is the closest teammate is refused.
-		Player closestPlayer = m_player.Team.FindClosestPlayers (1, ptappedPosition, 1000f, false, null, false)[0];
+		Player closestPlayer = m_player.Team.FindClosestPlayers (1, tappedPosition, 1000f, false, null, false)[0];
 		if (m_player == closestPlayer)
         {
 			return; //prevent player from passing to himself
 		}
 
-		HandleTap( ptappedPosition, null );
+		HandleTap( tappedPosition, null );
 		
 		if (PlayerController.HasInstance && PlayerController.Instance.InputTimer != null)
 		{
@@ -38,20 +38,20 @@ public class ThrowInAI : PassActionAI
 
 	protected override void OnGotLongTap( Gesture gesture )
 	{
-		Vector2 ptappedPosition = MathHelper.ConvertInputPosToWorld(gesture);
+		Vector2 tappedPosition = MathHelper.ConvertInputPosToWorld(gesture);
 		
-		if (!GameGlobals.Pitch.Bounds.Contains(ptappedPosition))
+		if (!GameGlobals.Pitch.Bounds.Contains(tappedPosition))
 		{
 			return;
 		}
 		
-		Player closestPlayer = m_player.Team.FindClosestPlayers (1, ptappedPosition, 1000f, false, null, false)[0];
+		Player closestPlayer = m_player.Team.FindClosestPlayers (1, tappedPosition, 1000f, false, null, false)[0];
 		if (m_player == closestPlayer)
 		{
 			return; //prevent player from passing to himself
 		}
 
-		HandleTap( ptappedPosition, null );
+		HandleTap( tappedPosition, null );
         
         if (PlayerController.HasInstance && PlayerController.Instance.InputTimer != null)
         {

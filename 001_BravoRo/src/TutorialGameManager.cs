@@ -245,12 +245,12 @@ public class TutorialGameManager : MonoBehaviour
         m_cameraFollowTarget.gameObject.SetActive(true);
         m_cameraFollowTarget.Initialize();
 
-        StartCoroutine(WaitDammit());
+        StartCoroutine(SetArenaViewDelayedRoutine());
 
         m_isInitialized = true;
     }
 
-    IEnumerator WaitDammit()
+    IEnumerator SetArenaViewDelayedRoutine()
     {
         // The arena view is set after a 0.1 second delay rather than in the same frame as camera
         // Initialize.

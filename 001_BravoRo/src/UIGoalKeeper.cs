@@ -80,15 +80,15 @@ public class UIGoalKeeper : MonoBehaviour
 		bool isBelowCenter = this.m_player.Physics.Position.y < GameGlobals.Pitch.CenterPoint.y;
 		if (this.m_diveStarted)
 		{
-			if (this.m_hasDivedAboveLow && this.m_diveState == UIPlayer.EDiveState.Low)
+			if (this.m_hasDivedHigh && this.m_diveState == UIPlayer.EDiveState.Low)
 			{
 				this.m_diveState = UIPlayer.EDiveState.Mid;
 			}
 			// A Low dive is raised to Mid and a dive past Mid is latched, so once the keeper has
-			// gone above Low a later Low update shows Mid instead.
-			if (!this.m_hasDivedAboveLow && this.m_diveState > UIPlayer.EDiveState.Mid)
+			// dived High a later Low update shows Mid instead.
+			if (!this.m_hasDivedHigh && this.m_diveState > UIPlayer.EDiveState.Mid)
 			{
-				this.m_hasDivedAboveLow = true;
+				this.m_hasDivedHigh = true;
 			}
 			animation = UIPlayer.GetDiveAnimation(this.m_diveState, this.m_diveDirection, isBelowCenter);
 			return true;
@@ -110,8 +110,8 @@ public class UIGoalKeeper : MonoBehaviour
 		if (!this.m_diveStarted)
 		{
 			this.m_diveStarted = true;
-			this.m_hasDivedAboveLow = false;
-			// Every dive opens as a Crouch and the Low-latch is cleared so the previous dive does
+			this.m_hasDivedHigh = false;
+			// Every dive opens as a Crouch and the High latch is cleared so the previous dive does
 			// not carry over.
 			this.UpdateDiveState(0f, true, false);
 			this.OverrideAnimations();
@@ -248,7 +248,7 @@ public class UIGoalKeeper : MonoBehaviour
 
 	private bool m_animationsOverride;
 
-	private bool m_hasDivedAboveLow;
+	private bool m_hasDivedHigh;
 
 	public float m_runSpeed = 0.1f;
 }

@@ -469,7 +469,7 @@ public class UIPlayer : AnimationController
             return false;
         }
 
-        bool isGoalIdle = string.Compare(animNameParts[0], "goalie") == 0;
+        bool isGoalKeeper = string.Compare(animNameParts[0], "goalie") == 0;
         EAnimationGroup groupName = GetAnimationGroup(animNameParts[1]);
         EDirection direction = EDirection.East;
         EAnimationGroup subGroupName = EAnimationGroup.Invalid;
@@ -560,7 +560,7 @@ public class UIPlayer : AnimationController
             animation = GetAnimation(groupName, direction, subGroupName);
         }
 
-        index = GetAnimationIndex(animation, isGoalIdle);
+        index = GetAnimationIndex(animation, isGoalKeeper);
         Debug.Log(string.Format("Matched: {0} to: {1} ({2})", animName, ((EAnimation)index).ToString(), index));
 
         return true;
@@ -581,13 +581,13 @@ public class UIPlayer : AnimationController
                 result = (EAnimation)direction;
                 break;
             case EAnimationGroup.Run:
-                result = (EAnimation)(EAnimation.RunNorth + (int)direction);
+                result = EAnimation.RunNorth + (int)direction;
                 break;
             case EAnimationGroup.Slide:
-                result = (EAnimation)(EAnimation.SlideNorth + (int)direction);
+                result = EAnimation.SlideNorth + (int)direction;
                 break;
             case EAnimationGroup.Fall:
-                result = (EAnimation)(EAnimation.FallNorth + (int)direction);
+                result = EAnimation.FallNorth + (int)direction;
                 break;
             case EAnimationGroup.Heading:
                 result = EAnimation.HeadingNorth + (int)direction;
@@ -812,7 +812,7 @@ public class UIPlayer : AnimationController
             sprite = m_diveShadowSprite;
             m_shadowSprite.gameObject.SetActive(false);
 
-            // On the ground is Low: CurrentHeightStatus never returns Grounded, so != Grounded was always true.
+            // On the ground is Low: CurrentHeightStatus never returns Grounded.
             if (m_player.Physics.CurrentHeightStatus != PlayerMovement.EPlayerHeight.Low)
             {
                 displacement = m_diveShadowDisplacement;
@@ -1004,11 +1004,8 @@ public class UIPlayer : AnimationController
     /// </summary>
     public static EDirection GetDirection(Vector2 facingDirection)
     {
-        Vector3 up = Vector3.up;
-        Vector3 right = Vector3.right;
-
-        float dotNorth = Vector3.Dot(facingDirection, up);
-        float dotRight = Vector3.Dot(facingDirection, right);
+        float dotUp = Vector3.Dot(facingDirection, Vector3.up);
+        float dotRight = Vector3.Dot(facingDirection, Vector3.right);
 
         if (Mathf.Abs(dotRight) >= 85/100f)
         {
@@ -1021,9 +1018,9 @@ public class UIPlayer : AnimationController
                 return EDirection.South;
             }
         }
-        else if (Mathf.Abs(dotNorth) >= 85/100f)
+        else if (Mathf.Abs(dotUp) >= 85/100f)
         {
-            if(dotNorth > 0f)
+            if(dotUp > 0f)
             {
                 return EDirection.East;
             }
@@ -1034,18 +1031,16 @@ public class UIPlayer : AnimationController
         }
         else
         {
-            // isWest is true for positive x and isEast for negative x. Both names are used exactly
-            // as the branches below read them.
-            bool isWest = dotRight > 35/100f;
-            bool isEast = dotRight < -35 / 100f;
+            bool leansSouth = dotRight > 35/100f;
+            bool leansNorth = dotRight < -35 / 100f;
 
-            if (dotNorth > 0f)
+            if (dotUp > 0f)
             {
-                if (isEast)
+                if (leansNorth)
                 {
                     return EDirection.NorthEast;
                 }
-                else if (isWest)
+                else if (leansSouth)
                 {
                     return EDirection.SouthEast;
                 }
@@ -1056,11 +1051,11 @@ public class UIPlayer : AnimationController
             }
             else
             {
-                if (isEast)
+                if (leansNorth)
                 {
                     return EDirection.NorthWest;
                 }
-                else if (isWest)
+                else if (leansSouth)
                 {
                     return EDirection.SouthWest;
                 }

@@ -165,11 +165,11 @@ public class UISubstitution : UIIngameMenuBase
 		if(swapIconActive.activeSelf)
 			return;
 
-		var p1 = team.AllFieldPlayers.Find(p => p.Info == fieldRowSelected.playerData);
-		var p2 = team.BenchedPlayers.Find(p => p.Info == benchedRowSelected.playerData);
+		var fieldPlayer = team.AllFieldPlayers.Find(p => p.Info == fieldRowSelected.playerData);
+		var benchedPlayer = team.BenchedPlayers.Find(p => p.Info == benchedRowSelected.playerData);
 
-		SubstitutionManager.RegisterFieldPlayer(p1);
-		SubstitutionManager.RegisterBenchedPlayer(p2);
+		SubstitutionManager.RegisterFieldPlayer(fieldPlayer);
+		SubstitutionManager.RegisterBenchedPlayer(benchedPlayer);
 
 		if(SubstitutionManager.CheckForSubstitutionReady())
 		{

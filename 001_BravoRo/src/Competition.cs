@@ -494,13 +494,13 @@ public abstract class Competition
                     break;
 
                 // Handled elsewhere
-                case 105:
-                case 106:
+                case (int)CompetitionDefines.EQualificationType.WinningTeamElseLosing:
+                case (int)CompetitionDefines.EQualificationType.WinningTeamElseHighestInLeague:
                 case CompetitionDefines.CompPromotion_Level3League:
                 case CompetitionDefines.CompPromotion_FillerTeam:
                     break;
 
-                case 108:
+                case (int)CompetitionDefines.EQualificationType.NextBestTeams:
                     {
                         // Promote the four best sorted teams that are not already in the target competition
                         List<TeamCompetitionMapping> preformedPromotions = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(promotion.promoteToCompId);
@@ -1030,11 +1030,11 @@ public abstract class Competition
                     }
                     break;
 
-                case 105:
+                case (int)CompetitionDefines.EQualificationType.WinningTeamElseLosing:
                     numSum += 1;
                     break;
 
-                case 106:
+                case (int)CompetitionDefines.EQualificationType.WinningTeamElseHighestInLeague:
                     numSum += 1;
                     break;
 
@@ -1047,7 +1047,7 @@ public abstract class Competition
                     numSum += c.fillerTeamCount;
                     break;
 
-                case 108:
+                case (int)CompetitionDefines.EQualificationType.NextBestTeams:
                     numSum += 4;
                     break;
 

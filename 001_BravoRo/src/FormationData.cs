@@ -78,8 +78,8 @@ public class FormationData
         Formation formation = new Formation(name);
         foreach(IndexData indexData in Indices)
         {
-            // Pitch index 10 is skipped, so BuildFormation maps only the other rows.
-            if (indexData.pitchIndex == 10) continue;
+            // The goalkeeper row is skipped, so BuildFormation maps only the outfield rows.
+            if (indexData.pitchIndex == (int)EPitchIndex.GoalKeeper) continue;
             // Only the first listed position of each row decides the role cells.
             TextAsset formationRoleData = GetFormationRoleData(indexData.positions[0]);
             formation.UpdatePositionData(indexData.pitchIndex, TACParser.LoadFormationRoleAsset(formationRoleData));
@@ -183,7 +183,7 @@ public class FormationData
                 return false;
             }
 
-			string [] roleRowPositions = Convert.ToString(positionsString).Split(',');
+			string [] roleRowPositions = positionsString.Split(',');
 			foreach(string position in roleRowPositions)
             {
                 positions.Add(FormationPositionHelper.ParseFormationPosition(position));

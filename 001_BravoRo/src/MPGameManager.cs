@@ -26,7 +26,7 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
     /// </summary>
     public short type
     {
-        get { return 126; }
+        get { return (short)MPGame.EPacketType.GameSync; }
         set { throw new UnityException("Can't alter message type!"); }
     }
 

@@ -21,7 +21,7 @@ public class MPGoalKeeper : INetworkMessage
     public short type
     {
         // Id 124 must differ from the other message types, and the setter refuses changes.
-        get { return 124; }
+        get { return (short)MPGame.EPacketType.GoalieSync; }
         set { throw new UnityException("Can't alter message type!"); }
     }
 

@@ -20,7 +20,7 @@ public class MPPlayer : INetworkMessage
 	{
 		get
 		{
-			return 123;
+			return (short)MPGame.EPacketType.PlayerSync;
 		}
 		set
 		{

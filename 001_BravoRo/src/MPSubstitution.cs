@@ -47,7 +47,7 @@ public class MPSubstitution : INetworkMessage
 	{
 		get
 		{
-			return 129;
+			return (short)MPGame.EPacketType.SubsSync;
 		}
 		set
 		{
@@ -147,8 +147,7 @@ public class MPSubstitution : INetworkMessage
 
 	public bool Deserialize(NetworkReader reader)
 	{
-		// Byte 0 is EMessage.Update.
-		if (reader.ReadByte() == 0)
+		if ((EMessage)reader.ReadByte() == EMessage.Update)
 		{
 			this.isRequested = reader.ReadBoolean();
 			this.isActive = reader.ReadBoolean();

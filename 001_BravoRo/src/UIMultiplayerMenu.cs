@@ -182,7 +182,7 @@ public class UIMultiplayerMenu : UIBaseMenu
             UNetMatchInfo info = new UNetMatchInfo()
             {
                 hostname = urlInput.labelURL.text,
-                port = 29010,
+                port = UNetNetwork.DefaultPort,
                 readyTimeStamp = Time.timeSinceLevelLoad,
                 isManualConnect = true
             };
@@ -201,8 +201,7 @@ public class UIMultiplayerMenu : UIBaseMenu
 
 		if(UNetLocalMatchClient.Connect(NetworkIdentifier.Identifier, string.Empty, selectedTeamData.id, info.hostname, info.port, info.isManualConnect, OnJoinResponse))
 		{
-			var popup = UIPopup.GetPopup();
-			popup.Show(SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.JoinRequest"),
+			UIPopup.GetPopup().Show(SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.JoinRequest"),
 					   SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.WaitingForAccept"),
 					   UIPopup.EButtons.No,
 					   null,
@@ -214,8 +213,7 @@ public class UIMultiplayerMenu : UIBaseMenu
 		}
 		else
 		{
-			var popup = UIPopup.GetPopup();
-			popup.Show(SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.JoinRequest"),
+			UIPopup.GetPopup().Show(SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.JoinRequest"),
 					   SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.OtherRequestInProgress"),
 					   UIPopup.EButtons.Yes);
 
@@ -243,8 +241,7 @@ public class UIMultiplayerMenu : UIBaseMenu
 		else
 		{
 			joinRequestPopup.Hide();
-			var popup = UIPopup.GetPopup();
-			popup.Show(SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.JoinRequest"),
+			UIPopup.GetPopup().Show(SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.JoinRequest"),
 					   SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.OpponentLeft"),
 					   UIPopup.EButtons.Yes);
 		}
@@ -273,8 +270,7 @@ public class UIMultiplayerMenu : UIBaseMenu
 			allMatches.Remove(requestMatchInfo);
 			RefreshOpponentSelect();
 			
-			var popup = UIPopup.GetPopup();
-			popup.Show(SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.JoinRequest"),
+			UIPopup.GetPopup().Show(SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.JoinRequest"),
 					   SmartLocalization.LanguageManager.Instance.GetTextValue("Menu.Multiplayer.RequestDenied"),
 					   UIPopup.EButtons.Yes);
 			

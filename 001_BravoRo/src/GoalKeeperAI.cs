@@ -383,7 +383,6 @@ public class GoalKeeperAI
     /// </summary>
     public void UpdateDiveVisuals(float height, bool hasBall)
     {
-        UIPlayer.EDiveState prevDiveState = m_goalKeeperUI.DiveState;
         m_goalKeeperUI.UpdateDiveState(height, false, hasBall);
     }
 

@@ -7,8 +7,7 @@ public class NetworkIdentifier
         get
         {
             // Read fresh on each access and never cached.
-            var identifier = SystemInfo.deviceUniqueIdentifier;
-            return identifier;
+            return SystemInfo.deviceUniqueIdentifier;
         }
     }
 

@@ -72,7 +72,7 @@ public class PenaltyShotAI : TemporaryPlayerAI
 			bool shotInit = true;
 			if( m_playerControlledTeam )
 			{
-				// Nothing else advanced m_waitTime, so an idle human never got the random shot.
+				// Time the human shooter has waited; outside multiplayer a random shot is taken after 15 s.
 				m_waitTime += Time.deltaTime;
 				if( m_hasSwiped )              
 				{                    

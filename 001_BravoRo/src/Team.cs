@@ -1489,10 +1489,8 @@ public class Team : MonoBehaviour {
 			return; // only one team gets penalized
 		}
 
-		EFormationPosition position1 = penalizedPlayer.DynamicInfo.CurrentPosition;
-
 		// Red Card?
-		if (cardType == FoulCheck.ECardType.RedCard && !FormationPositionHelper.IsPositionAttacking(position1)) {
+		if (cardType == FoulCheck.ECardType.RedCard && !FormationPositionHelper.IsPositionAttacking(penalizedPlayer.DynamicInfo.CurrentPosition)) {
 			DoFormationPlayerReplacement(penalizedPlayer);
 		}
 	}

@@ -27,8 +27,7 @@ public class UIIngamePlayerRow : MonoBehaviourCached
     {
         labelPlayerName.text = playerData.GetFullName(true);
         labelPlayerNumber.text = goalInfo;
-        Color color = labelPlayerName.color;
-        labelPlayerNumber.color = labelPlayerName.color = color;
+        labelPlayerNumber.color = labelPlayerName.color;
         playerView.Setup(playerData, teamData);
     }
 }

@@ -64,7 +64,7 @@ public class UIIntroMenu : UIIngameMenuBase
         {
             if (currentRow == null)
             {
-                currentRow = Instantiate(playerRow) as UIIngamePlayerRow;
+                currentRow = Instantiate(playerRow);
                 currentRow.rectTransform.SetParent(parent);
                 // Resets the scale after reparenting, since SetParent keeps world scale and can
                 // leave a scaled clone.

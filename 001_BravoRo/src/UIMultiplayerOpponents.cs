@@ -27,7 +27,7 @@ public class UIMultiplayerOpponents : MonoBehaviourCached
         {
             if (row == null)
             {
-                row = Instantiate(firstRow) as UIMultiplayerOpponentRow;
+                row = Instantiate(firstRow);
                 row.rectTransform.SetParent(transform);
                 row.transform.localScale = Vector3.one;
             }

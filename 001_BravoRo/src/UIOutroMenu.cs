@@ -52,7 +52,7 @@ public class UIOutroMenu : UIIngameMenuBase
     /// </summary>
     private void AddRow(string header, string homeValue, string awayValue, float height, ref Vector2 position)
     {
-        UIOutroInfoRow row = Instantiate(firstInfoRow) as UIOutroInfoRow;
+        UIOutroInfoRow row = Instantiate(firstInfoRow);
         row.rectTransform.SetParent(parent);
         row.transform.localScale = Vector3.one;
         row.gameObjectCached.SetActive(true);

@@ -39,7 +39,7 @@ public class UIPlayerSelect : MonoBehaviourCached
         {
             if (row == null)
             {
-                row = Instantiate(firstRow) as UIPlayerSelectRow;
+                row = Instantiate(firstRow);
                 row.rectTransform.SetParent(transform);
                 row.transform.localScale = Vector3.one;
             }

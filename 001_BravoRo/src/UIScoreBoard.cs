@@ -100,7 +100,7 @@ public class UIScoreBoard : UIIngameMenuBase
 
         foreach (var scorer in stats.GoalShooters)
         {
-            UIIngamePlayerRow currentRow = Instantiate(playerRow) as UIIngamePlayerRow;
+            UIIngamePlayerRow currentRow = Instantiate(playerRow);
             currentRow.rectTransform.SetParent(parent);
             currentRow.transform.localScale = Vector3.one;
             currentRow.gameObjectCached.SetActive(true);

@@ -24,8 +24,7 @@ public class UITeamSelect : MonoBehaviourCached
     {
         // Child 0 is assumed to be firstRow and is kept; every other child is destroyed.
         allRows.Clear();
-        // No row is selected in a new list: a kept selectedRow that is the reused firstRow made its
-        // Select below do nothing, so OnSelected never gave the menu its team.
+        // No row is selected in a new list, so the row chosen below always raises OnSelected.
         selectedRow = null;
 
         //Clear children
@@ -41,7 +40,7 @@ public class UITeamSelect : MonoBehaviourCached
             if (row == null)
             {
                 // The clone gets its scale reset, because reparenting can change it.
-                row = Instantiate(firstRow) as UITeamSelectRow;
+                row = Instantiate(firstRow);
                 row.rectTransform.SetParent(transform);
                 row.transform.localScale = Vector3.one;
             }

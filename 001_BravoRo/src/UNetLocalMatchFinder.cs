@@ -106,8 +106,9 @@ public class UNetLocalMatchFinder : MonoBehaviour, INetworkListner {
 		}
 
 		//Stop the finder host
-		// Disconnected now, as the match client does: the released object's socket only closed at the end
-		// of the frame, so a finder restarted in the same frame (a failed challenge) could not bind its port.
+		// Disconnected before release, as the match client does: the released object's socket only closes
+		// at the end of the frame, so a finder restarted in the same frame (a failed challenge) could not
+		// otherwise bind its port.
 		networkInterface.Disconnect ();
 		networkInterface = null;
 		NetworkFactory.Release ();

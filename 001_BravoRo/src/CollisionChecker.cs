@@ -167,13 +167,13 @@ public class CollisionChecker : MonoBehaviour
 					continue;
 				}
 
-				PlayerMovement player = playerBehaviour.Player.Physics;
+				PlayerMovement playerMovement = playerBehaviour.Player.Physics;
 
 				// Sliding takes priority over heading, which takes priority over normal contact;
 				// each player gets at most one branch per frame.
 				if( playerBehaviour.Sliding )
 				{
-					if( MathHelper.IsColliding( player, ball, true ) )
+					if( MathHelper.IsColliding( playerMovement, ball, true ) )
 					{
 						playerBehaviour.SlideTackleCollisionBall();
 					}
@@ -186,7 +186,7 @@ public class CollisionChecker : MonoBehaviour
 							continue;
 						}
 
-						if( MathHelper.IsColliding( player, s.Player.Physics, true ) )
+						if( MathHelper.IsColliding( playerMovement, s.Player.Physics, true ) )
 						{
 							playerBehaviour.SlideTackleCollisionPlayer( s.Player );
 						}
@@ -196,28 +196,28 @@ public class CollisionChecker : MonoBehaviour
 				{
 					// A header needs the ball at height 2.5 or lower, within 0.2 of contact, and a
 					// won header roll; the roll is closed straight after.
-					if( ( ball.Height <= 2.5f ) && MathHelper.IsAlmostColliding( player, ball, 0.2f, true ) && ActionRoller.HasWonHeaderRoll( playerBehaviour.Player ) )
+					if( ( ball.Height <= 2.5f ) && MathHelper.IsAlmostColliding( playerMovement, ball, 0.2f, true ) && ActionRoller.HasWonHeaderRoll( playerBehaviour.Player ) )
 					{
 						playerBehaviour.HeadingCollisionWithBall();
 
 						ActionRoller.HeaderWinnerDone();
 					}
 				}
-				else if( !player.NotInteractable )
+				else if( !playerMovement.NotInteractable )
 				{
 					// Ball contact is tried first, then contact with the ball holder, then the
 					// bounce rectangle, which the ball holder never uses.
-					if( MathHelper.IsColliding( player, ball, false ) && player.IsWithinPlayerHeight( ball.Height ) )
+					if( MathHelper.IsColliding( playerMovement, ball, false ) && playerMovement.IsWithinPlayerHeight( ball.Height ) )
 					{
 						playerBehaviour.CollisionWithBall();
 					}
-					else if( ( ball.PlayerInPossession != null ) && MathHelper.IsColliding( player, ball.PlayerInPossession.Physics, false ) )
+					else if( ( ball.PlayerInPossession != null ) && MathHelper.IsColliding( playerMovement, ball.PlayerInPossession.Physics, false ) )
 					{
 						playerBehaviour.CollisionWithPlayerInPossession( ball.PlayerInPossession );
 					}
-					else if( ( player.BounceRect != null ) && ( ball.PlayerInPossession != playerBehaviour.Player ) )
+					else if( ( playerMovement.BounceRect != null ) && ( ball.PlayerInPossession != playerBehaviour.Player ) )
 					{
-						if( MathHelper.IsCollidingWithBounceRect( player, ball ) )
+						if( MathHelper.IsCollidingWithBounceRect( playerMovement, ball ) )
 						{
 							playerBehaviour.CollisionWithBounceRectangle();
 						}

@@ -535,16 +535,16 @@ public abstract class Competition
                             foreach (List<int> qualifierList in qualificationLog.Values)
                             {
                                 // Find the team that has the requested position
-                                int numPosFromBottom = promotion.qualificationTypeId > 0 ? (promotion.qualificationTypeId - 1) : (qualifierList.Count + promotion.qualificationTypeId);
-                                if (numPosFromBottom < 0 || numPosFromBottom >= qualifierList.Count)
+                                int standingsIndex = promotion.qualificationTypeId > 0 ? (promotion.qualificationTypeId - 1) : (qualifierList.Count + promotion.qualificationTypeId);
+                                if (standingsIndex < 0 || standingsIndex >= qualifierList.Count)
                                 {
-                                    Debug.LogError("Invalid list index: " + numPosFromBottom + " Group max: " + qualifierList.Count + " qualType: " + promotion.qualificationTypeId);
+                                    Debug.LogError("Invalid list index: " + standingsIndex + " Group max: " + qualifierList.Count + " qualType: " + promotion.qualificationTypeId);
                                     // A bad index stops handling of this rule for all remaining
                                     // groups, not only the current one.
                                     break;
                                 }
 
-                                int currentTeamID = qualifierList[numPosFromBottom];
+                                int currentTeamID = qualifierList[standingsIndex];
 
                                 Debug.Log("Fetch team that finished position " + promotion.qualificationTypeId + " found " + currentTeamID);
                                 if (CompetitionData == null || promoteTo == null)

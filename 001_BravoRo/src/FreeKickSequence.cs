@@ -111,8 +111,8 @@ public class FreeKickSequence : PostponableSequence
 		// Threshold in y along the pitch height. With a height of 100 and a reach of 0.33 it is 33
 		// for a left-side defender and 67 otherwise; only kicks beyond it, toward the defended
 		// goal, get a wall.
-		float kickerHalf =  m_defendingTeam.IsLeftSide ? GameGlobals.Pitch.Bounds.height * m_downfieldReachedForWall : GameGlobals.Pitch.Bounds.height * (1 - m_downfieldReachedForWall);
-		bool kickIsInPossibleWallArea = m_defendingTeam.IsLeftSide ? m_params.Position.y < kickerHalf : m_params.Position.y > kickerHalf;
+		float wallThresholdY =  m_defendingTeam.IsLeftSide ? GameGlobals.Pitch.Bounds.height * m_downfieldReachedForWall : GameGlobals.Pitch.Bounds.height * (1 - m_downfieldReachedForWall);
+		bool kickIsInPossibleWallArea = m_defendingTeam.IsLeftSide ? m_params.Position.y < wallThresholdY : m_params.Position.y > wallThresholdY;
 
 		if(!kickIsInPossibleWallArea)
 		{
@@ -128,10 +128,10 @@ public class FreeKickSequence : PostponableSequence
 		
 		// Full wall width. With 4 players spaced 1 apart it is 4, and the first slot starts 2 to
 		// the right of the center, with the others stepping left by one spacing each.
-		float centerToRight = m_wallPlayersCount * m_playerSpacing;
+		float wallWidth = m_wallPlayersCount * m_playerSpacing;
 		// The goal direction turned 90 degrees, giving the line the wall stands along.
 		Vector2 wallRightDirection = new Vector2(-kickerToGoalDirectionNormalized.y, kickerToGoalDirectionNormalized.x);
-		Vector2 aiTargetPosition = m_wallCenterPoint + (wallRightDirection * (centerToRight * 0.5f));
+		Vector2 aiTargetPosition = m_wallCenterPoint + (wallRightDirection * (wallWidth * 0.5f));
 
 		m_wallPlayers = new List<WallPlayerAI>(m_wallPlayersCount);
         if(GameMode.IsMultiplayer())

@@ -93,14 +93,14 @@ public class GKPenaltyShot : IState<GoalKeeperAI.EGoalKeeperState>
             float halfSize = m_goalKeeperAI.Goal.GoalFrame.width * 0.5f;
             // Three height bands: 0 gives half the top reach, 1 a quarter, 2 the full reach under
             // the bar.
-            int height = Random.Range(0, 3);
+            int heightBand = Random.Range(0, 3);
             float targetHeight = GameGlobals.Pitch.Info.goalHeight - (GameGlobals.Pitch.Info.goalPostRadius * 2) - Ball.Instance.Radius;
 
-            if (height == 0)
+            if (heightBand == 0)
             {
                 targetHeight *= 0.5f;
             }
-            else if (height == 1)
+            else if (heightBand == 1)
             {
                 targetHeight *= 0.25f;
             }

@@ -126,10 +126,10 @@ public class GKTendGoal : IState<GoalKeeperAI.EGoalKeeperState>
                             else if (ball.IsStill2D && m_goalKeeperAI.Goal.GoalArea.Contains(ball.Position))
                             {
                                 Team opposingTeam = TeamManager.Instance.GetOpposingTeam(m_goalKeeperAI.Player.Team);
-                                Player bpol = opposingTeam.BestPositionedPlayer;
+                                Player bestPositionedOpponent = opposingTeam.BestPositionedPlayer;
                                 // A still ball in the goal area is chased unless the opponents'
                                 // best-positioned player can reach it faster than the keeper.
-                                if (bpol == null || bpol.Physics.TimeToCoverDistance(ball.Position) > m_goalKeeperAI.Physics.TimeToCoverDistance(ball.Position))
+                                if (bestPositionedOpponent == null || bestPositionedOpponent.Physics.TimeToCoverDistance(ball.Position) > m_goalKeeperAI.Physics.TimeToCoverDistance(ball.Position))
                                 {
                                     TriggerState(GoalKeeperAI.EGoalKeeperState.ChaseBall);
                                 }

@@ -121,17 +121,17 @@ public class IntroSequence : Sequence
 
 			if (mag < GameGlobals.Pitch.CenterPointRadius)
 			{
-				Vector2 newScreenPosition = player.Physics.CurrentDesiredPosition + dir.normalized * (GameGlobals.Pitch.CenterPointRadius - mag);
-				Player closestPlayerToPos = teamAway.FindClosestPlayer(newScreenPosition, false, player, true);
+				Vector2 pushedDesiredPosition = player.Physics.CurrentDesiredPosition + dir.normalized * (GameGlobals.Pitch.CenterPointRadius - mag);
+				Player closestPlayerToPos = teamAway.FindClosestPlayer(pushedDesiredPosition, false, player, true);
 
 				// If the pushed spot lands on a team-mate, it moves a further two bounding-box
 				// widths out.
-				if ((newScreenPosition - closestPlayerToPos.Physics.CurrentDesiredPosition).magnitude < player.Physics.m_boundingBoxWidth)
+				if ((pushedDesiredPosition - closestPlayerToPos.Physics.CurrentDesiredPosition).magnitude < player.Physics.m_boundingBoxWidth)
 				{
-					newScreenPosition += dir.normalized * (player.Physics.m_boundingBoxWidth * 2.0f);
+					pushedDesiredPosition += dir.normalized * (player.Physics.m_boundingBoxWidth * 2.0f);
 				}
 
-				player.Physics.SetDesiredPosition(newScreenPosition);
+				player.Physics.SetDesiredPosition(pushedDesiredPosition);
 			}
 		}
 

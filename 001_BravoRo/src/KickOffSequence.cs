@@ -206,18 +206,18 @@ public class KickOffSequence : Sequence
 
 			if (mag < m_centerRingradius)
 			{
-				Vector2 newScreenPosition = player.Physics.CurrentDesiredPosition + dir.normalized * (m_centerRingradius - mag);
+				Vector2 pushedDesiredPosition = player.Physics.CurrentDesiredPosition + dir.normalized * (m_centerRingradius - mag);
 
 				// The exclusion argument differs by side: only the right team's lookup skips the
 				// pushed player himself.
-				var closestPlayerToPos = m_team.IsLeftSide ? rightTeam.FindClosestPlayer(newScreenPosition, false, player, true) : leftTeam.FindClosestPlayer(newScreenPosition, false, null, true);
+				var closestPlayerToPos = m_team.IsLeftSide ? rightTeam.FindClosestPlayer(pushedDesiredPosition, false, player, true) : leftTeam.FindClosestPlayer(pushedDesiredPosition, false, null, true);
 
-				if ((newScreenPosition - closestPlayerToPos.Physics.CurrentDesiredPosition).magnitude < player.Physics.m_boundingBoxWidth)
+				if ((pushedDesiredPosition - closestPlayerToPos.Physics.CurrentDesiredPosition).magnitude < player.Physics.m_boundingBoxWidth)
 				{
-					newScreenPosition += dir.normalized * (player.Physics.m_boundingBoxWidth * 2.0f);
+					pushedDesiredPosition += dir.normalized * (player.Physics.m_boundingBoxWidth * 2.0f);
 				}
 
-				player.Physics.SetDesiredPosition(newScreenPosition);
+				player.Physics.SetDesiredPosition(pushedDesiredPosition);
 			}
 		}
 	}

@@ -66,7 +66,7 @@ public class OutroSequence : Sequence
         Team teamAway = TeamManager.Instance.GetTeam(false);
 
         float baseTeamPosX = pitch.Bounds.xMin - m_pitchXMinOffset;
-        Vector2 m_walkInPoint = new Vector2(pitch.Bounds.xMin, pitch.Bounds.center.y);
+        Vector2 walkInPoint = new Vector2(pitch.Bounds.xMin, pitch.Bounds.center.y);
 
         Vector2 targetPos = Vector2.zero;
         // One array is shared by every walker, so path[1] is reset for each player in turn.
@@ -74,8 +74,8 @@ public class OutroSequence : Sequence
 
         int i = 1;
 
-        m_walkInPoint.y = pitch.Bounds.center.y - m_teamSpacing;
-        path[0] = m_walkInPoint;
+        walkInPoint.y = pitch.Bounds.center.y - m_teamSpacing;
+        path[0] = walkInPoint;
 
         m_tempAIs = new List<StepwiseRunAI>();
         foreach (Player player in teamHome.AllFieldPlayers)
@@ -96,8 +96,8 @@ public class OutroSequence : Sequence
 
         i = 1;
 
-        m_walkInPoint.y = pitch.Bounds.center.y + m_teamSpacing;
-        path[0] = m_walkInPoint;
+        walkInPoint.y = pitch.Bounds.center.y + m_teamSpacing;
+        path[0] = walkInPoint;
 
         foreach (Player player in teamAway.AllFieldPlayers)
         {

@@ -821,16 +821,16 @@ public class PlayerController : MonoBehaviour
 
     void DoSnatchDribble(Player player, Player previousPlayer)
     {
-        bool clampDribbleDir;
+        bool didAvoid;
         float dribbleDistance = player.Physics.DistanceCoveredInTime(m_snatchDribbleTime);
-        Vector2 defaultDribbleDir = PlayerAI.DetermineDribbleDirection(player, GameGlobals.Pitch.Bounds, previousPlayer, out clampDribbleDir, dribbleDistance * 2);
+        Vector2 defaultDribbleDir = PlayerAI.DetermineDribbleDirection(player, GameGlobals.Pitch.Bounds, previousPlayer, out didAvoid, dribbleDistance * 2);
         Goal ownGoal = (player.IsOnLeftSide ? GameGlobals.Pitch.LeftGoal : GameGlobals.Pitch.RightGoal);
         Vector2 goalDir = ownGoal.GoalLineCenterPoint - player.Physics.Position;
 
         bool clampDefaultDribbleDir = goalDir.sqrMagnitude <= 400 && Vector2.Dot(goalDir.normalized, defaultDribbleDir) > 0;
         if (clampDefaultDribbleDir)
         {
-            defaultDribbleDir = PlayerAI.DetermineDribbleDirection(player, GameGlobals.Pitch.Bounds, previousPlayer, out clampDribbleDir, dribbleDistance * 2);
+            defaultDribbleDir = PlayerAI.DetermineDribbleDirection(player, GameGlobals.Pitch.Bounds, previousPlayer, out didAvoid, dribbleDistance * 2);
         }
 
         SetDribble(player, player.Physics.CollisionPoint + defaultDribbleDir * dribbleDistance);

@@ -233,24 +233,24 @@ public class SupportRunners
         float supportRunMinRunnerDistance = settings.supportRunMinRunnerDistance;
         float supportRunMaxRunnerDistance = settings.supportRunMaxRunnerDistance;
 
-        Vector2 randomTargetVector = new Vector2(runner.Physics.Position.x, m_mainTarget.y);
-        Vector2 target = randomTargetVector - targetPos;
+        Vector2 runTarget = new Vector2(runner.Physics.Position.x, m_mainTarget.y);
+        Vector2 target = runTarget - targetPos;
         // Run length is random between the min and max runner distance but never longer than the
         // distance from the supported player to the target line.
-        float dist2 = Mathf.Min(UnityEngine.Random.Range(supportRunMinRunnerDistance, supportRunMaxRunnerDistance), target.magnitude);
+        float runDistance = Mathf.Min(UnityEngine.Random.Range(supportRunMinRunnerDistance, supportRunMaxRunnerDistance), target.magnitude);
 
         // The direction toward the opposing penalty spot row is turned by a random angle up to the
         // position's limit, to either side.
         float angle = UnityEngine.Random.Range(0f, settings.GetSupportRunAngle(runner.DynamicInfo.CurrentPosition)) * ((UnityEngine.Random.Range(0f, 1f) < 0.5f) ? -1 : 1);
-        target = (randomTargetVector - runner.Physics.Position);
+        target = (runTarget - runner.Physics.Position);
         Vector2 dir = target.Rotate(angle).normalized;
 
-        randomTargetVector = runner.Physics.Position + dir * dist2;
+        runTarget = runner.Physics.Position + dir * runDistance;
 
         // A run ending outside the pitch is dropped, leaving the slot free.
-        if (GameGlobals.Pitch.Bounds.Contains(randomTargetVector))
+        if (GameGlobals.Pitch.Bounds.Contains(runTarget))
         {
-            FillSlot(runner, randomTargetVector);
+            FillSlot(runner, runTarget);
 
             if (m_isForCustomSequence)
             {

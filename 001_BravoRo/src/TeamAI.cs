@@ -278,7 +278,7 @@ public class TeamAI : MonoBehaviour
 
             Goal goal = receiver.IsOnLeftSide ? GameGlobals.Pitch.RightGoal : GameGlobals.Pitch.LeftGoal;
             Team oppTeam = TeamManager.Instance.GetOpposingTeam(receiver.Team);
-            Player oppInPossession = null;
+            Player nearbyOpponent = null;
 
             bool inPenaltyArea = goal.PenaltyArea.Contains(receiver.Physics.Position);
 
@@ -289,7 +289,7 @@ public class TeamAI : MonoBehaviour
             bool shoot = inPenaltyArea;
             if (!shoot && !inPenaltyArea)
             {
-                CollisionChecker.Instance.CheckOpponentsInVicinity(receiver, Player.ThreatDistance, out oppInPossession);
+                CollisionChecker.Instance.CheckOpponentsInVicinity(receiver, Player.ThreatDistance, out nearbyOpponent);
                 if (length <= 12 || (oppTeam.GoalKeeper != null && oppTeam.GoalKeeper.IsDiving))
                 {
                     shoot = true;
@@ -307,14 +307,14 @@ public class TeamAI : MonoBehaviour
             }
             else
             {
-                Player target2;
+                Player passTarget;
                 // No shot: look for a heading pass, taken only if the target is within heading
                 // distance.
-                if (m_team.FindPass(receiver, false, out target2, length <= 20, 1))
+                if (m_team.FindPass(receiver, false, out passTarget, length <= 20, 1))
                 {
-                    if ((target2.Physics.Position - receiver.Physics.Position).sqrMagnitude <= Mathf.Pow(settings.maxHeadingDistance, 2))
+                    if ((passTarget.Physics.Position - receiver.Physics.Position).sqrMagnitude <= Mathf.Pow(settings.maxHeadingDistance, 2))
                     {
-                        receiver.RequestHeadingPass(target2);
+                        receiver.RequestHeadingPass(passTarget);
                     }
                 }
             }

@@ -497,12 +497,12 @@ public class TeamManager : MonoBehaviour
 
             // A plain kit compares only its shirt colour; other kits also compare the shirt
             // addition against the opponent's shirt and addition.
-            int iterator1 = (homeTeamData.homeKit.ToLower() == "plain" ? 1 : 2);
-            int iterator2 = (awayTeamData.awayKit.ToLower() == "plain" ? 1 : 2);
-            for (int i = 0; i < iterator1; ++i)
+            int homeColorCount = (homeTeamData.homeKit.ToLower() == "plain" ? 1 : 2);
+            int awayColorCount = (awayTeamData.awayKit.ToLower() == "plain" ? 1 : 2);
+            for (int i = 0; i < homeColorCount; ++i)
             {
                 ESpriteKitColorType type1 = (i == 0 ? ESpriteKitColorType.Shirt : ESpriteKitColorType.Shorts);
-                for (int j = 0; j < iterator2; ++j)
+                for (int j = 0; j < awayColorCount; ++j)
                 {
                     ESpriteKitColorType type2 = (j == 0 ? ESpriteKitColorType.Shirt : ESpriteKitColorType.Shorts);
 

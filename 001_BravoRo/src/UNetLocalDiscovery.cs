@@ -39,13 +39,13 @@ public class UNetLocalDiscovery : MonoBehaviour {
 		// Empty or null data means listen mode, so a broadcaster must always pass non-empty text.
 		if (!string.IsNullOrEmpty (data)) {
 			isHost = true;
-			byte[] buffer = Encoding.UTF8.GetBytes (data);
+			byte[] payload = Encoding.UTF8.GetBytes (data);
 			NetworkTransport.StartBroadcastDiscovery (hostSocketId,
 												      broadCastPort,
 												      UNetNetwork.BroadcastSettings.key,
 												      UNetNetwork.BroadcastSettings.version,
 												      UNetNetwork.BroadcastSettings.subVersion,
-												      buffer, buffer.Length, UNetNetwork.BroadcastSettings.timeout,
+												      payload, payload.Length, UNetNetwork.BroadcastSettings.timeout,
 												      out error);
 		} else {
 			isHost = false;

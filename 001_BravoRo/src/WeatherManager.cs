@@ -144,10 +144,10 @@ public class WeatherManager : MonoBehaviour
         }
 
         // Only store AudioSource, dont keep reference to instance
-        GameObject gameObject = Instantiate(mapping.prefab);
-        if (gameObject != null)
+        GameObject weatherObject = Instantiate(mapping.prefab);
+        if (weatherObject != null)
         {
-            instance.sound = gameObject.GetComponentInChildren<AudioSource>();
+            instance.sound = weatherObject.GetComponentInChildren<AudioSource>();
         }
     }
 

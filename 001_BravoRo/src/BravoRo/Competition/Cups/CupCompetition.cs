@@ -292,10 +292,10 @@ namespace BravoRo.Competition.Cups
 
                 teamCompetitionMappings = DatabaseManager.Instance.GetTeamsOfOngoingCompetition(CompetitionData.id);
                 TeamData td;
-                bool newlySetup = true;
+                bool hasStoredEntrants = true;
                 if (teamCompetitionMappings.Count == 0)
                 {
-                    newlySetup = false;
+                    hasStoredEntrants = false;
                 }
                 else
                 {

@@ -184,13 +184,20 @@ namespace Game.Tests
 
         /// <summary>
         /// A match cut off (the app closed after the squad screen started it, with part of its
-        /// result written): loading the save restores the copy made before the match.
+        /// result written): the next load, here of another save, restores the copy made before the
+        /// match.
         /// </summary>
         [Fact]
         public void ASaveCutOffInAMatchIsRestoredFromItsBackup()
         {
             Start();
             MainMenu.GotoFranceCup();
+            StartCareer("Spain");
+            Hub.ShowPrevMenu();
+            Assert.True(RunUntil(() => !Shown("Career"), 60));
+            MainMenu.GotoFranceCup();
+            PopupRow(1).DoLoadOrNewAction();
+            Assert.True(RunUntil(() => Shown("NewCareer"), 60));
             StartCareer("Germany");
             Hub.ShowNextMenu();
             Assert.True(RunUntil(() => Shown("Squad"), 60));
@@ -202,6 +209,13 @@ namespace Game.Tests
             MainMenu.GotoFranceCup();
             PopupRow(0).DoLoadOrNewAction();
             Assert.True(RunUntil(() => Shown("Career"), 60));
+            Assert.Equal("SPAIN", Label("Career/PlayerTeam/Name"));
+            Hub.ShowPrevMenu();
+            Assert.True(RunUntil(() => !Shown("Career"), 60));
+            MainMenu.GotoFranceCup();
+            PopupRow(1).DoLoadOrNewAction();
+            Assert.True(RunUntil(() => Shown("Career"), 60));
+            Assert.Equal("GERMANY", Label("Career/PlayerTeam/Name"));
             Assert.Equal(new[] { "-", "-", "-" }, Rows("Career/Results/Rows", "Result"));
             Assert.True(DatabaseManager.Instance.HasModificationedEnded(DatabaseManager.Instance.GetLastLoadedGameSave()));
         }

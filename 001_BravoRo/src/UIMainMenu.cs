@@ -118,19 +118,6 @@ public class UIMainMenu : UIBaseMenu
 
                 GameSaveInfo lastGameSaveInfo = db.GetLastLoadedGameSave();
 
-                // The save database is switched only when a different save was loaded before, and
-                // selected when none was; reloading the same save changes nothing here.
-                if (lastGameSaveInfo != null && loadSave.id != lastGameSaveInfo.id)
-                {
-                    // Switch game save files
-                    db.SwitchGameSaveDB(lastGameSaveInfo, loadSave);
-                }
-                else if (lastGameSaveInfo == null)
-                {
-                    // Select game save file
-                    db.SelectGameSaveDB(loadSave);
-                }
-
                 // If saveinfo exists, but detects that saving was interrupted by closing the app
                 if (lastGameSaveInfo != null && !db.HasModificationedEnded(lastGameSaveInfo))
                 {
@@ -144,6 +131,19 @@ public class UIMainMenu : UIBaseMenu
                     {
                         Debug.LogError("Failed to load backup after save modification error was detected!");
                     }
+                }
+
+                // The save database is switched only when a different save was loaded before, and
+                // selected when none was; reloading the same save changes nothing here.
+                if (lastGameSaveInfo != null && loadSave.id != lastGameSaveInfo.id)
+                {
+                    // Switch game save files
+                    db.SwitchGameSaveDB(lastGameSaveInfo, loadSave);
+                }
+                else if (lastGameSaveInfo == null)
+                {
+                    // Select game save file
+                    db.SelectGameSaveDB(loadSave);
                 }
 
                 // Player data is read only after the database has been chosen and any backup

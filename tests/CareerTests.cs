@@ -111,10 +111,15 @@ namespace Game.Tests
             int week = CareerManager.CurrentRoundNum;
             bool home = CareerManager.PlayerMatch.MatchUpType == MatchUp.EMatchUpType.HomeTeamPC;
 
+            // Five yellow cards in all bring a ban.
+            PlayerDynamicInfo booked = CareerManager.PlayerData.Team.Players[0].DynamicInfo;
+            for (int i = 0; i < 5; i++)
+                booked.ReceivedCard(FoulCheck.ECardType.YellowCard);
             CareerManager.PlayerMatchOver(Stats(2), Stats(0));
             CareerManager.NextRound();
 
             Assert.Equal(week + 1, CareerManager.CurrentRoundNum);
+            Assert.True(booked.IsBanned);
             StandingsEntry mine = PlayerEntry(1);
             Assert.Equal(new[] { 1, 1, 3, 2 }, new[] { mine.played, mine.wins, mine.points, mine.GoalDifference });
             List<StandingsEntry> saved = Db.GetStandingsEntries(1);

@@ -110,9 +110,6 @@ public class PlayerDynamicInfo
 
 	public void CheckYellowCardCount(int roundNum)
 	{
-		// The tally is zeroed before the thresholds are tested, so neither threshold branch is
-		// reached from here.
-		m_yellowCardCount = 0;
 		if(!m_yellowCardToRed && m_yellowCardCount >= 5)
 		{
 			m_yellowCardToRed = true;

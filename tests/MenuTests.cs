@@ -260,6 +260,19 @@ namespace Game.Tests
             Assert.True(Frames(() => TeamManager.Instance.HomeTeam.AllFieldPlayers != null && TeamManager.Instance.HomeTeam.AllFieldPlayers.Exists(p => p.Info == benched[1]), 100));
         }
 
+        /// <summary>A formation row may list an alternative position; it keeps the row's pitch index.</summary>
+        [Fact]
+        public void AFormationRowWithAnAlternativePositionKeepsItsPitchIndex()
+        {
+            FormationData data = new FormationData();
+            typeof(FormationData).GetProperty("positions").SetValue(data, "LB,LCB,RCB,RB,LM/LW,LCM,RCM,RM/RW,LCF,RCF,GK");
+            Assert.Equal(11, data.Indices.Count);
+            Assert.Equal(2, data.MaxColumns);
+            int pitchIndex;
+            Assert.True(new FormationDataHandler(data).FindPitchIndex(EFormationPosition.RW, out pitchIndex));
+            Assert.Equal(7, pitchIndex);
+        }
+
         /// <summary>A click on the player's row of the squad list.</summary>
         private static void Select(UISquadMenu squad, PlayerData player)
         {

@@ -50,8 +50,7 @@ public class FormationData
         string[] positionRows = positions.Split(',');
         for (int i = 0; i < positionRows.Length; ++i)
         {
-            // IndexData splits its row on ',' again, so with the outer split on ',' every row
-            // holds exactly one position.
+            // A row may list alternative positions, separated by '/' (IndexData splits them).
             IndexData data = new IndexData(i, positionRows[i]);
             m_indices.Add(data);
             // MaxColumns only grows; calling ReadIndices again does not reset it.
@@ -183,7 +182,7 @@ public class FormationData
                 return false;
             }
 
-			string [] roleRowPositions = positionsString.Split(',');
+			string [] roleRowPositions = positionsString.Split('/');
 			foreach(string position in roleRowPositions)
             {
                 positions.Add(FormationPositionHelper.ParseFormationPosition(position));

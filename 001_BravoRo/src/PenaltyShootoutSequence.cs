@@ -246,8 +246,9 @@ public class PenaltyShootoutSequence : PenaltyShotSequence
 
                 // NextShooter has already moved to WaitForShotSetup; this line resets that to
                 // WaitForPositions. The next Run sees positions already reached and calls
-                // SetupShooterAndGoalie again for the same kicking team.
-                m_sequenceState = ESequenceState.WaitForPositions;
+                // SetupShooterAndGoalie again for the same kicking team. After a win nothing is set
+                // up while the last shot plays out.
+                m_sequenceState = victoryTeam != null ? ESequenceState.Done : ESequenceState.WaitForPositions;
             }
         
         }

@@ -717,7 +717,7 @@ public class MPGameManager : MonoBehaviour, INetworkMessage
             writer.Write((byte)ESequenceType.Foul);
             writer.Write(penalizedPlayer.Team.IsLeftSide);
             writer.Write(penalizedPlayer.Info.realId);
-            writer.Write(victim.Info.id);
+            writer.Write(victim.Info.realId);
             writer.Write((byte)foulType);
             writer.Write((byte)cardType);
             writer.Write(foulPosition);

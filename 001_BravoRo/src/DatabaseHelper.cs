@@ -5,7 +5,8 @@ using System;
 using System.Globalization;
 
 /// <summary>
-/// Builds one INSERT with a SELECT per object joined by UNION, so many rows go in one statement.
+/// Builds one INSERT with a VALUES row per object, so many rows go in one statement (a VALUES list,
+/// unlike a chain of UNIONs, has no limit on its rows).
 /// </summary>
 public class DatabaseHelper
 {
@@ -48,8 +49,7 @@ public class DatabaseHelper
         bool first = true;
         foreach (var t in objects)
         {
-            // UNION also drops rows that are exact duplicates.
-            select += first ? " SELECT " : " UNION SELECT ";
+            select += first ? " (" : ", (";
             fields = t.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
             foreach (var field in fields)
             {
@@ -57,14 +57,15 @@ public class DatabaseHelper
                     continue;
                 }
 
-                select += '"' + FormatValue(field.GetValue(t, null)).Replace("\"", "\'") + "\" AS `" + field.Name + "`,";
+                select += '"' + FormatValue(field.GetValue(t, null)).Replace("\"", "\'") + "\",";
             }
             // Removes the trailing comma after the last value.
-            select = select.Substring(0, select.LastIndexOf(',')) + "\n";
+            select = select.Substring(0, select.LastIndexOf(',')) + ")\n";
             first = false;
         }
 
-        return string.Format("INSERT INTO {0} ({1}) {2}", tableName, columnNames, select);
+        // DISTINCT drops rows that are exact duplicates.
+        return string.Format("INSERT INTO {0} ({1}) SELECT DISTINCT * FROM (VALUES{2})", tableName, columnNames, select);
     }
 
     private static string FormatValue(object value)
